@@ -1,0 +1,22 @@
+/*
+ * Classifies an abnormal passage: Default is 0, then Manual, NoInRecord and NoOutRecord are 1 to
+ * 3, each with an EnumDescription key.
+ */
+using CarParking.Comm.Helper;
+
+namespace CarParking.DAL.Enums
+{
+    [EnumDescription("YiChangLeiXing")]
+    public enum AbnormalTypeEnum
+    {
+        [EnumDescription("MoRen")]
+        Default = 0,
+
+        [EnumDescription("ShouDongChuChang")]
+        Manual = 1,
+        [EnumDescription("WuRuChangJiLu")]
+        NoInRecord = 2,
+        [EnumDescription("WuChuChangJiLu")]
+        NoOutRecord = 3,
+    }
+}

@@ -1,0 +1,11 @@
+/*
+ * Exposes ParkWayCard as is under a model name, with nothing added.
+ */
+using CarParking.DAL.Entity;
+
+namespace CarParking.DAL.Model
+{
+    public class ParkWayCardModel : ParkWayCard
+    {
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Stores ParkWay rows using BaseRepository behavior alone, adding nothing else.
+ */
+using CarParking.DAL.Base;
+using CarParking.DAL.Entity;
+
+namespace CarParking.DAL.Repository
+{
+  public class ParkWayRepository : BaseRepository<ParkWay>, IRepository<ParkWay>
+  {
+  }
+}

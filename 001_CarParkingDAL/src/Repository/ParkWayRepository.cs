@@ -1,0 +1,12 @@
+using CarParking.DAL.Base;
+using CarParking.DAL.Entity;
+
+namespace CarParking.DAL.Repository
+{
+    /// <summary>
+    /// 车道仓储
+    /// </summary>
+    public class ParkWayRepository:BaseRepository<ParkWay>,IRepository<ParkWay>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Stores ParkWayVoice rows, relying entirely on the inherited BaseRepository operations.
+ */
+using CarParking.DAL.Base;
+using CarParking.DAL.Entity;
+
+namespace CarParking.DAL.Repository
+{
+  public class ParkWayVoiceRepository : BaseRepository<ParkWayVoice>, IRepository<ParkWayVoice>
+  {
+  }
+}

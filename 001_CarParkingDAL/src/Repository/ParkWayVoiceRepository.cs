@@ -1,0 +1,12 @@
+/*
+ * Stores and reads ParkWayVoice rows through the inherited BaseRepository operations.
+ */
+using CarParking.DAL.Base;
+using CarParking.DAL.Entity;
+
+namespace CarParking.DAL.Repository
+{
+    public class ParkWayVoiceRepository:BaseRepository<ParkWayVoice>,IRepository<ParkWayVoice>
+    {
+    }
+}

@@ -1,0 +1,42 @@
+/*
+ * Passes each lane device event to the right handler. Plate reads and card swipes each build their
+ * own WayProcess for the lane and return its response, so the service keeps no state between
+ * events. Calls and QR scans return a new empty DeviceResponse.
+ */
+namespace CarParking.Service
+{
+    using CarParking.DAL.Enums;
+    using CarParking.DAL.Entity;
+    using Microsoft.EntityFrameworkCore;
+    using CarParking.Service.IService;
+    using CarParking.DAL.Device;
+    using CarParking.Comm.Device;
+    /// <summary>
+    /// 道口设备业务处理
+    /// </summary>
+    public class WayService : IWayService
+    {
+        public DeviceResponse Call(int wayId, CallSourceEnum source)
+        {
+            return new DeviceResponse();
+        }
+        public DeviceResponse Qrcode(int wayId, string qrcode, QrcodeSourceEnum source)
+        {
+            return new DeviceResponse();
+        }
+        public DeviceResponse Receive(int wayId, string carNo, int carNoColor, int carNoType, string image, CarNoSourceEnum source, string userName, string plateId, bool isPlateModify = false)
+        {
+            // A new WayProcess is built for every read; the source value is not passed on.
+            var hand = new WayProcess(wayId);
+            return hand.Receive(carNo, carNoColor, carNoType, image, userName, plateId, isPlateModify);
+        }
+        public DeviceResponse Receive(int wayId,string card, CardSourceEnum source, string userName)
+        {
+            var hand = new WayProcess(wayId);
+            // The card number goes through the same plate path, with colour and type 0, an empty
+            // image and plate id, and not marked as modified.
+            return hand.Receive(card, 0, 0, "", userName, "", false);
+        }
+
+    }
+}
