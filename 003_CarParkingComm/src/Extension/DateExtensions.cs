@@ -124,7 +124,7 @@ namespace CarParking.Comm.Extension
         /// </summary>
         /// <param name="dt"></param>
         /// <returns>2019-09-05 00:00:00</returns>
-        public static DateTime ToDateZero(DateTime dt)
+        public static DateTime ToDateZero(this DateTime dt)
         {
             // Round-tripping through a yyyy-MM-dd string drops the time, e.g. 2019-09-05 14:30
             // becomes 2019-09-05 00:00, and the result has Kind Unspecified.
@@ -136,7 +136,7 @@ namespace CarParking.Comm.Extension
         /// </summary>
         /// <param name="dtStr">传入的时间字符串</param>
         /// <returns></returns>
-        public static DateTime ToDateTime(string dtStr)
+        public static DateTime ToDateTime(this string dtStr)
         {
             // The current culture is tried first, then the invariant culture; a string that
             // neither accepts, or null, makes the last attempt throw to the caller.
@@ -267,10 +267,17 @@ namespace CarParking.Comm.Extension
             try
             {
                 //主要适合13位的时间戳
-                if (d > 9999999999)
+                // Only a value past DateTime.MaxValue in seconds is taken as milliseconds, so
+                // the "no end date" stamp DateTime.MaxValue.ToUnixTimeStamp() reads back as
+                // DateTime.MaxValue; 1500000000000 becomes 1500000000 and the millisecond part
+                // is lost.
+                long maxStamp = DateTime.MaxValue.ToUnixTimeStamp();
+                if (d >= maxStamp && d < maxStamp + 86400)
                 {
-                    // Anything above ten digits is taken as milliseconds, so 1500000000000 becomes
-                    // 1500000000 and the millisecond part is lost.
+                    return DateTime.MaxValue;
+                }
+                if (d > maxStamp)
+                {
                     d /= 1000;
                 }
                 // AddSeconds throws when the result leaves the DateTime range; the catch then

@@ -429,6 +429,16 @@ namespace CarParking.Comm.Helper
         }
 
         /// <summary>
+        /// 金额文本：两位小数加当前货币显示，如 12.50元
+        /// </summary>
+        /// <param name="amount">金额</param>
+        /// <returns>格式化后的金额</returns>
+        public static string FormatAmount(decimal amount)
+        {
+            return amount.ToString("0.00", CultureInfo.InvariantCulture) + GetCurrencyDisplay();
+        }
+
+        /// <summary>
         /// 查找文本中第一个分隔符（'，'/','/'('/'、'）的索引，用于替换该分隔符之前整个前缀。
         /// 若无分隔符，返回 -1。
         /// </summary>
