@@ -64,6 +64,7 @@ namespace CarParking.DAL
             // Mapping a pair not listed here fails at run time, so each new entity and model pair
             // needs its own line.
             CreateMap<DiscountTicket, DiscountTicketModel>();
+            CreateMap<ParkingDiscount, ParkingDiscountModel>();
         }
     }
 }

@@ -102,6 +102,8 @@ namespace CarParking.DAL
 
         public DbSet<WhiteCar> WhiteCar { get; set; }
 
+        public DbSet<ParkingHour24> ParkingHour24 { get; set; }
+
         #endregion
 
         /// <summary>

@@ -136,6 +136,9 @@ public partial class ParkContext : DbContext, IUnitOfWork
             // 兼容旧库：探测 NOT NULL 且缺默认值的列并补 DEFAULT
             FixLegacyUnmappedColumnDefaults();
 
+            // 24 小时收费累计表
+            EnsureParkingHour24Table();
+
             // 剩余车位
             EnsureRemainLedTable(existingTables);
 
@@ -197,6 +200,34 @@ public partial class ParkContext : DbContext, IUnitOfWork
   record_status INT NOT NULL DEFAULT 0,
   update_dt BIGINT NOT NULL DEFAULT 0,
   update_user VARCHAR(64) NOT NULL DEFAULT ''
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;");
+        }
+        catch
+        {
+            // ignore
+        }
+    }
+
+    private void EnsureParkingHour24Table()
+    {
+        try
+        {
+            if (IsSqliteProvider())
+            {
+                Database.ExecuteSqlRaw(@"CREATE TABLE IF NOT EXISTS ""ParkingHour24"" (
+  ""aysn_id"" INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT,
+  ""total_paid_money"" TEXT NOT NULL DEFAULT '0',
+  ""car_no"" TEXT NOT NULL DEFAULT '',
+  ""end_date"" TEXT NOT NULL DEFAULT ''
+);");
+                return;
+            }
+
+            Database.ExecuteSqlRaw(@"CREATE TABLE IF NOT EXISTS ParkingHour24 (
+  aysn_id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  total_paid_money DECIMAL(65,30) NOT NULL DEFAULT 0,
+  car_no LONGTEXT NOT NULL,
+  end_date DATETIME(6) NOT NULL
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;");
         }
         catch
@@ -310,6 +341,54 @@ public partial class ParkContext : DbContext, IUnitOfWork
         {
             // 忽略：列缺失或已有数据
         }
+    }
+
+    /// <summary>
+    /// 新库种子数据：管理员、停车场设置、临时车卡类型（1 汽车、2 摩托车）及其收费规则、四条默认车道。
+    /// 幂等：每类数据已存在则跳过。
+    /// </summary>
+    private void LoadSeedData()
+    {
+        var user = "admin";
+        var now = DateTime.Now.ToUnixTimeStamp();
+        if (!Role.Any())
+        {
+            Role.Add(new Role { RoleName = "超级管理员", RoleRemark = "" });
+        }
+        if (!Users.Any())
+        {
+            Users.Add(new User { UserName = "admin", PassWord = Comm.Helper.Md5Helper.Encrypt("123456"), TrueName = "管理员", UserType = Enums.UserTypeEnum.Admin, RoleId = 1, Status = 1, CreateUser = user });
+        }
+        if (!ParkSetting.Any())
+        {
+            ParkSetting.Add(Repository.ParkSettingRepository.CreateDefaultParkSetting());
+        }
+        if (!FeeRule.Any())
+        {
+            FeeRule.Add(new FeeRule
+            {
+                FeeRuleName = "临时车收费",
+                FeeRuleType = Enums.FeeRuleTypeEnum.Hour,
+                FeeRuleData = "{\"freeMinute\":15,\"startHour\":1,\"startMoney\":5,\"overHour\":1,\"overMoney\":2,\"dayMoney\":30,\"mostMoney\":0}",
+                UpdateUser = user
+            });
+        }
+        if (!CardType.Any())
+        {
+            CardType.AddRange(
+                new CardType { CardName = "临时车", Cardtype = Enums.CardTypeEnum.Temp, FeeRuleId = 1, FeeRuleHolidayId = 1, UpdateUser = user },
+                new CardType { CardName = "摩托车临时车", Cardtype = Enums.CardTypeEnum.Temp, FeeRuleId = 1, FeeRuleHolidayId = 1, UpdateUser = user });
+        }
+        Commit();
+        EnsureEssentialSeedData();
+    }
+
+    /// <summary>
+    /// 提交当前上下文中的全部更改
+    /// </summary>
+    public void Commit()
+    {
+        SaveChanges();
     }
 
     /// <summary>
@@ -774,6 +853,18 @@ public partial class ParkContext : DbContext, IUnitOfWork
         return !string.IsNullOrWhiteSpace(connection)
                && connection.Contains("Data Source=", StringComparison.OrdinalIgnoreCase)
                && !LooksLikeMySqlConnection(connection);
+    }
+
+    /// <summary>
+    /// 多线程共用 SQLite 文件时，未指定等待时间则加上 Default Timeout，写锁冲突时等待而不是立即失败。
+    /// </summary>
+    private static string EnsureSqliteConcurrencyOptions(string connectionString)
+    {
+        if (connectionString.Contains("Default Timeout", StringComparison.OrdinalIgnoreCase))
+        {
+            return connectionString;
+        }
+        return connectionString.TrimEnd(';') + ";Default Timeout=30";
     }
 
     private static string ResolveSqliteConnectionString(string connectionString)

@@ -72,13 +72,13 @@ namespace CarParking.DAL.Model
                 {
                     if (!string.IsNullOrWhiteSpace(ParkSpace))
                     {
-                        int num = this.DataService.GetCarNumByParkSpace(ParkSpace);
+                        int num = DataService.GetCarNumByParkSpace(ParkSpace);
                         result = $"1{LocalizationHelper.GetString("Wei")}{num}{LocalizationHelper.GetString("Che")}";
                     }
                 }
                 else
                 {
-                    int num = this.DataService.GetCarNumByTel(UserTel);
+                    int num = DataService.GetCarNumByTel(UserTel);
                     result = $"{SpaceNum}{LocalizationHelper.GetString("Wei")}{num}{LocalizationHelper.GetString("Che")}";
                 }
                 return result;

@@ -49,7 +49,7 @@ namespace CarParking.DAL.Repository
         /// 创建默认的停车场设置实体实例
         /// </summary>
         /// <returns>默认初始化的 ParkSetting 实体</returns>
-        private static ParkSetting CreateDefaultParkSetting()
+        internal static ParkSetting CreateDefaultParkSetting()
         {
             // Seeds 100 total spaces and 0 used, card ids 1 and 2 as the default and motorbike
             // cards, and 60 days for log and picture retention. MerchantName and CountryCode get
