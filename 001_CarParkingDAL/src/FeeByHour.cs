@@ -126,9 +126,9 @@ namespace CarParking.DAL
         /// <summary>
         /// blFirstDay true: startMoney covers up to startHour hours (inclusive, so exactly 120
         /// minutes with startHour 2 is still startMoney), and each started overHour period beyond
-        /// adds overMoney, capped at dayMoney. False: every started overHour period costs
-        /// overMoney, capped when dayMoney is positive. With overHour 0 the first branch gives
-        /// startMoney and the second gives 0.
+        /// adds overMoney. False: every started overHour period costs overMoney. Both are capped
+        /// when dayMoney is positive. With overHour 0 the first branch gives startMoney and the
+        /// second gives 0.
         /// </summary>
         public decimal DayFee(bool blFirstDay, double decMinutes)
         {
@@ -151,7 +151,7 @@ namespace CarParking.DAL
                     {
                         money = startMoney;
                     }
-                    if (money > dayMoney)
+                    if (money > dayMoney && dayMoney > 0)
                     {
                         money = dayMoney;
                     }

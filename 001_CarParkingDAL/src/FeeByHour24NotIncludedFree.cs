@@ -112,7 +112,7 @@ namespace CarParking.DAL
         /// <summary>
         /// Example: startHour 1, startMoney 4, overHour 0.5, overMoney 1, dayMoney 15. First day,
         /// 100 minutes: 40 over, 40/30 rounds up to 2, so 4 + 2 = 6. Not first day, 100 minutes:
-        /// 100/30 rounds up to 4, giving 4. Each branch is capped at dayMoney.
+        /// 100/30 rounds up to 4, giving 4. Each branch is capped at a positive dayMoney.
         /// </summary>
         public decimal DayFee(bool blFirstDay, double decMinutes)
         {
@@ -133,7 +133,7 @@ namespace CarParking.DAL
                     {
                         money = startMoney;
                     }
-                    if (money > dayMoney)
+                    if (money > dayMoney && dayMoney > 0)
                     {
                         money = dayMoney;
                     }

@@ -100,9 +100,9 @@ namespace CarParking.DAL
             return money;
         }
         /// <summary>
-        /// Prices the minutes inside one block, capped at hourMoney. blFirst selects start-price
-        /// billing; otherwise only overMinute steps are charged, and a 0 remainder after full
-        /// blocks costs nothing.
+        /// Prices the minutes inside one block, capped at hourMoney when it is positive. blFirst
+        /// selects start-price billing; otherwise only overMinute steps are charged, and a 0
+        /// remainder after full blocks costs nothing.
         /// </summary>
         public decimal InHourFee(bool blFirst, double decMinutes)
         {
@@ -125,7 +125,7 @@ namespace CarParking.DAL
                     {
                         money = startMoney;
                     }
-                    if (money > hourMoney)
+                    if (money > hourMoney && hourMoney > 0)
                     {
                         money = hourMoney;
                     }

@@ -51,9 +51,9 @@ namespace CarParking.DAL
             try
             {
 
-                // The window is built on the current date from DateTime.Now, not on the entry
-                // date, so an entry on another day is compared against today's window.
-                string tmp = DateTime.Now.ToString("yyyy-MM-dd ");
+                // The window is built on the entry date, so an entry on a past day is compared
+                // with that day's window.
+                string tmp = startTime.ToString("yyyy-MM-dd ");
                 DateTime starTime = new DateTime();
 
                 // An hour or minute the parser rejects, such as 25, raises a localized setup

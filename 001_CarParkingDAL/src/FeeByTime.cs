@@ -6,9 +6,10 @@
  * remainder by walking from band to band through the recursive GetSectionMonery, and add a per-day
  * charge for each whole day. FeeByTime also tracks the share that falls in bands whose paytype is
  * set, and applies day and overall caps; FeeByTimeActual adds OneDayMoney per whole day and
- * applies no caps. The gap-filling step appends to the band list held by the object, and those
- * bands stay in the list after the call returns. The ToText properties, together with
- * PeriodActualFee and TimeAdvance, build localized summaries of the rules.
+ * applies no caps. The gap-filling step appends to the band list held by the object; FeeByTime
+ * takes those bands off again once the remainder is priced, FeeByTimeActual leaves them in the
+ * list. The ToText properties, together with PeriodActualFee and TimeAdvance, build localized
+ * summaries of the rules.
  */
 using CarParking.Comm.Helper;
 using System;
@@ -136,6 +137,7 @@ namespace CarParking.DAL
                 // the first pass replaces their initial values.
                 DateTime startData = DateTime.Now, endData = startData;
                 bool IsHas = true;
+                int arrCount = arr.Count;
                 // The count is taken once before the loop, so bands appended inside it are not
                 // visited in this pass.
                 for (int i = 0, length = arr.Count; i < length; i++)
@@ -195,10 +197,13 @@ namespace CarParking.DAL
                 {
                     TotalPriceNotCard = GetSectionMonery(days, noneFirstTime, noneFirstTime, startDateTime, endTime, decRemainMinutes, false, out TotalPriceToCard);
                 }
+                // The zero-priced bands come off again, so the next call starts from the
+                // configured bands.
+                arr.RemoveRange(arrCount, arr.Count - arrCount);
             }
             // arrTimeLimit sums the limits of all bands and arrTimeLimitToCard sums those of
-            // paytype bands; zero-priced gap bands have timeLimit 0 and add nothing. These sums
-            // become the per-day charge for whole days when no daily price is set.
+            // paytype bands. These sums become the per-day charge for whole days when no daily
+            // price is set.
             decimal arrTimeLimit = 0, arrTimeLimitToCard = 0;
             for (int i = 0; i < arr.Count; i++)
             {
@@ -652,8 +657,6 @@ namespace CarParking.DAL
                 // with the currency text, then each band's own text, then a phrase for each flag;
                 // the wording comes from localization keys and the loaded resources.
                 string strText = LocalizationHelper.GetString("MianShou") + this.freeMinute.ToString() + LocalizationHelper.GetString("FenZhong-MeitianShouFeiShangXian") + dayMoney.ToString() + CurrencyHelper.GetFeeRuleText("YuanZgsfsx") + mostMoney.ToString() + CurrencyHelper.GetCurrencyDisplay();
-                // If the gap-filling step has already run on this object, the zero-priced bands it
-                // appended are listed as well.
                 foreach (feeTime fee in arr)
                 {
                     strText += fee.ToText;

@@ -5,8 +5,8 @@
  * removes free and discount time, and may waive or shorten a repeat visit by comparing the
  * previous exit with the current windows of the first two bands. It then splits the stay into
  * whole 24-hour blocks and a remainder, and prices the remainder through GetLastDayMonery and
- * PerMonery. Zero-fee bands are appended to arrPeriod to cover uncovered hours, and whole days are
- * billed at a flat rate.
+ * PerMonery. Zero-fee bands are appended to arrPeriod to cover uncovered hours while the remainder
+ * is priced and taken off again after, and whole days are billed at a flat rate.
  */
 using System;
 using System.Collections.Generic;
@@ -358,10 +358,11 @@ namespace CarParking.DAL
                 DateTime Infirst = DateTime.Now;
                 DateTime Outfirst = Infirst;
                 bool blCutFirst = true;
+                int periodCount = arrPeriod.Count;
                 // Anchors each band on the exit date and grows one covered span from band 0 by
                 // joining bands that touch either end. A band that does not touch it causes
                 // zero-fee bands for the gaps on both sides. The count is read once, so bands
-                // added here are not visited by this loop, and they stay in arrPeriod afterwards.
+                // added here are not visited by this loop; they come off again once priced.
                 for (int i = 0, count = arrPeriod.Count; i < count; i++)
                 {
                     DateTime dateFirst = new DateTime(endTime.Year, endTime.Month, endTime.Day, arrPeriod[i].starHour, arrPeriod[i].starMinute, 0);
@@ -410,9 +411,10 @@ namespace CarParking.DAL
                 // day-before placement is tried only when that priced to 0.
                 if (resultMoney == 0)
                     resultMoney = GetLastDayMonery(remainDateTime, endTime, remainMinutes, noneFirstTime, false);
+                arrPeriod.RemoveRange(periodCount, arrPeriod.Count - periodCount);
                 #endregion
             }
-            // limitSetTime sums every band cap, with zero-fee bands adding 0.
+            // limitSetTime sums every band cap.
             decimal limitSetTime = 0;
             for (int i = 0; i < arrPeriod.Count; i++)
             {

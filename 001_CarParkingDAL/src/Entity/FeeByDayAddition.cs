@@ -42,9 +42,9 @@ namespace CarParking.DAL.Entity
             {
                 throw new Exception(LocalizationHelper.GetString("KsOrJsTimeEmpty"));
             }
-            // Compares only the day-of-month number, and is taken before the midnight and discount
+            // Compares the calendar dates, and is taken before the midnight and discount
             // adjustments below.
-            bool isSameDay = startTime.Day == endTime.Day;
+            bool isSameDay = startTime.Date == endTime.Date;
 
             // An exit at exactly midnight counts as 23:59:59 of the day before, for both the span
             // and the clock-time comparisons.
@@ -54,7 +54,7 @@ namespace CarParking.DAL.Entity
             }
             if (DiscountHour > 0)
             {
-                startTime = startTime.AddMinutes(DiscountHour);
+                startTime = startTime.AddHours(DiscountHour);
             }
 
             TimeSpan span = endTime - startTime;
@@ -118,10 +118,10 @@ namespace CarParking.DAL.Entity
                             {
                                 // With a time24Hour point, the count starts from one
                                 // additionMoney. It adds dayMoney when that point has the exit's
-                                // day-of-month, and otherwise adds whole days from that point to
-                                // the exit.
+                                // date, and otherwise adds whole days from that point to the
+                                // exit.
                                 resultMoney = additionMoney;
-                                if (time24Hour.Day == endTime.Day)
+                                if (time24Hour.Date == endTime.Date)
                                 {
                                     resultMoney += dayMoney;
                                 }

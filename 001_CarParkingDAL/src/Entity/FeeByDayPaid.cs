@@ -51,7 +51,7 @@ namespace CarParking.DAL.Entity
 
                 if (DiscountHour > 0)
                 {
-                    startTime = startTime.AddMinutes(DiscountHour);
+                    startTime = startTime.AddHours(DiscountHour);
                 }
 
                 TimeSpan span = endTime - startTime;

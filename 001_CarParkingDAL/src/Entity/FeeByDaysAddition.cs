@@ -42,9 +42,8 @@ namespace CarParking.DAL.Entity
             {
                 throw new Exception(LocalizationHelper.GetString("KsOrJsTimeEmpty"));
             }
-            // Compares only day-of-month numbers, taken before the midnight and discount changes,
-            // so the same date number in different months counts as the same day.
-            bool isSameDay = startTime.Day == endTime.Day;
+            // Compares calendar dates, taken before the midnight and discount changes.
+            bool isSameDay = startTime.Date == endTime.Date;
 
             if (endTime.Hour == 0 && endTime.Minute == 0 && endTime.Second == 0 && endTime.Millisecond == 0)
             {
@@ -53,7 +52,7 @@ namespace CarParking.DAL.Entity
 
             if (DiscountHour > 0)
             {
-                startTime = startTime.AddMinutes(DiscountHour);
+                startTime = startTime.AddHours(DiscountHour);
             }
 
 
@@ -119,10 +118,10 @@ namespace CarParking.DAL.Entity
                             else
                             {
                                 // From the time24Hour point: one additionMoney, plus dayMoney if
-                                // the point shares the exit's day-of-month, or else whole days
-                                // from the point to the exit.
+                                // the point shares the exit's date, or else whole days from the
+                                // point to the exit.
                                 resultMoney = additionMoney;
-                                if (time24Hour.Day == endTime.Day)
+                                if (time24Hour.Date == endTime.Date)
                                 {
                                     resultMoney += dayMoney;
                                 }
