@@ -26,10 +26,10 @@ namespace CarParking.Service
     public class DeviceResponse : BaseResponse
     {
         /// <summary>
-        /// A response whose code is never set keeps Unknown, which Parse maps to the errorcarno
+        /// A response whose code is never set keeps None, which Parse maps to the errorcarno
         /// template.
         /// </summary>
-        public WayCarStatus Code { get; set; } = WayCarStatus.Unknown;
+        public WayCarStatus Code { get; set; } = WayCarStatus.None;
         public string CarNo { get; set; } = "";
         public string OrderId { get; set; } = "";
         public CardTypeEnum CardType { get; set; }

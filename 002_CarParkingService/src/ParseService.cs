@@ -59,7 +59,7 @@ namespace CarParking.Service
         {
             get
             {
-                // Parse shows this template for VisitorBind. Its gate stays closed.
+                // Parse shows this template for WayConfirm. Its gate stays closed.
                 return "{" + LocalizationHelper.GetStringWithDefault("ChePaiHaoMa") + "}," + "{" + LocalizationHelper.GetStringWithDefault("CheLiangLeiXing") + "}," + LocalizationHelper.GetStringWithDefault("FangKeCheLiang") + "," + LocalizationHelper.GetStringWithDefault("QingSaoMaDengJi");
             }
         }
@@ -68,8 +68,8 @@ namespace CarParking.Service
         {
             get
             {
-                // Parse uses this for NormalOut when the card type is neither a date type nor
-                // ValueCard.
+                // Parse uses this for GoodTrip when the card type is neither a date type nor
+                // Stored.
                 return "{" + LocalizationHelper.GetStringWithDefault("ChePaiHaoMa") + "}," + "{" + LocalizationHelper.GetStringWithDefault("CheLiangLeiXing") + "}," + LocalizationHelper.GetStringWithDefault("YiLuPingAn") + "," + LocalizationHelper.GetStringWithDefault("QingTongXing");
             }
         }
@@ -77,8 +77,8 @@ namespace CarParking.Service
         {
             get
             {
-                // Same text as entryfordate. Parse picks it for NormalOut with TimeCard,
-                // NowVisitor or VisitorCard.
+                // Same text as entryfordate. Parse picks it for GoodTrip with Month or
+                // Reserve.
                 return "{" + LocalizationHelper.GetStringWithDefault("ChePaiHaoMa") + "}," + "{" + LocalizationHelper.GetStringWithDefault("CheLiangLeiXing") + "}," + LocalizationHelper.GetStringWithDefault("DaoQiShiJian") + ",{" + LocalizationHelper.GetStringWithDefault("DaoQiShiJian") + "}";
             }
         }
@@ -255,62 +255,56 @@ namespace CarParking.Service
             ParseModel model = new ParseModel();
             try
             {
-                // The gate is set closed first, so only the NormalEntry and NormalOut branches
+                // The gate is set closed first, so only the Welcome and GoodTrip branches
                 // below can open it.
                 model.IsOpen = false;
                 switch (response.Code)
                 {
-                    case WayCarStatus.Archive:
+                    case WayCarStatus.NoThrough_Way:
                         model.ProcessResult = disableclose;
                         break;
-                    case WayCarStatus.BlackCar:
+                    case WayCarStatus.NoThrough_Black:
                         model.ProcessResult = disableblack;
                         break;
-                    case WayCarStatus.ForbiddenTime:
+                    case WayCarStatus.NoThrough_WayTime:
                         model.ProcessResult = disabletime;
                         break;
-                    case WayCarStatus.FullNotInto:
+                    case WayCarStatus.NoThrough_LotOver_In:
                         model.ProcessResult = disablefull;
                         break;
-                    case WayCarStatus.CloseWay:
-                        model.ProcessResult = disableclose;
-                        break;
-                    case WayCarStatus.ForbiddenType:
+                    case WayCarStatus.NoThrough_CardNo:
                         model.ProcessResult = disablecard;
                         break;
-                    case WayCarStatus.ManageClose:
-                    case WayCarStatus.FaceClose:
+                    case WayCarStatus.NoThrough_LotOver_Out:
+                    case WayCarStatus.Error_Way:
                         model.ProcessResult = errorway;
                         break;
-                    case WayCarStatus.GateNoLink:
+                    case WayCarStatus.Error_Device:
                         model.ProcessResult = errordevice;
                         break;
-                    case WayCarStatus.RepeatPlate:
-                    case WayCarStatus.RepeatEntry:
+                    case WayCarStatus.CarPlateRepeat:
+                    case WayCarStatus.WayLastCarSame:
                         model.ProcessResult = errorrepeat;
                         break;
-                    case WayCarStatus.InLessThenSet:
+                    case WayCarStatus.ParkingTimeLessThanSetting:
                         model.ProcessResult = errortime;
                         break;
-                    case WayCarStatus.UnRecogn:
+                    case WayCarStatus.CarNo_Unlicensed:
                         model.ProcessResult = unlicense;
                         break;
-                    case WayCarStatus.GotoPayment:
+                    case WayCarStatus.WaitingPay:
                         model.ProcessResult = pay;
                         break;
-                    case WayCarStatus.NoPlateProcessing:
-                    case WayCarStatus.QueryAmount:
-                    case WayCarStatus.CardVisitorBindWait:
+                    case WayCarStatus.WaitingService:
                         model.ProcessResult = wait;
                         break;
-                    case WayCarStatus.NormalEntry:
-                        // On entry, VisitorCard is not in this list, unlike the exit branch, so a
-                        // VisitorCard entry gets the plain entry template.
-                        if (response.CardType == CardTypeEnum.TimeCard || response.CardType == CardTypeEnum.NowVisitor)
+                    case WayCarStatus.Welcome:
+                        // Month and Reserve cards get the days-left template, as on exit.
+                        if (response.CardType == CardTypeEnum.Month || response.CardType == CardTypeEnum.Reserve)
                         {
                             model.ProcessResult = entryfordate;
                         }
-                        else if (response.CardType == CardTypeEnum.ValueCard)
+                        else if (response.CardType == CardTypeEnum.Stored)
                         {
                             model.ProcessResult = entryforval;
                         }
@@ -321,14 +315,14 @@ namespace CarParking.Service
                         // The gate opens on every normal entry, whatever template was chosen.
                         model.IsOpen = true;
                         break;
-                    case WayCarStatus.NormalOut:
-                        // The exit branch also treats VisitorCard as a date card, so its days-left
+                    case WayCarStatus.GoodTrip:
+                        // The exit branch also treats Reserve as a date card, so its days-left
                         // value is shown on exit.
-                        if (response.CardType == CardTypeEnum.TimeCard || response.CardType == CardTypeEnum.NowVisitor || response.CardType == CardTypeEnum.VisitorCard)
+                        if (response.CardType == CardTypeEnum.Month || response.CardType == CardTypeEnum.Reserve)
                         {
                             model.ProcessResult = exitfordate;
                         }
-                        else if (response.CardType == CardTypeEnum.ValueCard)
+                        else if (response.CardType == CardTypeEnum.Stored)
                         {
                             model.ProcessResult = exitforval;
                         }
@@ -338,35 +332,35 @@ namespace CarParking.Service
                         }
                         model.IsOpen = true;
                         break;
-                    case WayCarStatus.UnLinkCarNo:
+                    case WayCarStatus.CarNo_Null:
                         model.ProcessResult = uncarno;
                         break;
-                    case WayCarStatus.ChannelCarInRepeat:
+                    case WayCarStatus.ExistsParkingIn:
                         model.ProcessResult = errorexsit;
                         break;
-                    case WayCarStatus.CarNumberIsNull:
-                    case WayCarStatus.NotFindCarInWay:
+                    case WayCarStatus.NotFindParkingRecord:
+                    case WayCarStatus.ExistsParkingIn_No:
                         model.ProcessResult = errorno;
                         break;
-                    case WayCarStatus.NotFindInWay:
+                    case WayCarStatus.WayIsIn:
                         model.ProcessResult = errorin;
                         break;
-                    case WayCarStatus.RemoteOpenSlot:
+                    case WayCarStatus.RemoteOpen:
                         model.ProcessResult = remote;
                         break;
-                    case WayCarStatus.MultipleCarnos:
+                    case WayCarStatus.NoThrough_LotOver_ParkSpace:
                         model.ProcessResult = mulcarno;
                         break;
-                    case WayCarStatus.VisitorBind:
+                    case WayCarStatus.WayConfirm:
                         model.ProcessResult = entryvistorl;
                         break;
-                    case WayCarStatus.ZeroTimeCancel:
+                    case WayCarStatus.SubCamera:
                         model.ProcessResult = errorsub;
                         break;
-                    case WayCarStatus.WayStatusReset:
+                    case WayCarStatus.SystemError:
                         model.ProcessResult = errorsystem;
                         break;
-                    case WayCarStatus.Unknown:
+                    case WayCarStatus.None:
                         model.ProcessResult = errorcarno;
                         break;
                 }
@@ -490,7 +484,7 @@ namespace CarParking.Service
                     // A blacklisted car takes priority over a special car. A car counts as special
                     // when SpecialCar is 1 or response.Message equals a fixed literal. Otherwise
                     // the card name is shown.
-                    if (model.CarStatus == WayCarStatus.BlackCar)
+                    if (model.CarStatus == WayCarStatus.NoThrough_Black)
                     {
                         str = str.Replace(CheLiangLeiXing, LocalizationHelper.GetStringWithDefault("HeiMingDanCheLiang"));
                     }

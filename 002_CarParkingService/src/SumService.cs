@@ -162,15 +162,15 @@ public class SumService
                 var cardTypeEntity = cardTypeManager.GetById(record.CardNo);
                 if (cardTypeEntity != null)
                 {
-                    if (cardTypeEntity.Cardtype == CardTypeEnum.LinShika)
+                    if (cardTypeEntity.Cardtype == CardTypeEnum.Temp)
                     {
                         sum.CarByTemp = sum.CarByTemp + 1; //临时车
                     }
-                    else if (cardTypeEntity.Cardtype == CardTypeEnum.YueKaHuiYuan)
+                    else if (cardTypeEntity.Cardtype == CardTypeEnum.Month)
                     {
                         sum.CarByMonth = sum.CarByMonth + 1; //固定车
                     }
-                    else if (cardTypeEntity.Cardtype == CardTypeEnum.CunZhiKa)
+                    else if (cardTypeEntity.Cardtype == CardTypeEnum.Stored)
                     {
                         sum.CarByStore = sum.CarByStore + 1; //储值车
                     }
@@ -227,9 +227,9 @@ public class SumService
     /// </summary>
     public static int ClassifyPayChannel(ParkingFees record)
     {
-        if (record.PayType == PayTypeEnum.CashPayment)
+        if (record.PayType == PayTypeEnum.Cash)
             return 0;
-        if (record.PayType == PayTypeEnum.StoreCardPayment)
+        if (record.PayType == PayTypeEnum.Store)
             return 1;
         var n = (record.PayName ?? "").Trim();
         if (n.Length == 0)

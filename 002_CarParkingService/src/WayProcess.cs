@@ -9,7 +9,6 @@
  * shared way object and save it through wayManager.Update, and its CarStatus decides whether the
  * gate opens.
  */
-using CarParking.Comm.Model;
 using CarParking.Comm.Helper;
 using CarParking.DAL.Entity;
 using CarParking.DAL.Model;
@@ -185,7 +184,7 @@ namespace CarParking.Service
                                         InWayId = carIn.InWayId,
                                         OutImg = arrear.CarImage,
                                         OutRemark = carIn.Remark,
-                                        OutType = TranTypeEnum.Cash,
+                                        OutType = TranTypeEnum.Manual,
                                         OutWayId = arrear.WayId,
                                         InOperatorId = carIn.InOperatorId,
                                     });
@@ -208,7 +207,7 @@ namespace CarParking.Service
                     {
                         // With UnsaveInAbnormal 0, every in-record for the plate whose InTime lies
                         // between ten years ago and now is copied into the abnormal table as
-                        // Less_N_Day, deleted, and stripped of its area records through
+                        // NoOutRecord, deleted, and stripped of its area records through
                         // DealAreaRecord.
                         var tenYearTimeStamp = DateTime.Now.AddYears(-10).ToUnixTimeStamp();
                         var nowTimeTimeStamp = DateTime.Now.ToUnixTimeStamp();
@@ -221,7 +220,7 @@ namespace CarParking.Service
                             var ymd = new ParkingAbnormal
                             {
                                 OrderId = d.OrderId,
-                                AbnormalType = AbnormalTypeEnum.Less_N_Day,
+                                AbnormalType = AbnormalTypeEnum.NoOutRecord,
                                 CardName = inModel?.CardName ?? "",
                                 CarNo = d.CarNo,
                                 CarColor = d.CarColor,
@@ -398,7 +397,7 @@ namespace CarParking.Service
                         if (parkIn.CardNo >= 0)
                             way.CarTypeId = parkIn.CardNo;
                         way.OrderId = parkIn.OrderId;
-                        way.CarStatus = WayCarStatus.NotThough_InExistTimeSetting;
+                        way.CarStatus = WayCarStatus.ExistsParkingIn;
                         way.Remark = LocalizationHelper.LogCombine(LocalizationHelper.LogPart("ChePaiHaoMa", carNo), LocalizationHelper.LogPart("YiZaiChangNei"));
                         FillEarlyPassResult(result, way, carNo);
                         Log.LogInfo("[Receive] return: 不允许入场(UnsaveInAbnormal=3) 重复识别拒入 YiZaiChangNei（全部车型）", "WayProcess");
@@ -453,7 +452,7 @@ namespace CarParking.Service
                         if (parkIn.CardNo >= 0)
                             way.CarTypeId = parkIn.CardNo;
                         way.OrderId = parkIn.OrderId;
-                        way.CarStatus = WayCarStatus.NotThough_InExistTimeSetting;
+                        way.CarStatus = WayCarStatus.ExistsParkingIn;
                         way.Remark = LocalizationHelper.LogCombine(LocalizationHelper.LogPart("ChePaiHaoMa", carNo), LocalizationHelper.LogPart("YiZaiChangNei"));
                         FillEarlyPassResult(result, way, carNo);
                         Log.LogInfo("[Receive] return: 不允许入场 plateId重传拒入 YiZaiChangNei（全部车型）", "WayProcess");
@@ -503,7 +502,7 @@ namespace CarParking.Service
                 {
                     var remkBlacked = LocalizationHelper.GetString("HeiMingDanCheLiang");
                     way.CarStatus = WayCarStatus.NoThrough_Black;
-                    // -2 marks a blacklisted car. ApplyResultCardType maps it to BackCar, and
+                    // -2 marks a blacklisted car. ApplyResultCardType maps it to Black, and
                     // ApplyCardTypeForDisplay leaves it untouched.
                     way.CarTypeId = -2;
                     way.InImage = image;
@@ -511,7 +510,7 @@ namespace CarParking.Service
                     wayManager.Update(way);
                     result.Status = true;
                     result.Code = WayCarStatus.NoThrough_Black;
-                    result.CardType = CardTypeEnum.BackCar;
+                    result.CardType = CardTypeEnum.Black;
                     result.Data = way;
                     result.Remark = way.Remark;
                     result.IsOpen = false;
@@ -622,13 +621,13 @@ namespace CarParking.Service
                 }
 
                 // Inner-area entry rule. When the area is flagged TempCarFullCanIn, cards other
-                // than Temp and MonthlyCard may enter it only when the outer park has no room for
+                // than Temp and Month may enter it only when the outer park has no room for
                 // them and the area itself still has space.
                 if (way.WayType == 0 && way.AreaId > 0)
                 {
                     Log.LogInfo($"[Receive] 检查内场车位: WayType={way.WayType}, AreaId={way.AreaId}", "WayProcess");
                     var parkArea = parkAreaManager.GetById(way.AreaId);
-                    if (parkArea != null && parkArea.TempCarFullCanIn && cardType != null && cardType.Cardtype != CardTypeEnum.Temp && cardType.Cardtype != CardTypeEnum.MonthlyCard)
+                    if (parkArea != null && parkArea.TempCarFullCanIn && cardType != null && cardType.Cardtype != CardTypeEnum.Temp && cardType.Cardtype != CardTypeEnum.Month)
                     {
                         var lastAreaRecord = parkingAreaRecordManager.GetByCarLast(carNo);
                         var carIn = new ParkingInRecord();
@@ -711,7 +710,7 @@ namespace CarParking.Service
             {
                 Log.LogInfo("[Receive] !!! 异常: " + er.Message, "WayProcess");
                 result.Status = false;
-                result.Code = WayCarStatus.error;
+                result.Code = WayCarStatus.SystemError;
                 result.Message = er.Message;
                 // The error state is saved in its own try, so a failing save still returns the
                 // error response to the caller.
@@ -719,7 +718,7 @@ namespace CarParking.Service
                 {
                     if (way != null)
                     {
-                        way.CarStatus = WayCarStatus.error;
+                        way.CarStatus = WayCarStatus.SystemError;
                         if (string.IsNullOrWhiteSpace(way.Remark))
                             way.Remark = LocalizationHelper.GetString("XiTongCuoWu");
                         wayManager.Update(way);
@@ -737,7 +736,7 @@ namespace CarParking.Service
         /// Returns a table with RemainAmount and RemainDays, both starting at 0. A free-car entry
         /// for the plate wins and gives only the days left. A plate with no car row gives zeros.
         /// Otherwise the balance is used when the passed card id is Stored, and the days to
-        /// ValidEnd are used when the car's own card is MonthlyCard or Certificate.
+        /// ValidEnd are used when the car's own card is Month.
         /// </summary>
         public static Hashtable GetCarCardInfo(string carNo, int cardId)
         {
@@ -767,7 +766,7 @@ namespace CarParking.Service
             }
             else if (carCardType != null)
             {
-                if (carCardType.Cardtype == CardTypeEnum.MonthlyCard || carCardType.Cardtype == CardTypeEnum.Certificate)
+                if (carCardType.Cardtype == CardTypeEnum.Month)
                 {
                     hashtable["RemainAmount"] = 0;
                     hashtable["RemainDays"] = RemainCalendarDays(car.ValidEnd);
@@ -846,7 +845,7 @@ namespace CarParking.Service
         }
 
         /// <summary>
-        /// Maps 0 to Free, -2 to BackCar, and a positive id with a card row to that card's type.
+        /// Maps 0 to Free, -2 to Black, and a positive id with a card row to that card's type.
         /// Other negative ids, or a missing card row, leave result.CardType unchanged.
         /// </summary>
         private static void ApplyResultCardType(DeviceResponse result, int carTypeId)
@@ -858,7 +857,7 @@ namespace CarParking.Service
             }
             if (carTypeId == -2)
             {
-                result.CardType = CardTypeEnum.BackCar;
+                result.CardType = CardTypeEnum.Black;
                 return;
             }
             if (carTypeId > 0)
@@ -889,8 +888,7 @@ namespace CarParking.Service
             var cardType = cardTypeManager.GetById(carTypeId);
             if (cardType == null)
                 return false;
-            if (cardType.Cardtype == CardTypeEnum.MonthlyCard
-                || cardType.Cardtype == CardTypeEnum.Certificate
+            if (cardType.Cardtype == CardTypeEnum.Month
                 || cardType.Cardtype == CardTypeEnum.Free)
                 return true;
             // A stored-value card passes only while the registered car's balance is above 0. For
@@ -952,24 +950,24 @@ namespace CarParking.Service
                 {
                     // An existing record at an outer entry lane is a repeated entry, and it always
                     // needs confirmation. UnsaveInAbnormal 3 logs the car as already inside; 0
-                    // also saves a RepeatIn abnormal record.
+                    // also saves a NoOutRecord abnormal record.
                     needDeleteCarIn = true;
                     roadgate = false;
                     if (parkSet.UnsaveInAbnormal == 3)
                     {
                         way.Remark = LocalizationHelper.LogCombine(LocalizationHelper.LogPart("ChePaiHaoMa", way.CarNo), LocalizationHelper.LogPart("YiZaiChangNei"));
-                        way.CarStatus = WayCarStatus.NotThough_InExistTimeSetting;
+                        way.CarStatus = WayCarStatus.ExistsParkingIn;
                         CarArrivalHandling.WriteLog(way,LocalizationHelper.GetString("YiZaiChangNei"));
                     }
                     else
                     {
                         way.Remark = LocalizationHelper.LogCombine(LocalizationHelper.LogPart("ChePaiHaoMa", way.CarNo), LocalizationHelper.LogPart("Yzcn-Ddkfcl"));
-                        way.CarStatus = WayCarStatus.NotThough_InExistTimeSetting;
+                        way.CarStatus = WayCarStatus.ExistsParkingIn;
                         if (parkSet.UnsaveInAbnormal == 0)
                         {
-                            ParkingOrder.SaveParkingAbnormal(way.Id, way.ChangedCarNo, AbnormalTypeEnum.RepeatIn, way.InImage, way.InTime,
+                            ParkingOrder.SaveParkingAbnormal(way.Id, way.ChangedCarNo, AbnormalTypeEnum.NoOutRecord, way.InImage, way.InTime,
                                 way.CarNo, way.OrderId, way.Watcher, way.Remark, way.CarTypeId, way.CarNoColor,
-                                way.CarNoType, TranTypeEnum.Cash);
+                                way.CarNoType, TranTypeEnum.Manual);
                         }
                     }
                 }
@@ -1038,7 +1036,7 @@ namespace CarParking.Service
                     way.Remark = LocalizationHelper.LogPart("HuanYingGuangLin");
                 }
                 // The lane asks for confirmation for this card, and whitelisted cars are exempt.
-                // IsSelfEntry 1 or 2 sends the driver to self confirmation (SelfConfim, CameraIO
+                // IsSelfEntry 1 or 2 sends the driver to self confirmation (WayConfirm, CameraIO
                 // 1). Otherwise only a Temp card whose plate has a valid car registration, with
                 // ChangeTempCar 0, keeps the earlier decision; all other cars wait for an
                 // operator.
@@ -1048,7 +1046,7 @@ namespace CarParking.Service
                     {
                         roadgate = false;
                         way.Remark = LocalizationHelper.LogPart("QczSmQr");
-                        way.CarStatus = WayCarStatus.SelfConfim;
+                        way.CarStatus = WayCarStatus.WayConfirm;
                         way.CameraIO = 1;
                     }
                     else
@@ -1074,7 +1072,7 @@ namespace CarParking.Service
                             {
                                 way.Remark = LocalizationHelper.LogCombine(LocalizationHelper.LogPart("DengDaiKeFuChuLi"), way.Remark);
                             }
-                            way.CarStatus = WayCarStatus.CarInManualConfim;
+                            way.CarStatus = WayCarStatus.WaitingService;
                             way.CameraIO = 1;
                             CarArrivalHandling.WriteLog(way, LocalizationHelper.GetString("Cdxyqr"));
                         }
@@ -1102,7 +1100,7 @@ namespace CarParking.Service
                             if (carIn.Id == 0)
                             {
                                 way.Remark = LocalizationHelper.LogPart("BcRcjlSb");
-                                way.CarStatus = WayCarStatus.InAndUpdateError;
+                                way.CarStatus = WayCarStatus.Error_SaveRecord;
                                 needDeleteCarIn = true;
                             }
                             else
@@ -1139,7 +1137,7 @@ namespace CarParking.Service
                             if (areaIn.Id == 0)
                             {
                                 way.Remark = LocalizationHelper.LogPart("BcNcRcjlSb");
-                                way.CarStatus = WayCarStatus.InAndUpdateError;
+                                way.CarStatus = WayCarStatus.Error_SaveRecord;
                                 needDeleteCarIn = true;
                             }
                         }
@@ -1178,7 +1176,7 @@ namespace CarParking.Service
                 logManager.Way(way.Id, "", LocalizationHelper.GetString("ex" + ex.ToString()),
                     LocalizationHelper.LogCombine(LocalizationHelper.LogPart("ChePaiHaoMa", way.LastCarNo), LocalizationHelper.LogPart("ex" + ex.ToString())));
                 result.Status = false;
-                result.Code = WayCarStatus.error;
+                result.Code = WayCarStatus.SystemError;
                 result.Message = ex.Message;
             }
             return result;
@@ -1350,16 +1348,16 @@ namespace CarParking.Service
                         else if (parkSet.AbnormalSetting == -1)
                         {
                             // AbnormalSetting -1 sends every other unmatched car to an operator. A
-                            // NoCarIn abnormal record is saved unless UnsaveOutAbnormal is 1.
+                            // NoInRecord abnormal record is saved unless UnsaveOutAbnormal is 1.
                             if (parkSet.UnsaveOutAbnormal != 1)
                             {
-                                ParkingOrder.SaveParkingAbnormal(way.Id, way.ChangedCarNo, AbnormalTypeEnum.NoCarIn, way.InImage, 0L,
+                                ParkingOrder.SaveParkingAbnormal(way.Id, way.ChangedCarNo, AbnormalTypeEnum.NoInRecord, way.InImage, 0L,
                                     way.CarNo, way.OrderId, way.Watcher, way.CarNo + LocalizationHelper.GetString("CcsZndRcjl"),
-                                    way.CarTypeId, way.CarNoColor, way.CarNoType, TranTypeEnum.Cash);
+                                    way.CarTypeId, way.CarNoColor, way.CarNoType, TranTypeEnum.Manual);
                                 Log.LogInfo("[CarGoOut] 保存异常车辆记录", "WayProcess");
                             }
                             way.Remark = LocalizationHelper.GetString("MyRcjl");
-                            way.CarStatus = WayCarStatus.CarOutManualConfim;
+                            way.CarStatus = WayCarStatus.WaitingService;
                             isConfirmCar = true;
                             Log.LogInfo($"[CarGoOut] 无入场记录需要客服处理(AbnormalSetting=-1), IsConfirmCar=true", "WayProcess");
                         }
@@ -1369,7 +1367,7 @@ namespace CarParking.Service
                             // 0, leaves freely. The test needs a card row, so card 0 with no row
                             // falls through.
                             if (cardType != null &&
-                               ((cardType.Cardtype == CardTypeEnum.MonthlyCard && cardType.FeeRuleId == 0 && cardType.FeeRuleHolidayId == 0) ||
+                               ((cardType.Cardtype == CardTypeEnum.Month && cardType.FeeRuleId == 0 && cardType.FeeRuleHolidayId == 0) ||
                                way.CarTypeId == 0))
                             {
                                 roadgate = true;
@@ -1391,17 +1389,17 @@ namespace CarParking.Service
                             }
                             else
                             {
-                                // Any other unmatched car gets a NoCarIn abnormal record, unless
+                                // Any other unmatched car gets a NoInRecord abnormal record, unless
                                 // UnsaveOutAbnormal is 1, and waits for an operator.
                                 if (parkSet.UnsaveOutAbnormal != 1)
                                 {
-                                    ParkingOrder.SaveParkingAbnormal(way.Id, way.ChangedCarNo, AbnormalTypeEnum.NoCarIn, way.InImage, 0L,
+                                    ParkingOrder.SaveParkingAbnormal(way.Id, way.ChangedCarNo, AbnormalTypeEnum.NoInRecord, way.InImage, 0L,
                                         way.CarNo, way.OrderId, way.Watcher, way.CarNo + LocalizationHelper.GetString("CcsZndRcjl"),
-                                        way.CarTypeId, way.CarNoColor, way.CarNoType, TranTypeEnum.Cash);
+                                        way.CarTypeId, way.CarNoColor, way.CarNoType, TranTypeEnum.Manual);
                                     Log.LogInfo("[CarGoOut] 保存异常车辆记录", "WayProcess");
                                 }
                                 way.Remark = LocalizationHelper.GetString("MyRcjl");
-                                way.CarStatus = WayCarStatus.CarOutManualConfim;
+                                way.CarStatus = WayCarStatus.WaitingService;
                                 isConfirmCar = true;
                                 Log.LogInfo($"[CarGoOut] 无入场记录需要客服处理, IsConfirmCar=true", "WayProcess");
                             }
@@ -1409,7 +1407,7 @@ namespace CarParking.Service
                     }
                 }
                 // Confirmation applies on top of any fee already worked out. With nothing due it
-                // shows the waiting status CarInManualConfim. With money due, the waiting tag is
+                // shows the waiting status WaitingService. With money due, the waiting tag is
                 // added to the fee remark, only once.
                 if (wayConfirm && way.SpecialCar == 0)
                 {
@@ -1418,7 +1416,7 @@ namespace CarParking.Service
                     if (way.WaitPay <= 0 && way.CarStatus != WayCarStatus.WaitingPay)
                     {
                         way.Remark = LocalizationHelper.GetString("DengDaiKeFuChuLi");
-                        way.CarStatus = WayCarStatus.CarInManualConfim;
+                        way.CarStatus = WayCarStatus.WaitingService;
                     }
                     else if (!string.IsNullOrWhiteSpace(way.Remark))
                     {
@@ -1437,7 +1435,7 @@ namespace CarParking.Service
                     {
                         // Builds the out record from the matched in-record and the lane, as an
                         // automatic exit.
-                        CarArrivalHandling.UpdateParkingOut(carOut, carIn, way);
+                        CarArrivalHandling.UpdateParkingOut(carOut, carIn, way, CarPayEnum.Normal);
                         carOut.OutType = TranTypeEnum.Auto;
                         bool forceSave = false;
                         // An outer exit adds the park out record; an Id of 0 after Add means the
@@ -1451,7 +1449,7 @@ namespace CarParking.Service
                             if (carOut.Id == 0)
                             {
                                 way.Remark = LocalizationHelper.GetString("BaoCunChuChangJiLiShiBai");
-                                way.CarStatus = WayCarStatus.InAndUpdateError;
+                                way.CarStatus = WayCarStatus.Error_SaveRecord;
                                 isConfirmCar = true;
                                 Log.LogInfo("[CarGoOut] !!! 出场记录保存失败，需要转人工处理", "WayProcess");
                             }
@@ -1474,7 +1472,7 @@ namespace CarParking.Service
                             if (areaOut.Id == 0)
                             {
                                 way.Remark = LocalizationHelper.GetString("BaoCunNeiChangChuChangJiLiShiBai");
-                                way.CarStatus = WayCarStatus.InAndUpdateError;
+                                way.CarStatus = WayCarStatus.Error_SaveRecord;
                                 isConfirmCar = true;
                                 Log.LogInfo("[CarGoOut] !!! 场内出场记录保存失败，需要转人工处理", "WayProcess");
                             }
@@ -1538,7 +1536,7 @@ namespace CarParking.Service
             {
                 Log.LogInfo($"[CarGoOut] !!! 异常发生: {er.Message}", "WayProcess");
                 result.Status = false;
-                result.Code = WayCarStatus.error;
+                result.Code = WayCarStatus.SystemError;
                 result.Message = er.Message;
             }
             // The special-car message is set even after an exception.
@@ -1636,7 +1634,7 @@ namespace CarParking.Service
 
         /// <summary>
         /// Operator release on the given lane object, not on the way property. An empty plate is
-        /// refused with code LetGo. releaseType selects the settlement: 2 or 3 cash, 1 fee recorded
+        /// refused with code None. releaseType selects the settlement: 2 or 3 cash, 1 fee recorded
         /// as arrears, 4 payment terminal, anything else remark only. The lane is saved at the end.
         /// </summary>
         public DeviceResponse LetGo(ParkWay way, string carNo, TranTypeEnum tranType, int releaseType, decimal cashAmount, string releasRemark)
@@ -1650,7 +1648,7 @@ namespace CarParking.Service
                 {
                     result.Status = false;
                     result.Message = LocalizationHelper.GetString("CdsMyCyFx");
-                    result.Code = WayCarStatus.LetGo;
+                    result.Code = WayCarStatus.None;
                     return result;
                 }
 
@@ -1661,9 +1659,9 @@ namespace CarParking.Service
                     way.OrderId = RecordHelper.GetOrderId(way.Id);
                 }
 
-                // A Carry release is logged as a remote gate opening; any other type is logged as
-                // an operator release with its remark.
-                if (tranType == TranTypeEnum.Carry)
+                // A LongRange release is logged as a remote gate opening; any other type is logged
+                // as an operator release with its remark.
+                if (tranType == TranTypeEnum.LongRange)
                 {
                     CarArrivalHandling.WriteLog(way, LocalizationHelper.GetString("YaoKongKaiZa"));
                 }
@@ -1826,9 +1824,9 @@ namespace CarParking.Service
                         way.OrderId = carIn.OrderId;
                         way.CarInId = carIn.Id;
                     }
-                    CarArrivalHandling.UpdateParkingOut(carOut, carIn, way);
-                    // Operator exits are recorded as Cash whatever tranType was passed.
-                    carOut.OutType = TranTypeEnum.Cash;
+                    CarArrivalHandling.UpdateParkingOut(carOut, carIn, way, CarPayEnum.Normal);
+                    // Operator exits are recorded as Manual whatever tranType was passed.
+                    carOut.OutType = TranTypeEnum.Manual;
                     carOut.UpdateDate = DateExtensions.NowStamp;
                     carOut.UpdateUser = way.Watcher;
                     carOut.OutOperatorId = way.Watcher;
@@ -1851,7 +1849,7 @@ namespace CarParking.Service
                             // charge.
                             if (releaseType == 0 && WaitPay > 0)
                             {
-                                carOut.ChargeType = CarPayEnum.Arrears;
+                                carOut.ChargeType = CarPayEnum.Arrearage;
                             }
                             // A stored CalculateOutTime replaces the out time on the record.
                             if (carIn.CalculateOutTime != 0)
@@ -1969,7 +1967,7 @@ namespace CarParking.Service
             catch (Exception ec)
             {
                 result.Status = false;
-                result.Code = WayCarStatus.error;
+                result.Code = WayCarStatus.SystemError;
                 result.Message = ec.Message;
             }
             return result;

@@ -9,8 +9,6 @@ namespace CarParking.Service
     using CarParking.DAL.Entity;
     using Microsoft.EntityFrameworkCore;
     using CarParking.Service.IService;
-    using CarParking.DAL.Device;
-    using CarParking.Comm.Device;
     /// <summary>
     /// 道口设备业务处理
     /// </summary>

@@ -1,6 +1,6 @@
 /*
- * Classifies an abnormal passage: Default is 0, then Manual, NoInRecord and NoOutRecord are 1 to
- * 3, each with an EnumDescription key.
+ * Classifies an abnormal passage: Default is 0, then Manual, NoInRecord, NoOutRecord and
+ * LowBalance are 1 to 4, each with an EnumDescription key.
  */
 using CarParking.Comm.Helper;
 
@@ -18,5 +18,7 @@ namespace CarParking.DAL.Enums
         NoInRecord = 2,
         [EnumDescription("WuChuChangJiLu")]
         NoOutRecord = 3,
+        [EnumDescription("YuEBuZu")]
+        LowBalance = 4,
     }
 }

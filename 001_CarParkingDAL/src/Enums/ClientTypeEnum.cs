@@ -1,6 +1,6 @@
 /*
- * Client channels numbered explicitly from 0 to 5, from H5 to Cash. H5 is 0, so it is also the
- * value of an unset field.
+ * Client channels numbered explicitly from 0 to 5, from H5 to Cash, with Unkown set apart at 99.
+ * H5 is 0, so it is also the value of an unset field.
  */
 using CarParking.Comm.Helper;
 
@@ -26,5 +26,8 @@ namespace CarParking.DAL.Enums
 
         [EnumDescription("XianJinZhiFu")]
         Cash = 5,
+
+        [EnumDescription("WeiZhi")]
+        Unkown = 99,
     }
 }

@@ -1,5 +1,5 @@
 /*
- * Enumerates the charging methods a fee rule can use, numbered 0 to 14 in declaration order with
+ * Enumerates the charging methods a fee rule can use, numbered 0 to 16 in declaration order with
  * no explicit values.
  */
 using CarParking.Comm.Helper;
@@ -9,7 +9,7 @@ namespace CarParking.DAL.Enums
     [EnumDescription("ShouFeiFangShi")]
     public enum FeeRuleTypeEnum
     {
-        //收费方式（0:按次收费 1:按小时收费 2:按分钟收费 3:时间段收费 4:自由段收费 5:免费 6:固定收费 7:时间段收费 8:分段计费 9:按天收费 10:按次收费  11:按天收费 12:时间段收费(结停车) 13:按实际收费 14:按小时收费）
+        //收费方式（0:按次收费 1:按小时收费 2:按分钟收费 3:时间段收费 4:自由段收费 5:免费 6:固定收费 7:时间段收费 8:分段计费 9:按天收费 10:按次收费  11:按天收费 12:时间段收费(结停车) 13:按实际收费 14:按小时收费 15:免费金额 16:标准收费）
 
         [EnumDescription("AnCiShouFei")]
         Num, //0:按次收费
@@ -59,10 +59,16 @@ namespace CarParking.DAL.Enums
         TimeActual, //13:按实际收费 
 
         /// <summary>
-        /// Hour24NotIncludedFree is last at 14, so a method added after it gets 15 without shifting
-        /// earlier values.
+        /// Hour24NotIncludedFree is 14; FreeAmount and Standard follow it at 15 and 16, and a
+        /// method added after them gets 17 without shifting earlier values.
         /// </summary>
         [EnumDescription("AXSSF(MFTCBJRU24XS)")]
         Hour24NotIncludedFree, //14:按小时收费
+
+        [EnumDescription("MianFeiJinE")]
+        FreeAmount, //15:免费金额
+
+        [EnumDescription("BiaoZhunShouFei")]
+        Standard, //16:标准收费
     }
 }

@@ -152,9 +152,9 @@ namespace CarParking.Service.Manager
                 }
 
                 var totalCount = 0;
-                // totalCount is filled through ref by the repository, and the last argument
+                // totalCount is filled through out by the repository, and the last argument
                 // receives the negation of request.IsDesc.
-                var models = modelRepository.LoadEntities<object>(request.Page, request.PageSize, ref totalCount, condition, sortFunc, !request.IsDesc);
+                var models = modelRepository.LoadEntities<object>(request.Page, request.PageSize, out totalCount, condition, sortFunc, !request.IsDesc);
                 return new PagedResult<CarFreeModel>(_mapper.Map<List<CarFreeModel>>(models), totalCount);
             }
             catch (Exception ex)

@@ -37,7 +37,7 @@ namespace CarParking.Service.Manager
         CarRepository modelRepository = new CarRepository();
         /// <summary>
         /// Looked up by a car's CardId to give each transaction row its CardName and to choose
-        /// OpKind: 0 for a CarTemporary card type, 1 for any other.
+        /// OpKind: 0 for a Temp card type, 1 for any other.
         /// </summary>
         CardTypeRepository cardManager = new CardTypeRepository();
         /// <summary>
@@ -110,8 +110,8 @@ namespace CarParking.Service.Manager
                 // Starts from an always-true predicate and ANDs one condition per filled request
                 // field, so an empty request matches every car.
                 var predicate = PredicateBuilder.True<Car>();
-                // CarTypeType above zero is cast straight to CardTypeEnum; -1 selects CarTemporary
-                // and -2 CarLongTime; zero and any other negative value add no card-type
+                // CarTypeType above zero is cast straight to CardTypeEnum; -1 selects Temp
+                // and -2 Month; zero and any other negative value add no card-type
                 // condition.
                 if (request.CarTypeType > 0)
                 {
@@ -121,11 +121,11 @@ namespace CarParking.Service.Manager
                 {
                     if (request.CarTypeType == -1)
                     {
-                        predicate = PredicateBuilder.And(predicate, p => p.Cardtype == CardTypeEnum.CarTemporary);
+                        predicate = PredicateBuilder.And(predicate, p => p.Cardtype == CardTypeEnum.Temp);
                     }
                     else if (request.CarTypeType == -2)
                     {
-                        predicate = PredicateBuilder.And(predicate, p => p.Cardtype == CardTypeEnum.CarLongTime);
+                        predicate = PredicateBuilder.And(predicate, p => p.Cardtype == CardTypeEnum.Month);
                     }
                 }
                 if (request.CarTypeId > 0)
@@ -265,7 +265,7 @@ namespace CarParking.Service.Manager
                     CardAction action = new CardAction();
                     action.CarNo = entity.CarNo;
                     action.CardName = cardType.CardName;
-                    action.OpKind = cardType.Cardtype == CardTypeEnum.CarTemporary ? 0 : 1;
+                    action.OpKind = cardType.Cardtype == CardTypeEnum.Temp ? 0 : 1;
                     action.OpMoney = entity.Balance;
                     action.ValidFrom = entity.ValidFrom;
                     action.ValidEnd = entity.ValidEnd;
@@ -308,7 +308,7 @@ namespace CarParking.Service.Manager
                         CardAction action = new CardAction();
                         action.CarNo = entity.CarNo;
                         action.CardName = cardType.CardName;
-                        action.OpKind = cardType.Cardtype == CardTypeEnum.CarTemporary ? 0 : 1;
+                        action.OpKind = cardType.Cardtype == CardTypeEnum.Temp ? 0 : 1;
                         action.OpMoney = entity.Balance;
                         action.ValidFrom = entity.ValidFrom;
                         action.ValidEnd = entity.ValidEnd;
@@ -442,9 +442,9 @@ namespace CarParking.Service.Manager
             {
                 return new List<Car>();
             }
-            // Narrower than GetByCarMultil: the car must also be on a CarLongTime card and have a
+            // Narrower than GetByCarMultil: the car must also be on a Month card and have a
             // positive balance.
-            List<Car> item = modelRepository.LoadEntities().Where(e => e.CardId == cardId && e.UserTel == userTel && e.ParkSpaceType > 1 && e.RecStatus == 0 && e.Balance > 0 && e.Cardtype == CardTypeEnum.CarLongTime).ToList();
+            List<Car> item = modelRepository.LoadEntities().Where(e => e.CardId == cardId && e.UserTel == userTel && e.ParkSpaceType > 1 && e.RecStatus == 0 && e.Balance > 0 && e.Cardtype == CardTypeEnum.Month).ToList();
             return item;
         }
 
@@ -532,7 +532,7 @@ namespace CarParking.Service.Manager
                             CardAction action = new CardAction();
                             action.CarNo = entity.CarNo;
                             action.CardName = cardType.CardName;
-                            action.OpKind = cardType.Cardtype == CardTypeEnum.CarTemporary ? 0 : 1;
+                            action.OpKind = cardType.Cardtype == CardTypeEnum.Temp ? 0 : 1;
                             action.OpMoney = rechargeAmount;
                             action.ValidFrom = entity.ValidFrom;
                             action.ValidEnd = entity.ValidEnd;
@@ -634,7 +634,7 @@ namespace CarParking.Service.Manager
                     // is recorded once for the whole batch, not per car.
                     action.CarNo = carNos.Count > 0 ? string.Join(",", carNos) : targetCar.CarNo;
                     action.CardName = targetCardType.CardName;
-                    action.OpKind = targetCardType.Cardtype == CardTypeEnum.CarTemporary ? 0 : 1;
+                    action.OpKind = targetCardType.Cardtype == CardTypeEnum.Temp ? 0 : 1;
                     action.OpMoney = paid;
                     action.ValidFrom = targetCar.ValidFrom;
                     action.ValidEnd = targetCar.ValidEnd;
@@ -707,7 +707,7 @@ namespace CarParking.Service.Manager
                         CardAction action = new CardAction();
                         action.CarNo = entity.CarNo;
                         action.CardName = cardType.CardName;
-                        action.OpKind = cardType.Cardtype == CardTypeEnum.CarTemporary ? 0 : 1;
+                        action.OpKind = cardType.Cardtype == CardTypeEnum.Temp ? 0 : 1;
                         action.OpMoney = paid;
                         action.ValidFrom = entity.ValidFrom;
                         action.ValidEnd = entity.ValidEnd;
@@ -779,7 +779,7 @@ namespace CarParking.Service.Manager
                     CardAction action = new CardAction();
                     action.CarNo = carNos.Count > 0 ? string.Join(",", carNos) : targetCar.CarNo;
                     action.CardName = targetCardType.CardName;
-                    action.OpKind = targetCardType.Cardtype == CardTypeEnum.CarTemporary ? 0 : 1;
+                    action.OpKind = targetCardType.Cardtype == CardTypeEnum.Temp ? 0 : 1;
                     action.OpMoney = paid;
                     action.ValidFrom = targetCar.ValidFrom;
                     action.ValidEnd = targetCar.ValidEnd;

@@ -11,7 +11,6 @@ using CarParking.Comm.Extension;
 using CarParking.Comm.Helper;
 using CarParking.Comm.Logs;
 using CarParking.DAL;
-using CarParking.DAL.AutoMap;
 using CarParking.DAL.Entity;
 using CarParking.DAL.Enums;
 using CarParking.DAL.Model;
@@ -45,14 +44,14 @@ namespace CarParking.Service.Manager
         }
         public decimal GetCount(CardTypeEnum type)
         {
-            // CardTypeEnum.临时卡 maps to OpKind 0 and every other card type to 1, so all non-临时卡
+            // CardTypeEnum.Temp maps to OpKind 0 and every other card type to 1, so all non-Temp
             // values total the same set of records.
-            var kind = type == CardTypeEnum.临时卡 ? 0 : 1;
+            var kind = type == CardTypeEnum.Temp ? 0 : 1;
             return modelRepository.LoadEntities().Where(o => o.OpKind == kind).Sum(o => o.OpMoney);
         }
         public decimal GetCount(CardTypeEnum type, DateTime dt)
         {
-            var kind = type == CardTypeEnum.临时卡 ? 0 : 1;
+            var kind = type == CardTypeEnum.Temp ? 0 : 1;
             // Adds a lower bound only: records with UpdateDate at or after dt as a Unix timestamp,
             // so passing today's midnight totals everything from then on.
             return modelRepository.LoadEntities().Where(o => o.OpKind == kind && o.UpdateDate >= dt.ToUnixTimeStamp()).Sum(o => o.OpMoney);

@@ -9,7 +9,6 @@ using AutoMapper;
 using CarParking.Comm.Helper;
 using CarParking.Comm.Logs;
 using CarParking.DAL;
-using CarParking.DAL.AutoMap;
 using CarParking.DAL.Entity;
 using CarParking.DAL.Model;
 using CarParking.DAL.Repository;

@@ -567,7 +567,7 @@ namespace CarParking.Service.Manager
         {
             // Exact, case-as-stored match on the name, limited to temporary types; an unknown name
             // gives an empty list.
-            return modelRepository.LoadEntities().Where(e => e.Cardtype == CardTypeEnum.Temporary && e.CardName == cardname).ToList();
+            return modelRepository.LoadEntities().Where(e => e.Cardtype == CardTypeEnum.Temp && e.CardName == cardname).ToList();
         }
         /// <summary>
         /// 获取全部储值卡
@@ -575,9 +575,9 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public List<CardTypeModel> GetAllOfValue()
         {
-            // Only DepositCard types are mapped; the query runs when AutoMapper walks the
+            // Only Stored types are mapped; the query runs when AutoMapper walks the
             // sequence.
-            var result = modelRepository.LoadEntities().Where(e => e.Cardtype == CardTypeEnum.DepositCard);
+            var result = modelRepository.LoadEntities().Where(e => e.Cardtype == CardTypeEnum.Stored);
             return _mapper.Map<List<CardTypeModel>>(result);
         }
 
@@ -587,8 +587,8 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public List<CardTypeModel> GetAllOfLong()
         {
-            // Only LongCard types are returned, with no ordering applied.
-            var result = modelRepository.LoadEntities().Where(e => e.Cardtype == CardTypeEnum.LongCard);
+            // Only Month types are returned, with no ordering applied.
+            var result = modelRepository.LoadEntities().Where(e => e.Cardtype == CardTypeEnum.Month);
             return _mapper.Map<List<CardTypeModel>>(result);
         }
 
@@ -881,14 +881,14 @@ namespace CarParking.Service.Manager
         public string GetCardTypeName(CardTypeEnum cardType)
         {
             string result;
-            // Temporary and DepositCard get their own labels; LongCard and any other enum value
+            // Temp and Stored get their own labels; Month and any other enum value
             // fall to the default long-term label.
             switch (cardType)
             {
-                case CardTypeEnum.Temporary:
+                case CardTypeEnum.Temp:
                     result = "收费车辆";
                     break;
-                case CardTypeEnum.DepositCard:
+                case CardTypeEnum.Stored:
                     result = "储值车辆";
                     break;
                 default:
@@ -905,7 +905,7 @@ namespace CarParking.Service.Manager
         public double GetFeeRuleDayMultipleTimes(FeeRule rule)
         {
             // Only day-based rules can give a multiple; every other rule type returns 0.
-            if (rule.FeeRuleType == FeeRuleTypeEnum.FeeByDay)
+            if (rule.FeeRuleType == FeeRuleTypeEnum.Day)
             {
                 // FeeRuleData must hold FeeByDay JSON; malformed JSON makes JsonSerializer throw,
                 // and that is not caught here, while the literal null gives a null rule and 0.

@@ -79,9 +79,9 @@ namespace CarParking.Service.Manager
             // converted the same way once and used in the query.
             var now = DateTime.Now.ToUnixTimeStamp();
             // A coupon is valid when now falls inside StartDate..EndDate with both ends inclusive,
-            // fewer than TotalNum have been sent and the status is 正常. For example, TotalNum 10
+            // fewer than TotalNum have been sent and the status is Normal. For example, TotalNum 10
             // with SendNum 10 is excluded, while SendNum 9 is included.
-            var orders = modelRepository.LoadEntities().Where(o => o.UserName==userName && o.StartDate<=now && o.EndDate >= now && o.SendNum < o.TotalNum && o.RecordStatus == RecordStatusEnum.正常).OrderBy(o => o.DiscountName);
+            var orders = modelRepository.LoadEntities().Where(o => o.UserName==userName && o.StartDate<=now && o.EndDate >= now && o.SendNum < o.TotalNum && o.RecordStatus == RecordStatusEnum.Normal).OrderBy(o => o.DiscountName);
             return _mapper.Map<List<DiscountModel>>(orders);
         }
         /// <summary>

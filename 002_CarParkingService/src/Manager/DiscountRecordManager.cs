@@ -54,9 +54,9 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public List<DiscountRecord> GetByCarNoWait(string carNo)
         {
-            // Exact car number match, status 未使用 or 部分使用. Results come back with the highest
+            // Exact car number match, status Wait or Calculate. Results come back with the highest
             // DiscountType value first, then by lower Id, and are materialised with ToList.
-            return modelRepository.LoadEntities().Where(e=>e.CarNo==carNo && (e.UsedStatus == UsedStatusEnum.未使用 || e.UsedStatus == UsedStatusEnum.部分使用)).OrderByDescending(o=>o.DiscountType).ThenBy(o=>o.Id).ToList();
+            return modelRepository.LoadEntities().Where(e=>e.CarNo==carNo && (e.UsedStatus == UsedStatusEnum.Wait || e.UsedStatus == UsedStatusEnum.Calculate)).OrderByDescending(o=>o.DiscountType).ThenBy(o=>o.Id).ToList();
         }
         /// <summary>
         /// 输出为模型
@@ -122,9 +122,9 @@ namespace CarParking.Service.Manager
                     // when null or empty.
                     expressions = expressions.And(p => p.CarNo.Contains(request.CarNo));
                 }
-                if (request.DiscountType != DiscountTypeEnum.All)
+                if (request.DiscountType != DiscountTypeEnum.ALL)
                 {
-                    // The enum values are compared as ints. DiscountTypeEnum.All disables this
+                    // The enum values are compared as ints. DiscountTypeEnum.ALL disables this
                     // filter.
                     expressions = expressions.And(p => (int)p.DiscountType == (int)request.DiscountType);
                 }
@@ -138,9 +138,9 @@ namespace CarParking.Service.Manager
                 {
                     expressions = expressions.And(p => p.CreateDate <= request.EndTime.ToUnixTimeStamp());
                 }
-                if (request.SendType != SendTypeEnum.All)
+                if (request.SendType != SendTypeEnum.Unkown)
                 {
-                    // SendTypeEnum.All disables this filter, and otherwise the values are compared
+                    // SendTypeEnum.Unkown disables this filter, and otherwise the values are compared
                     // as ints.
                     expressions = expressions.And(p => (int)p.SendType == (int)request.SendType);
                 }

@@ -213,63 +213,57 @@ namespace CarParking.Service.Manager
         public decimal GetMoneyCompareDayMost(FeeRuleTypeEnum ruleType, string ruleData, decimal parkingFee)
         {
             // Deserialises ruleData into the settings class that matches ruleType, then lowers
-            // parkingFee to that class's cap only when the fee exceeds it. For example, a ByHour
+            // parkingFee to that class's cap only when the fee exceeds it. For example, an Hour
             // rule with dayMoney 30 turns a fee of 45 into 30 and leaves a fee of 20 unchanged.
             // Unlisted types fall to default and return the fee as given.
             switch (ruleType)
             {
-                case FeeRuleTypeEnum.ByNum:
+                case FeeRuleTypeEnum.Num:
                     var feeByNum = JsonSerializer.Deserialize<FeeByNum>(ruleData);
-                    // ByNum caps at payMoney and applies no cap when the JSON deserialises to
+                    // Num caps at payMoney and applies no cap when the JSON deserialises to
                     // null.
                     if (feeByNum != null && parkingFee > feeByNum.payMoney) parkingFee = feeByNum.payMoney;
                     break;
-                case FeeRuleTypeEnum.ByHour:
+                case FeeRuleTypeEnum.Hour:
                     var feeByHour = JsonSerializer.Deserialize<FeeByHour>(ruleData);
                     if (parkingFee > feeByHour.dayMoney) parkingFee = feeByHour.dayMoney;
                     break;
-                case FeeRuleTypeEnum.ByMinute:
+                case FeeRuleTypeEnum.Minute:
                     var feeByMinute = JsonSerializer.Deserialize<FeeByMinute>(ruleData);
                     if (parkingFee > feeByMinute.mostMoney) parkingFee = feeByMinute.mostMoney;
                     break;
-                case FeeRuleTypeEnum.ByTime:
+                case FeeRuleTypeEnum.Time:
                     var feeByTime = JsonSerializer.Deserialize<FeeByTime>(ruleData);
                     if (parkingFee > feeByTime.dayMoney) parkingFee = feeByTime.dayMoney;
                     break;
-                case FeeRuleTypeEnum.ByDefined:
+                case FeeRuleTypeEnum.Defined:
                     var feeByDefined = JsonSerializer.Deserialize<FeeByDefined>(ruleData);
                     if (parkingFee > feeByDefined.dayMoney) parkingFee = feeByDefined.dayMoney;
                     break;
-                case FeeRuleTypeEnum.FeeByHour24NotIncludedFree:
+                case FeeRuleTypeEnum.Hour24NotIncludedFree:
                     var feeByHour24NotIncludedFree = JsonSerializer.Deserialize<FeeByHour24NotIncludedFree>(ruleData);
                     if (parkingFee > feeByHour24NotIncludedFree.dayMoney) parkingFee = feeByHour24NotIncludedFree.dayMoney;
                     break;
-                case FeeRuleTypeEnum.ByNumTime:
+                case FeeRuleTypeEnum.NumTime:
                     var feeByNumTime = JsonSerializer.Deserialize<FeeByNumTime>(ruleData);
-                    // ByNumTime uses FirstMoney as its cap.
+                    // NumTime uses FirstMoney as its cap.
                     if (parkingFee > feeByNumTime.FirstMoney) parkingFee = feeByNumTime.FirstMoney;
                     break;
-                case FeeRuleTypeEnum.ByTimeActual:
+                case FeeRuleTypeEnum.TimeActual:
                     var feeByTimeActual = JsonSerializer.Deserialize<FeeByTimeActual>(ruleData);
-                    // ByTimeActual caps at OneDayMoney.
+                    // TimeActual caps at OneDayMoney.
                     if (parkingFee > feeByTimeActual.OneDayMoney) parkingFee = feeByTimeActual.OneDayMoney;
                     break;
-                case FeeRuleTypeEnum.FeeByTimeInKindergarten:
-                    // This type reuses the FeeByDefined settings shape, so its cap is that class's
-                    // dayMoney.
-                    var feeByDefinedInKindergarten = JsonSerializer.Deserialize<FeeByDefined>(ruleData);
-                    if (parkingFee > feeByDefinedInKindergarten.dayMoney) parkingFee = feeByDefinedInKindergarten.dayMoney;
-                    break;
-                case FeeRuleTypeEnum.ByTimeTrans:
+                case FeeRuleTypeEnum.TimeTrans:
                     var feeByTimeTrans = JsonSerializer.Deserialize<FeeByTimeTrans>(ruleData);
                     if (parkingFee > feeByTimeTrans.dayMoney) parkingFee = feeByTimeTrans.dayMoney;
                     break;
-                case FeeRuleTypeEnum.ByDayPaid:
+                case FeeRuleTypeEnum.Days:
                     var feeByDayPaid = JsonSerializer.Deserialize<FeeByDayPaid>(ruleData);
-                    // ByDayPaid caps at dayPaid.
+                    // Days caps at dayPaid.
                     if (parkingFee > feeByDayPaid.dayPaid) parkingFee = feeByDayPaid.dayPaid;
                     break;
-                case FeeRuleTypeEnum.ByDayAddition:
+                case FeeRuleTypeEnum.DaysAddition:
                     var feeByDayAddition = JsonSerializer.Deserialize<FeeByDayAddition>(ruleData);
                     if (parkingFee > feeByDayAddition.dayMoney) parkingFee = feeByDayAddition.dayMoney;
                     break;

@@ -144,7 +144,7 @@ namespace CarParking.Service.Manager
                 {
                     // The way-name column is sorted by WayId, so its order follows the ids, not
                     // the names in alphabetical order.
-                    case nameof(OpenGateRecord.WayName):
+                    case nameof(OpenGateRecordModel.WayName):
                         keySelector = u => u.WayId;
                         break;
                     case nameof(OpenGateRecord.Username):

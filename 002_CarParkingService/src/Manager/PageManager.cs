@@ -50,9 +50,9 @@ namespace CarParking.Service.Manager
         /// </summary>
         /// <param name="type">0=管理后台菜单</param>
         /// <returns></returns>
-        public List<PageModel> GetAll(SystemTypeEnum type = SystemTypeEnum.Admin)
+        public List<PageModel> GetAll(SystemTypeEnum type = SystemTypeEnum.AvaloinaManager)
         {
-            // With no argument only Admin pages are returned, in ascending OrderSn.
+            // With no argument only AvaloinaManager pages are returned, in ascending OrderSn.
             var list = modelRepository.LoadEntities().Where(o => o.SystemType == type).OrderBy(o => o.OrderSn);
             return _mapper.Map<List<PageModel>>(list);
         }
@@ -195,11 +195,11 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public PageModel GetByPageUrl(string pageurl)
         {
-            // Only enabled pages of link type qualify, and only the stored Url is lowercased. So
+            // Only enabled pages of Page type qualify, and only the stored Url is lowercased. So
             // pageurl must already be in lower case: "/admin/index" matches a stored
             // "/Admin/Index", but "/Admin/Index" matches nothing. The first qualifying page wins.
             var entity = modelRepository.LoadEntities()
-                .FirstOrDefault(item => item.IsEnable && item.PageType == PageTypeEnum.Link && item.Url.ToLower() == pageurl);
+                .FirstOrDefault(item => item.IsEnable && item.PageType == PageTypeEnum.Page && item.Url.ToLower() == pageurl);
             return _mapper.Map<PageModel>(entity);
         }
     }

@@ -128,7 +128,7 @@ namespace CarParking.Service.Manager
             int totalRow = 0;
             // The ascending flag is the inverse of IsDesc, and totalRow is filled by reference to
             // become the result's total.
-            var entities = modelRepository.LoadEntities<System.Object>(request.Page, request.PageSize, ref totalRow, expression, orderBy, !request.IsDesc);
+            var entities = modelRepository.LoadEntities<System.Object>(request.Page, request.PageSize, out totalRow, expression, orderBy, !request.IsDesc);
 
             result = new PagedResult<ParkSettingCardModel>(_mapper.Map<List<ParkSettingCardModel>>(entities), totalRow);
             }

@@ -293,7 +293,7 @@ namespace CarParking.Service.Manager
             way.Paid = 0m;
             way.WaitPay = 0m;
             way.ChangedCarNo = 0;
-            way.CarStatus = WayCarStatus.Idle;
+            way.CarStatus = WayCarStatus.None;
             way.SpecialCar = 0;
             way.PlateId = "0";
             way.IsCsConfirm = 0;

@@ -12,7 +12,6 @@ using CarParking.Comm.Logs;
 using CarParking.DAL;
 using CarParking.DAL.Base;
 using CarParking.DAL.Entity;
-using CarParking.DAL.Helper.Constants;
 using CarParking.DAL.Model;
 using CarParking.DAL.Repository;
 using CarParking.DAL.Request;

@@ -120,9 +120,9 @@ namespace CarParking.Service.Manager
         public int GetTempCount()
         {
             //查询所有临时车
-            var tempArray = cardManager.GetAll(CardTypeEnum.TempCar).Select(o => o.Id).ToArray();
+            var tempArray = cardManager.GetAll(CardTypeEnum.Temp).Select(o => o.Id).ToArray();
             // CardNo holds the card type id, so a record counts as temporary when its card type is
-            // one of the TempCar types.
+            // one of the Temp types.
             return modelRepository.LoadEntities(o => tempArray.Contains(o.CardNo)).Count;
         }
         public int GetOverTimeCount(int days)
@@ -738,11 +738,11 @@ namespace CarParking.Service.Manager
                             // The card type is looked up from the record's CardNo; an unknown type
                             // leaves CardName empty.
                             var model = DataService.GetCardTypeById(record.CardNo);
-                            // Marked as an exception with status InPark, and the remark records
+                            // Marked as Manual with status Normal, and the remark records
                             // the operator and plate so the forced exit can be traced.
                             var abnormal = new ParkingAbnormal()
                             {
-                                AbnormalType = AbnormalTypeEnum.Exception,
+                                AbnormalType = AbnormalTypeEnum.Manual,
                                 CarColor = record.CarColor,
                                 CardName = model == null ? "" : model.CardName.ToString(),
                                 CarNo = record.CarNo,
@@ -752,7 +752,7 @@ namespace CarParking.Service.Manager
                                 InType = record.InType,
                                 InWayId = record.InWayId,
                                 OrderId = record.OrderId,
-                                RecStatus = (int)ParkRecStatusEnum.InPark,
+                                RecStatus = (int)RecordStatusEnum.Normal,
                                 Remark = LocalizationHelper.LogCombine(LocalizationHelper.LogPart("ShouDongChuChang", username), LocalizationHelper.LogPart("ChePaiHaoMa", record.CarNo)),
                                 UpdateUser = username,
                                 UpdateDate = DateTime.Now.ToUnixTimeStamp()

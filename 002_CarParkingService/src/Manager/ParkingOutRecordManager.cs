@@ -270,7 +270,7 @@ namespace CarParking.Service.Manager
                 int count = 0;
                 // count is passed by reference and becomes the total in the returned result; the
                 // sort flag is sent as the negation of IsDesc.
-                var dataList = modelRepository.LoadEntities(request.Page, request.PageSize, ref count, predicate, objOrder, !request.IsDesc);
+                var dataList = modelRepository.LoadEntities(request.Page, request.PageSize, out count, predicate, objOrder, !request.IsDesc);
                 return new PagedResult<ParkingOutRecordModel>(_mapper.Map<List<ParkingOutRecordModel>>(dataList), count);
             }
             catch (Exception ex)

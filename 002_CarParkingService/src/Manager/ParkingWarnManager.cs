@@ -20,7 +20,6 @@ using CarParking.DAL.Repository;
 using CarParking.DAL.Request;
 using System.Linq;
 using System.Linq.Expressions;
-using CarParking.DAL.Adapter;
 
 namespace CarParking.Service.Manager
 {
@@ -243,7 +242,7 @@ namespace CarParking.Service.Manager
             //抽出异常信息
             ParkingAbnormal abnormalEntity = new ParkingAbnormal();
             abnormalEntity.OrderId = carIn.OrderId;
-            abnormalEntity.AbnormalType = AbnormalTypeEnum.余额不足;
+            abnormalEntity.AbnormalType = AbnormalTypeEnum.LowBalance;
             // Falls back to an empty string when the mapped model or its card name is null.
             abnormalEntity.CardName = carInModel?.CardName ?? "";
             abnormalEntity.CarNo = carIn.CarNo;

@@ -6,7 +6,6 @@
  * rethrown. Add(roleId, pages) replaces a role's whole page set in one commit.
  */
 using AutoMapper;
-using CarParking.Comm.Enums;
 using CarParking.Comm.Helper;
 using CarParking.Comm.Logs;
 using CarParking.DAL;

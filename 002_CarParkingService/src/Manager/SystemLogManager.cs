@@ -75,7 +75,7 @@ namespace CarParking.Service.Manager
             // description.
             var item = new SystemLog()
             {
-                LogType = LogTypeEnum.Users,
+                LogType = LogTypeEnum.User,
                 Source = operatorName ?? "",
                 LogKey = logKey ?? "",
                 LogTitle = title ?? "",
@@ -169,7 +169,7 @@ namespace CarParking.Service.Manager
                 {
                     predict = predict.And(p => p.LogTitle.Contains(request.LogTitle));
                 }
-                if (request.LogType != LogTypeEnum.All)
+                if (request.LogType != LogTypeEnum.Unkown)
                 {
                     predict = predict.And(p => p.LogType == request.LogType);
                 }
@@ -227,9 +227,9 @@ namespace CarParking.Service.Manager
                         break;
                 }
                 var rowCount = 0;
-                // The repository fills rowCount through the ref argument and receives the negation
+                // The repository fills rowCount through the out argument and receives the negation
                 // of IsDesc as its last argument; the page and that total are wrapped together.
-                var list = modelRepository.LoadEntities(request.Page, request.PageSize, ref rowCount, (predict), order, !request.IsDesc);
+                var list = modelRepository.LoadEntities(request.Page, request.PageSize, out rowCount, (predict), order, !request.IsDesc);
                 return new PagedResult<SystemLogModel>(_mapper.Map<List<SystemLogModel>>(list), rowCount);
             }
             catch (Exception ex)

@@ -125,9 +125,9 @@ namespace CarParking.Service.Manager
                         break;
                 }
                 var rowCount = 0;
-                // rowCount is filled through the ref argument, and the negation of IsDesc is
+                // rowCount is filled through the out argument, and the negation of IsDesc is
                 // passed as the final argument.
-                var list = modelRepository.LoadEntities(request.Page, request.PageSize, ref rowCount, (predict), order, !request.IsDesc);
+                var list = modelRepository.LoadEntities(request.Page, request.PageSize, out rowCount, (predict), order, !request.IsDesc);
                 return new PagedResult<UserModel>(_mapper.Map<List<UserModel>>(list), rowCount);
             }
             catch (Exception ex)

@@ -15,7 +15,6 @@ using CarParking.Comm.Logs;
 using CarParking.Comm.Helper;
 using CarParking.DAL;
 using CarParking.DAL.Entity;
-using CarParking.DAL.Interface;
 using CarParking.DAL.Model;
 using CarParking.DAL.Repository;
 

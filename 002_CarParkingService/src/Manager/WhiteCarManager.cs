@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
-using CarParking.DAL.Interface;
 using CarParking.DAL;
 using CarParking.Comm.Logs;
 using CarParking.DAL.Entity;
@@ -114,9 +113,9 @@ namespace CarParking.Service.Manager
                 }
 
                 int total = 0;
-                // total is filled by the repository through ref and returned alongside the page of
+                // total is filled by the repository through out and returned alongside the page of
                 // mapped models.
-                List<WhiteCar> entities = modelRepository.LoadEntities(request.Page, request.PageSize, ref total, predicate, sortFun, request.IsDesc);
+                List<WhiteCar> entities = modelRepository.LoadEntities(request.Page, request.PageSize, out total, predicate, sortFun, request.IsDesc);
                 return new PagedResult<WhiteCarModel>(_mapper.Map<List<WhiteCarModel>>(entities), total);
             }
             catch (Exception ex)
@@ -226,14 +225,14 @@ namespace CarParking.Service.Manager
         public int CarCanThrough(string CarNo)
         {
             // Loads every allow-list row into memory and returns 1 if any single rule matches.
-            // Contains means the plate contains CheckWord, while StartsWith and EndsWith test the
-            // plate's start or end. For plate "AB123", the rules (StartsWith, "AB") and (EndsWith,
-            // "23") each give 1, but (Contains, "XY") alone gives 0. A null CarNo throws once a
+            // Contain means the plate contains CheckWord, while MatchFrist and MatchLast test the
+            // plate's start or end. For plate "AB123", the rules (MatchFrist, "AB") and (MatchLast,
+            // "23") each give 1, but (Contain, "XY") alone gives 0. A null CarNo throws once a
             // row of one of these types is tested, and this method does not catch it.
             return modelRepository.LoadEntities()
-                .Where(o => (o.CheckType == CheckTypeEnum.Contains && CarNo.Contains(o.CheckWord)) ||
-                            (o.CheckType == CheckTypeEnum.StartsWith && CarNo.StartsWith(o.CheckWord)) ||
-                            (o.CheckType == CheckTypeEnum.EndsWith && CarNo.EndsWith(o.CheckWord))
+                .Where(o => (o.CheckType == CheckTypeEnum.Contain && CarNo.Contains(o.CheckWord)) ||
+                            (o.CheckType == CheckTypeEnum.MatchFrist && CarNo.StartsWith(o.CheckWord)) ||
+                            (o.CheckType == CheckTypeEnum.MatchLast && CarNo.EndsWith(o.CheckWord))
                 ).Count() > 0 ? 1 : 0;
         }
 

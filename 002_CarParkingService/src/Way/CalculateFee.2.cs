@@ -5,7 +5,7 @@
  * when the entry time is missing or the card number is -1, or normal billing. Normal billing
  * either reuses earlier payments within a grace period or reprices the stay, splitting it at card
  * changes and subscription dates, and then applies the plate's waiting discount vouchers. For
- * Coupon card types the remaining amount is then taken from the card type's shared amount and from
+ * Stored card types the remaining amount is then taken from the card type's shared amount and from
  * vehicle balances, with outstanding arrears settled first. Finally the entry record, or else a
  * lane with IsPaid 1, is saved; any exception is logged and answered with a simplified fee.
  */
@@ -17,18 +17,7 @@ using CarParking.DAL.Entity;
 using CarParking.DAL.Enums;
 using CarParking.DAL.Model;
 using CarParking.DAL.Request;
-using CarParking.DAL.ViewModels;
-using CarParking.Service.Account;
-using CarParking.Service.Authorization;
-using CarParking.Service.Base;
-using CarParking.Service.Configs;
-using CarParking.Service.Helpers;
 using CarParking.Service.Manager;
-using CarParking.Service.Model;
-using CarParking.Service.Model.Response;
-using CarParking.Service.ViewModels;
-using CarParking.Service.ViewModels.Response.AuthorizationInfo;
-using CarParking.Service.ViewModels.Response.Park;
 using QRCoder;
 using Serilog;
 using System;
@@ -66,7 +55,7 @@ namespace CarParking.Service.Way
                 decimal needpayMoney = 0;
                 OutWayId = outWayId;
                 // cardPayAmount adds up the out amounts of every GetPayAmount call below. For
-                // Coupon card types it is the first amount the shared amount and the balances are
+                // Stored card types it is the first amount the shared amount and the balances are
                 // drawn against.
                 cardPayAmount = 0;
                 ParkWay outway = new ParkWayManager().GetById(outWayId);
@@ -170,16 +159,16 @@ namespace CarParking.Service.Way
                 }
                 #endregion
 
-                // A free exit needs either a CarFree row or a Long card type with neither a fee
-                // rule nor a holiday rule, and CardNo must not be -1 in either case. For the Long
+                // A free exit needs either a CarFree row or a Month card type with neither a fee
+                // rule nor a holiday rule, and CardNo must not be -1 in either case. For the Month
                 // case the card must also be the entry card: OriginCardNo 0 or equal to CardNo.
-                // Example: CardNo 3 and OriginCardNo 7 on such a Long type is billed normally.
+                // Example: CardNo 3 and OriginCardNo 7 on such a Month type is billed normally.
                 bool isFreeFee = false;
                 if (bcarFree && parkIn.CardNo != -1)
                 {                   
                     isFreeFee = true;
                 }
-                else if (feeCard.Cardtype == CardTypeEnum.Long && feeCard.FeeRuleId == 0 && feeCard.FeeRuleHolidayId == 0 && parkIn.CardNo != -1)
+                else if (feeCard.Cardtype == CardTypeEnum.Month && feeCard.FeeRuleId == 0 && feeCard.FeeRuleHolidayId == 0 && parkIn.CardNo != -1)
                 {
                     if (parkIn.OriginCardNo == 0)
                     {
@@ -232,7 +221,7 @@ namespace CarParking.Service.Way
                     }
                     DateTime endTemp = DateTime.Now;
                     // endTime is passed to every GetPayAmount call. It stays DefaultDate unless a
-                    // FixedTime rule finds an earlier paid exit.
+                    // TimeTrans rule finds an earlier paid exit.
                     DateTime endTime = DateExtensions.DefaultDate;//老版免费出
                     bool isHasInRecordToday = false;
                     //出场计费以最后一次缴费的时间开始计算
@@ -282,7 +271,7 @@ namespace CarParking.Service.Way
                         double leaveTime = Formatter.ToDouble(parkSetting.LeaveDate);
                         bool beOutDisCount = true;
                         //tingcheboshifei  免费累计
-                        if (feeRule != null && feeRule.FeeRuleType == FeeRuleTypeEnum.FreeTimeApport && ParkingFeesMoney > 0)
+                        if (feeRule != null && feeRule.FeeRuleType == FeeRuleTypeEnum.Section && ParkingFeesMoney > 0)
                         {
                             var ruleSections = new FeeRuleSectionManager().GetByRuleId(feeCard.FeeRuleId);
                             bool isMoreWayId = false;
@@ -317,10 +306,10 @@ namespace CarParking.Service.Way
                         }
                         // Within the grace period, a vehicle that already paid gets nothing new to
                         // pay: AmountMoney becomes the earlier payments plus the stored discount,
-                        // which the totals below cancel out. Coupon card types always recalculate.
+                        // which the totals below cancel out. Stored card types always recalculate.
                         // Example: 15 paid at 10:30, LeaveDate 15, now 10:40: 10:45 > 10:40, so
                         // AmountPay is 15 and AmountWaitPay is 0.
-                        if (ParkingFeesMoney > 0 && startDate.AddMinutes(leaveTime) > DateTime.Now && feeCard.Cardtype != CardTypeEnum.Coupon && beOutDisCount)
+                        if (ParkingFeesMoney > 0 && startDate.AddMinutes(leaveTime) > DateTime.Now && feeCard.Cardtype != CardTypeEnum.Stored && beOutDisCount)
                         {
                             parkIn.AmountMoney = ParkingFeesMoney + parkIn.DiscountMoney;
                         }
@@ -357,9 +346,9 @@ namespace CarParking.Service.Way
                                     isHasInRecordToday = lastRecord.InTime.FromUnixTimeStamp().ToString("yyyyMMdd") == DateTime.Now.ToString("yyyyMMdd");
                                 }
                             }
-                            // For a FixedTime rule, the out time of the plate's last paid exit
+                            // For a TimeTrans rule, the out time of the plate's last paid exit
                             // becomes endTime, but only when the record found has a positive Id.
-                            if (feeRule != null && feeRule.FeeRuleType == FeeRuleTypeEnum.FixedTime)
+                            if (feeRule != null && feeRule.FeeRuleType == FeeRuleTypeEnum.TimeTrans)
                             {
                                 //取最后一次缴费出场记录
                                 ParkingOutRecord? ordata = orManager.GetDataByLastPaid(parkIn.CarNo);
@@ -447,9 +436,9 @@ namespace CarParking.Service.Way
                                         // prices the stay from entry to the change time, and
                                         // feeCard prices the rest in the main call below.
                                         CardType tempCard = cardTypeManager.GetById(parkIn.OriginCardNo);
-                                        // When the current card is a Time card, the change time is
+                                        // When the current card is a Temp card, the change time is
                                         // taken as it stands.
-                                        if (feeCard.Cardtype==CardTypeEnum.Time)
+                                        if (feeCard.Cardtype==CardTypeEnum.Temp)
                                         {
 
                                             startTime1 = parkIn.CardChangeTime.FromUnixTimeStamp();
@@ -457,7 +446,7 @@ namespace CarParking.Service.Way
                                             PayCardMoney1 = GetPayAmount(parkIn, tempCard.Id, inTime, startTime1, 0, isHasInRecordToday, out needpayMoney, endTime);
                                         }
                                         //临卡出长卡
-                                        else if (feeCard.Cardtype == CardTypeEnum.Long && tempCard.Cardtype == CardTypeEnum.Time)
+                                        else if (feeCard.Cardtype == CardTypeEnum.Month && tempCard.Cardtype == CardTypeEnum.Temp)
                                         {
                                             startTime1 = parkIn.CardChangeTime.FromUnixTimeStamp();
                                             if (startTime1 > endTemp)
@@ -517,7 +506,7 @@ namespace CarParking.Service.Way
 
 
                             // 无单号出场
-                            if (parkIn.CardNo == -1 && parkIn.InType == TranTypeEnum.Barcoder)
+                            if (parkIn.CardNo == -1 && parkIn.InType == TranTypeEnum.Manual)
                             {
                                 startTime1 = endTemp;
                                 cardId = parkIn.OriginCardNo;
@@ -536,11 +525,11 @@ namespace CarParking.Service.Way
                                 CarArrivalHandling.WriteLog(outway, LocalizationHelper.GetString("ZongTingCheFei") + "：" + parkIn.AmountMoney.ToString("N2"));
                             }
 
-                            // For a Time card with MonthToTempNumber above 1, the whole amount,
+                            // For a Temp card with MonthToTempNumber above 1, the whole amount,
                             // split part included, is discounted again with the subscription
                             // card's MonthToTempDiscount, once per count from 2 upward. Example:
                             // 100 with discount 20 and number 2 becomes 80.
-                            if (feeCard.Cardtype == CardTypeEnum.Time && parkIn.MonthToTempNumber > 1)
+                            if (feeCard.Cardtype == CardTypeEnum.Temp && parkIn.MonthToTempNumber > 1)
                             {
                                 var subscribe = new CarManager().GetbyCarNoOne(parkIn.CarNo);
                                 var card = cardTypeManager.GetById(subscribe.CardId);
@@ -596,7 +585,7 @@ namespace CarParking.Service.Way
                             decimal spendValue = 0;
                             switch (tempDiscount.DiscountType)
                             {
-                                case DiscountTypeEnum.QUOTA_TYPE:
+                                case DiscountTypeEnum.Money:
                                     // A fixed-amount voucher covers its value or the remaining
                                     // amount, whichever is smaller. Example: AmountMoney 30,
                                     // DiscountMoney 10 and a voucher of 25 give realMoney 20 and
@@ -609,7 +598,7 @@ namespace CarParking.Service.Way
                                         parkIn.DiscountMoney = parkIn.AmountMoney;
                                     }
                                     break;
-                                case DiscountTypeEnum.TIME_TYPE:
+                                case DiscountTypeEnum.Date:
                                     // On lanes with IsPaid 1, time vouchers are refused with a
                                     // lane log line. continue skips both the usage record and the
                                     // i1 increment.
@@ -636,11 +625,11 @@ namespace CarParking.Service.Way
                                         // The stay is priced again with discountHour passed in.
                                         // The code treats the result as what is still payable
                                         // after those hours, so the voucher is worth leaveAmount
-                                        // minus that result, never below zero. A Barcoder record
+                                        // minus that result, never below zero. A Manual record
                                         // with CardNo -1 on a Standard rule is priced with
                                         // OriginCardNo, as in the main calculation.
                                         int discountCardId = parkIn.CardNo;
-                                        if (parkIn.CardNo == -1 && parkIn.InType == TranTypeEnum.Barcoder && feeRule.FeeRuleType == FeeRuleTypeEnum.Standard)
+                                        if (parkIn.CardNo == -1 && parkIn.InType == TranTypeEnum.Manual && feeRule.FeeRuleType == FeeRuleTypeEnum.Standard)
                                         {
                                             discountCardId = parkIn.OriginCardNo;
                                         }
@@ -665,7 +654,7 @@ namespace CarParking.Service.Way
                                         beAll = false;
                                     }
                                     break;
-                                case DiscountTypeEnum.ACCURATE_TYPE:
+                                case DiscountTypeEnum.AllFree:
                                     // A full-cover voucher takes the whole remaining amount.
                                     // DiscountMoney then equals AmountMoney, so the next pass
                                     // stops at the leaveAmount check.
@@ -679,7 +668,7 @@ namespace CarParking.Service.Way
                             // A ParkingDiscount row is added for each voucher that covered money
                             // or hours. Fixed and full vouchers are stored as type 1 with the
                             // money, time vouchers as type 0 with the hours; all of them keep the
-                            // money in ConvertMoney and start as Undisposed.
+                            // money in ConvertMoney and start as Wait.
                             if (spendValue > 0 || discountHour > 0)
                             {
                                 ParkingDiscount parkingDiscount = new ParkingDiscount();
@@ -699,12 +688,12 @@ namespace CarParking.Service.Way
                                 parkingDiscount.DiscountId = tempDiscount.Id;
                                 parkingDiscount.ConvertMoney = spendValue;
                                 parkingDiscount.OrderId = parkIn.OrderId;
-                                parkingDiscount.RecordStatus = DiscountStatsEnum.Undisposed;
+                                parkingDiscount.RecordStatus = DiscountStatsEnum.Wait;
                                 new ParkingDiscountManager().Add(parkingDiscount);
                                 //更新优惠次数
-                                if (tempDiscount.ValidType == DiscountValidEnum.Oneshot)
+                                if (tempDiscount.ValidType == DiscountValidEnum.Once)
                                 {
-                                    tempDiscount.UsedStatus = UsedStatusEnum.arrived;
+                                    tempDiscount.UsedStatus = UsedStatusEnum.Used;
                                     tempDiscount.ConvertMoney = spendValue;
                                 }
                                 else
@@ -746,7 +735,7 @@ namespace CarParking.Service.Way
                 }
                 LogFee($"[DEBUG] 核心计费完成: AmountMoney={parkIn.AmountMoney}, DiscountMoney={parkIn.DiscountMoney}, AmountPay={AmountPay}, AmountParking={AmountParking}, AmountWaitPay={AmountWaitPay}, AmountPaid={AmountPaid}");
                 //抵扣
-                if (feeCard.Cardtype == CardTypeEnum.Coupon)
+                if (feeCard.Cardtype == CardTypeEnum.Stored)
                 {
                     var subscribe = new CarManager().GetbyCarNoOne(parkIn.CarNo);
                     //月卡优先  
@@ -806,7 +795,7 @@ namespace CarParking.Service.Way
                                         nowPaid = feeCard.Amount;
                                     }
                                 }
-                                // Each deduction is saved as a department payment that references
+                                // Each deduction is saved as a Store payment that references
                                 // the card type Id. It lowers AmountWaitPay, raises AmountPaid,
                                 // writes the new shared Amount back and copies AmountPaid into
                                 // PaidMoney.
@@ -814,7 +803,7 @@ namespace CarParking.Service.Way
                                 {
                                     AmountWaitPay = AmountWaitPay - nowPaid;
                                     AmountPaid = AmountPaid + nowPaid;
-                                    ParkingOrder.SavePakingFees(parkIn.OrderId, nowPaid, PayTypeEnum.department, parkIn.UpdateUser, feeCard.Id.ToString());
+                                    ParkingOrder.SavePakingFees(parkIn.OrderId, nowPaid, PayTypeEnum.Store, parkIn.UpdateUser, feeCard.Id.ToString());
                                     CarArrivalHandling.WriteLog(outway, LocalizationHelper.GetString("KcGdczJe") + nowPaid.ToString());
                                     feeCard.Amount = feeCard.Amount - nowPaid;
                                     cardTypeManager.Update(feeCard);
@@ -824,7 +813,7 @@ namespace CarParking.Service.Way
 
                             }
                             // The subscription balance covers what is still owed by the same rule.
-                            // It is saved as a department payment that references the vehicle Id.
+                            // It is saved as a Store payment that references the vehicle Id.
                             if (AmountWaitPay > 0)
                             {
                                 nowPaid = 0;
@@ -857,7 +846,7 @@ namespace CarParking.Service.Way
                                     {
                                         AmountWaitPay = AmountWaitPay - nowPaid;
                                         AmountPaid = AmountPaid + nowPaid;
-                                        ParkingOrder.SavePakingFees(parkIn.OrderId, nowPaid, PayTypeEnum.department, parkIn.UpdateUser, subscribe.Id.ToString());
+                                        ParkingOrder.SavePakingFees(parkIn.OrderId, nowPaid, PayTypeEnum.Store, parkIn.UpdateUser, subscribe.Id.ToString());
                                         subscribe.Balance = subscribe.Balance - nowPaid;
                                         new CarManager().Update(subscribe);
                                         parkIn.PaidMoney = AmountPaid;
@@ -935,7 +924,7 @@ namespace CarParking.Service.Way
                                     {
                                         AmountWaitPay = AmountWaitPay - nowPaid;
                                         AmountPaid = AmountPaid + nowPaid;
-                                        ParkingOrder.SavePakingFees(parkIn.OrderId, nowPaid, PayTypeEnum.department, parkIn.UpdateUser, feeCard.Id.ToString());
+                                        ParkingOrder.SavePakingFees(parkIn.OrderId, nowPaid, PayTypeEnum.Store, parkIn.UpdateUser, feeCard.Id.ToString());
                                         CarArrivalHandling.WriteLog(outway, LocalizationHelper.GetString("KcGdczJe") + nowPaid.ToString());
                                         feeCard.Amount = feeCard.Amount - nowPaid;
                                         cardTypeManager.Update(feeCard);
@@ -996,7 +985,7 @@ namespace CarParking.Service.Way
                                             {
                                                 AmountWaitPay = AmountWaitPay - nowPaid;
                                                 AmountPaid = AmountPaid + nowPaid;
-                                                ParkingOrder.SavePakingFees(parkIn.OrderId, nowPaid, PayTypeEnum.department, parkIn.UpdateUser, car.Id.ToString());
+                                                ParkingOrder.SavePakingFees(parkIn.OrderId, nowPaid, PayTypeEnum.Store, parkIn.UpdateUser, car.Id.ToString());
                                                 car.Balance = car.Balance - nowPaid;
                                                 new CarManager().Update(car);
                                                 parkIn.PaidMoney = AmountPaid;

@@ -44,7 +44,7 @@ namespace CarParking.Service.Way
             var holidayRow = feeManager.GetById(cardRow.FeeRuleHolidayId);
             // Zero is returned only when both rules are non-charging; if either one charges, the
             // stay is still priced.
-            if (ruleRow.FeeRuleType == FeeRuleTypeEnum.NonCharging && holidayRow.FeeRuleType == FeeRuleTypeEnum.NonCharging)
+            if (ruleRow.FeeRuleType == FeeRuleTypeEnum.Free && holidayRow.FeeRuleType == FeeRuleTypeEnum.Free)
                 return 0;//不计费
             if (cardRow.FeeRuleId != cardRow.FeeRuleHolidayId)
             {//节假日与平时设置为不同的计费权限，需要单独计算
@@ -59,7 +59,7 @@ namespace CarParking.Service.Way
                 {//因节假日与平常计费权限不同，会导致前大后小情况，修正，防止出现该状态
                     var isLastHoliday = GetTimeIsHoliday(outTime, holidayList);//出场时间是节假日，最后使用节假日权限
                     var ruleData = "";
-                    var ruleType = FeeRuleTypeEnum.NonCharging;
+                    var ruleType = FeeRuleTypeEnum.Free;
                     if (isLastHoliday)
                     {
                         ruleData = holidayRow.FeeRuleData;
@@ -75,7 +75,7 @@ namespace CarParking.Service.Way
                 amount += groupAmount;
             }
             else//节假日与平日使用相同计费规则
-            if (ruleRow.FeeRuleType != FeeRuleTypeEnum.NonCharging)
+            if (ruleRow.FeeRuleType != FeeRuleTypeEnum.Free)
             {//节假日与平日使用相同计费规则
                 amount = GetMoney(parkIn, cardRow.FeeRuleId, ruleRow.FeeRuleType, ruleRow.FeeRuleData, cardRow.ExpireCard, inTime, outTime, disHour, isTodayIn, out cardPay,lastOutTime, false, true);
             }

@@ -19,7 +19,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.Json;
-using static CarParking.DAL.Enums.AdvanceTypeEnum;
 
 namespace CarParking.Service.Way
 {           
@@ -59,11 +58,11 @@ namespace CarParking.Service.Way
             // does not list leaves it at 0, which is then returned.
             decimal fee = 0;
             // As an out parameter, cardPay must be set before any return, including the early
-            // returns in the route branch. It changes only where FeeByTime.getMoney receives it by
-            // reference and where the route branch adds each section's third value; every other
-            // path returns it as 0.
+            // returns in the route branch. It changes only where FeeByTime.getMoney receives it as
+            // an out argument and where the route branch adds each section's third value; every
+            // other path returns it as 0.
             cardPay = 0;
-            // Only the FeeByTimeTrans branch reads this previous exit time. It passes it into
+            // Only the TimeTrans branch reads this previous exit time. It passes it into
             // getMoney for the parts of the stay that start at entry, while parts that start at a
             // window end get DateExtensions.DefaultDate instead.
             DateTime cardLastOutTime = lastOutTime;
@@ -82,10 +81,10 @@ namespace CarParking.Service.Way
             {
                 // Returns 0 at once and never parses feeRuleData, so this tariff type needs no
                 // rule JSON at all.
-                case FeeRuleTypeEnum.FreeByDefaultFee://超过固定停车时间免费
+                case FeeRuleTypeEnum.Free://超过固定停车时间免费
                     fee = 0;
                     break;
-                case FeeRuleTypeEnum.FeeByNum://总停车次数
+                case FeeRuleTypeEnum.Num://总停车次数
                     // Per-visit charging. Unlike the timed cases there is no equal-times fallback
                     // here, so a zero-length stay is still priced by the FeeByNum rule, and every
                     // step is written to the fee log.
@@ -112,7 +111,7 @@ namespace CarParking.Service.Way
 
                     LogFee("=== 普通按次收费处理结束 ===");
                     break;
-                case FeeRuleTypeEnum.FeeByNumTime://总停车次数（时间分段）
+                case FeeRuleTypeEnum.NumTime://总停车次数（时间分段）
                     LogFee("=== 开始处理按次收费(分时间段) ===");
                     LogFee("feeRuleData: " + feeRuleData);
                     LogFee($"dtIn: {dtIn}, dtOut: {dtOut}, disHour: {disHour}");
@@ -145,7 +144,7 @@ namespace CarParking.Service.Way
 
                     LogFee("=== 按次收费(分时间段)处理结束 ===");
                     break;
-                case FeeRuleTypeEnum.FeeByHour://计时收费
+                case FeeRuleTypeEnum.Hour://计时收费
                     // Hourly charging. This case and the later timed cases follow one plan: adjust
                     // the free minutes, work out the start-price flag, then either price the stay
                     // in one call or, with a daily cap, reconcile it against the car's current
@@ -653,7 +652,7 @@ namespace CarParking.Service.Way
                         }
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByHour24NotIncludedFree://超过固定时间免费且免费时长按计时收费
+                case FeeRuleTypeEnum.Hour24NotIncludedFree://超过固定时间免费且免费时长按计时收费
                     // Hourly charging whose daily cap depends only on dayMoney: there is no
                     // IsOver24Free switch, and the branches for a fresh window write rows only
                     // when the stay costs something.
@@ -1049,7 +1048,7 @@ namespace CarParking.Service.Way
                         }
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByMinute://计分钟/时长卡(N分钟算一次)
+                case FeeRuleTypeEnum.Minute://计分钟/时长卡(N分钟算一次)
                     // Minute-block charging, one charge per configured number of minutes. The rule
                     // gets entry, exit, isTodayIn and disHour, and no free-minute adjustment or
                     // window cap happens here.
@@ -1065,7 +1064,7 @@ namespace CarParking.Service.Way
                         fee = NoInRecordAmount;
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByTime://分段计时收费
+                case FeeRuleTypeEnum.Time://分段计时收费
                     // Time-segment charging. The free-minute rules match the hourly case, but the
                     // start block comes from the segment table instead of a start hour.
                     if (dtIn != dtOut)
@@ -1120,10 +1119,10 @@ namespace CarParking.Service.Way
 
                             if (string.IsNullOrWhiteSpace(ph.CarNo))
                             {//不存在
-                                // Segment pricing takes cardPay by reference, so each getMoney
-                                // call in this branch may change the value handed back to the
-                                // caller; in the straddling path several calls share it.
-                                fee = fbt.getMoney(dtIn, dtOut, ref cardPay, isTodayIn, disHour, freeminute, isStartMinuteIncultationDiscountfeeTime);
+                                // Segment pricing takes cardPay as an out argument, so each getMoney
+                                // call in this branch sets the value handed back to the caller; in
+                                // the straddling path a later call replaces an earlier one's value.
+                                fee = fbt.getMoney(dtIn, dtOut, out cardPay, isTodayIn, disHour, freeminute, isStartMinuteIncultationDiscountfeeTime);
                                 // Example: a 72-hour stay is exactly 3.0 days, so newCarDay is 3:
                                 // two blocks at dayMoney and a third block row.
                                 int newCarDay = Formatter.ToInt(Math.Ceiling((dtOut - dtIn).TotalDays));
@@ -1150,7 +1149,7 @@ namespace CarParking.Service.Way
                                 // is booked from entry as a new window.
                                 if (ph.EndDate <= dtIn)
                                 {//无费用,新计费
-                                    fee = fbt.getMoney(dtIn, dtOut, ref cardPay, isTodayIn, disHour, freeminute, isStartMinuteIncultationDiscountfeeTime);
+                                    fee = fbt.getMoney(dtIn, dtOut, out cardPay, isTodayIn, disHour, freeminute, isStartMinuteIncultationDiscountfeeTime);
                                     int newCarDay = Formatter.ToInt(Math.Ceiling((dtOut - dtIn).TotalDays));
                                     if (newCarDay > 1)
                                     {
@@ -1180,7 +1179,7 @@ namespace CarParking.Service.Way
                                     }
                                     else
                                     {
-                                        fee = fbt.getMoney(dtIn, dtOut, ref cardPay, isTodayIn, disHour, freeminute, isStartMinuteIncultationDiscountfeeTime);
+                                        fee = fbt.getMoney(dtIn, dtOut, out cardPay, isTodayIn, disHour, freeminute, isStartMinuteIncultationDiscountfeeTime);
                                         remark = LocalizationHelper.GetString("LjYfWccYtZge-Ys") + fee.ToString("N2");
                                         //带入24小时时间段后总费用不能大于24
                                         if ((fee + ph.TotalPaidMoney) > fbt.dayMoney)
@@ -1266,7 +1265,7 @@ namespace CarParking.Service.Way
                                             // noCountFreeTime in the discount and free-minute
                                             // positions, together with the start-price flag
                                             // computed at entry.
-                                            fee = fbt.getMoney(ph.EndDate, dtOut, ref cardPay, isTodayIn, freeHour, noCountFreeTime, isStartMinuteIncultationDiscountfeeTime);
+                                            fee = fbt.getMoney(ph.EndDate, dtOut, out cardPay, isTodayIn, freeHour, noCountFreeTime, isStartMinuteIncultationDiscountfeeTime);
                                             if (newCarDay > 1)
                                             {//大于1天按每天累计结算后满24小时取最低 
                                                 //累计扣费
@@ -1287,9 +1286,9 @@ namespace CarParking.Service.Way
                                         else
                                         {//进入新的一天时进入按小时计算模式
                                             // Both parts of the stay are priced with the
-                                            // start-price flag computed at entry, and the same
-                                            // cardPay is updated by both calls.
-                                            decimal fee1 = fbt.getMoney(dtIn, ph.EndDate, ref cardPay, isTodayIn, disHour, countFreeTime, isStartMinuteIncultationDiscountfeeTime);
+                                            // start-price flag computed at entry, and each call
+                                            // sets cardPay, the second replacing the first.
+                                            decimal fee1 = fbt.getMoney(dtIn, ph.EndDate, out cardPay, isTodayIn, disHour, countFreeTime, isStartMinuteIncultationDiscountfeeTime);
                                             if (fee1 == 0)
                                             {
                                                 remark = "(1)" + LocalizationHelper.GetString("Rcd24XsJsdFyw0-SqXyg24xsKsdCcsjdTcf");
@@ -1332,7 +1331,7 @@ namespace CarParking.Service.Way
                                             }
 
                                             //超过间段后的加计时收费
-                                            decimal fee3 = fbt.getMoney(ph.EndDate, dtOut, ref cardPay, isTodayIn, freeHour, noCountFreeTime, isStartMinuteIncultationDiscountfeeTime);
+                                            decimal fee3 = fbt.getMoney(ph.EndDate, dtOut, out cardPay, isTodayIn, freeHour, noCountFreeTime, isStartMinuteIncultationDiscountfeeTime);
                                             fee = fee + fee3;
 
                                             // These blocks are counted from the old window end.
@@ -1384,7 +1383,7 @@ namespace CarParking.Service.Way
                         }
                         else
                         {//按计时收费,不是超过24小时内最低收费
-                            fee = fbt.getMoney(dtIn, dtOut, ref cardPay, isTodayIn, disHour, freeminute, isStartMinuteIncultationDiscountfeeTime);
+                            fee = fbt.getMoney(dtIn, dtOut, out cardPay, isTodayIn, disHour, freeminute, isStartMinuteIncultationDiscountfeeTime);
                         }//end if
                     }
                     else
@@ -1437,7 +1436,7 @@ namespace CarParking.Service.Way
                         }
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByDefined://计时收费(不满一小时按一小时算)
+                case FeeRuleTypeEnum.Defined://计时收费(不满一小时按一小时算)
                     // Hourly charging that, per its case label, bills a started hour as a full
                     // hour. Its getMoney takes no start-price flag, so no flag is computed in this
                     // branch.
@@ -1784,13 +1783,13 @@ namespace CarParking.Service.Way
                         }//end if
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByDay://计天收费
+                case FeeRuleTypeEnum.Day://计天收费
                     // Per-day charging is left entirely to FeeByDay.GetMoney with entry, exit and
                     // disHour. There is no equal-times fallback, free-minute handling or cap here.
                     FeeByDay fby = JsonSerializer.Deserialize<FeeByDay>(feeRuleData);
                     fee = fby.GetMoney(dtIn, dtOut, disHour);
                     break;
-                case FeeRuleTypeEnum.FeeByDayPaid://计天收费(按每天计费的时长卡)
+                case FeeRuleTypeEnum.Days://计天收费(按每天计费的时长卡)
                     // Per-day charging for a day-based card: a payment made today clears the fee,
                     // and a payment on the entry day moves billing to the next midnight.
                     FeeByDayPaid fbyDayPaid = JsonSerializer.Deserialize<FeeByDayPaid>(feeRuleData);
@@ -1851,7 +1850,7 @@ namespace CarParking.Service.Way
                     }
 
                     break;
-                case FeeRuleTypeEnum.FeeByTimeAddition://计时加价收费,停车时长限制s
+                case FeeRuleTypeEnum.DaysAddition://计时加价收费,停车时长限制s
                     // Timed charging with a surcharge and a parking-time limit. The class parsed
                     // for it is FeeByDayAddition.
                     if (dtIn != dtOut)
@@ -1888,7 +1887,7 @@ namespace CarParking.Service.Way
                         fee = NoInRecordAmount;
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByTimeTrans://分段计时收费(过路车模式)
+                case FeeRuleTypeEnum.TimeTrans://分段计时收费(过路车模式)
                     // Segment charging for through traffic. It mirrors FeeByTime, but reads
                     // arrPeriod and passes the previous exit time into pricing.
                     if (dtIn != dtOut)
@@ -2294,7 +2293,7 @@ namespace CarParking.Service.Way
                         }
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByTimeAdvance://计时加价模式(长期车)(停车时长限制E)                    
+                case FeeRuleTypeEnum.TimeAdvance://计时加价模式(长期车)(停车时长限制E)                    
                     // Surcharge-style timed charging for long-term cars. Its rule names the
                     // free-minute switches onlyFirstHaveFreeTime and overNoFreeTime, the cap
                     // switch overDayMoneyIsFree and the cap amount moneyDay, and it uses no
@@ -2656,7 +2655,7 @@ namespace CarParking.Service.Way
                         }
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByTimeActual://实际计时收费
+                case FeeRuleTypeEnum.TimeActual://实际计时收费
                     // Actual-time charging: the rule gets entry, exit, isTodayIn and disHour, with
                     // no free-minute adjustment or cap in this branch.
                     if (dtIn != dtOut)
@@ -2669,7 +2668,7 @@ namespace CarParking.Service.Way
                         fee = NoInRecordAmount;
                     }
                     break;
-                case FeeRuleTypeEnum.FeeByRoute://计通道收费
+                case FeeRuleTypeEnum.Section://计通道收费
                     // Route-based charging: the stay is split into legs between lanes, each leg is
                     // priced by its FeeRuleSection, and the sections matching the final leg's rule
                     // flag are summed.
@@ -2792,7 +2791,7 @@ namespace CarParking.Service.Way
                             // if none was found.
                             foreach (FeeRuleSection frs in frsList)
                             {
-                                if (frs.InWay == inAreaId && new ParkWayManager().GetById(frs.OutWay).WayType == (int)LaneType.出口)
+                                if (frs.InWay == inAreaId && new ParkWayManager().GetById(frs.OutWay).WayType == (int)WayTypeEnum.Export)
                                 {
                                     areaId = frs.OutWay;
                                     break;

@@ -8,8 +8,6 @@
  */
 using CarParking.Comm.Helper;
 using CarParking.DAL.Entity;
-using CarParking.DAL.EntityFramework;
-using CarParking.Service.ExceptionHelper;
 using CarParking.Service.Manager;
 using MQTTnet;
 using System;
@@ -18,7 +16,6 @@ using System.Data;
 using System.Net.NetworkInformation;
 using System.Security.Policy;
 using System.Text;
-using HardInfo = CarParking.Comm.Hardware.HardInfo;
 
 namespace CarParking.Service.Way
 {

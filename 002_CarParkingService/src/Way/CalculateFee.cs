@@ -9,9 +9,7 @@ using AutoMapper;
 using CarParking.DAL;
 using CarParking.DAL.Entity;
 using CarParking.DAL.Model;
-using CarParking.Service.Extensions;
 using CarParking.Service.Manager;
-using CarParking.Service.Manager.Cars;
 
 namespace CarParking.Service.Way;
 

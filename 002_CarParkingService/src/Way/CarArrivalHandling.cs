@@ -470,7 +470,7 @@ namespace CarParking.Service.Way
             if (way.CarTypeId == 0)
             {
                 carCard = new CardType();
-                carCard.Cardtype = CardTypeEnum.BlackList;
+                carCard.Cardtype = CardTypeEnum.Black;
             }
             if (carCard == null)
             {
@@ -484,7 +484,7 @@ namespace CarParking.Service.Way
                 // Monthly cards with neither a fee rule nor a holiday fee rule are exempt. Every
                 // other card type, and monthly cards that carry fees, go through the missing-entry
                 // handling.
-                if (carCard.Cardtype != CardTypeEnum.Monthly || (carCard.FeeRuleId != 0 || carCard.FeeRuleHolidayId != 0))
+                if (carCard.Cardtype != CardTypeEnum.Month || (carCard.FeeRuleId != 0 || carCard.FeeRuleHolidayId != 0))
                 {
                     //无入场记录出场
                     if (parkAbnormalSetting == 0)
@@ -585,7 +585,7 @@ namespace CarParking.Service.Way
             // Mode 0 logs an abnormal entry for the current arrival, using this lane's data.
             if (unSaveInAbnormal == 0)
             {
-                ParkingOrder.SaveParkingAbnormal(way.Id, way.ChangedCarNo, AbnormalTypeEnum.InTime, preCarIn.InImg, preCarIn.InTime, way.CarNo, way.OrderId, way.Watcher, AbnormalRemark, way.CarTypeId, way.CarNoColor, way.CarNoType, TranTypeEnum.Automatic);
+                ParkingOrder.SaveParkingAbnormal(way.Id, way.ChangedCarNo, AbnormalTypeEnum.NoOutRecord, preCarIn.InImg, preCarIn.InTime, way.CarNo, way.OrderId, way.Watcher, AbnormalRemark, way.CarTypeId, way.CarNoColor, way.CarNoType, TranTypeEnum.Auto);
             }
             // An old record that was already paid is logged as an abnormal entry under its own
             // lane, plate and operator. The arrears branch below is then skipped.
@@ -593,7 +593,7 @@ namespace CarParking.Service.Way
             {
                 AbnormalRemark = LocalizationHelper.GetString("ClwccQyZfjl"); //车辆误触，产生异常记录
                 ProcessResult += LocalizationHelper.GetString("Qyzfjl"); //，该入场记录有支付记录
-                ParkingOrder.SaveParkingAbnormal(preCarIn.InWayId, way.ChangedCarNo, AbnormalTypeEnum.InTime, preCarIn.InImg, preCarIn.InTime, preCarIn.CarNo, preCarIn.OrderId, preCarIn.UpdateUser, AbnormalRemark, preCarIn.CardNo, preCarIn.CarColor, preCarIn.CarType, preCarIn.InType);
+                ParkingOrder.SaveParkingAbnormal(preCarIn.InWayId, way.ChangedCarNo, AbnormalTypeEnum.NoOutRecord, preCarIn.InImg, preCarIn.InTime, preCarIn.CarNo, preCarIn.OrderId, preCarIn.UpdateUser, AbnormalRemark, preCarIn.CardNo, preCarIn.CarColor, preCarIn.CarType, preCarIn.InType);
             }
             else
             {
@@ -649,7 +649,7 @@ namespace CarParking.Service.Way
                     }
                     if (need)
                     {
-                        ParkingOrder.SaveParkingAbnormal(preCarIn.InWayId, way.ChangedCarNo, AbnormalTypeEnum.InTime, preCarIn.InImg, preCarIn.InTime, preCarIn.CarNo, preCarIn.OrderId, preCarIn.UpdateUser, AbnormalRemark, preCarIn.CardNo, preCarIn.CarColor, preCarIn.CarType, preCarIn.InType);
+                        ParkingOrder.SaveParkingAbnormal(preCarIn.InWayId, way.ChangedCarNo, AbnormalTypeEnum.NoOutRecord, preCarIn.InImg, preCarIn.InTime, preCarIn.CarNo, preCarIn.OrderId, preCarIn.UpdateUser, AbnormalRemark, preCarIn.CardNo, preCarIn.CarColor, preCarIn.CarType, preCarIn.InType);
                     }
 
 
@@ -1203,7 +1203,7 @@ namespace CarParking.Service.Way
                         // type is then computed again, since the reduction can turn it into type
                         // 1.
                         int parkSpaceType = GetParkSpaceType(parkCar);
-                        if (ps.MulSpaceExpired == 1 && ct.Cardtype == CardTypeEnum.Monthly && parkSpaceType == 2)
+                        if (ps.MulSpaceExpired == 1 && ct.Cardtype == CardTypeEnum.Month && parkSpaceType == 2)
                         {
                             parkCar = CarExpirationLotDecrease(way, parkCar, carNo);
                         }
@@ -1212,7 +1212,7 @@ namespace CarParking.Service.Way
                         //根据车卡类型判断卡权限
                         switch (ct.Cardtype)
                         {
-                            case CardTypeEnum.Monthly:
+                            case CardTypeEnum.Month:
                                 // The validity window is inclusive at both ends. Outside it, the
                                 // car falls to ct.ExpireCard below.
                                 if (parkCar.ValidFrom.FromUnixTimeStamp() <= DateTime.Now && parkCar.ValidEnd.FromUnixTimeStamp() >= DateTime.Now)
@@ -1390,7 +1390,7 @@ namespace CarParking.Service.Way
                                     WriteLog(way, tip);
                                 }
                                 break;
-                            case CardTypeEnum.Value:
+                            case CardTypeEnum.Stored:
                                 // A value card keeps its own card when the card type has an Amount
                                 // or the car has a positive Balance. Otherwise, ValueCardDeduction
                                 // 0 sends it to ExpireCard.
@@ -1571,7 +1571,7 @@ namespace CarParking.Service.Way
                     else
                     {
                         int parkSpaceType = GetParkSpaceType(parkCar);
-                        if (ps.MulSpaceExpired == 1 && ct.Cardtype == CardTypeEnum.Monthly && parkSpaceType == 2)
+                        if (ps.MulSpaceExpired == 1 && ct.Cardtype == CardTypeEnum.Month && parkSpaceType == 2)
                         {
                             parkCar = CarExpirationLotDecrease(way, parkCar, carNo);
                         }
@@ -1582,7 +1582,7 @@ namespace CarParking.Service.Way
                         //根据车卡类型判断卡权限
                         switch (ct.Cardtype)
                         {
-                            case CardTypeEnum.Monthly:
+                            case CardTypeEnum.Month:
                                 if (parkCar.ValidFrom.FromUnixTimeStamp() <= DateTime.Now && parkCar.ValidEnd.FromUnixTimeStamp() >= DateTime.Now)
                                 {
                                     // A valid monthly car whose card type limits CarSpace leaves
@@ -1670,8 +1670,8 @@ namespace CarParking.Service.Way
                                     WriteLog(way, tip); //月卡失效且出场时间小于月卡服务时间-变类型时间
                                 }
                                 break;
-                            case CardTypeEnum.Value:
-                                // Value cards follow the same rule as on entry.
+                            case CardTypeEnum.Stored:
+                                // Stored cards follow the same rule as on entry.
                                 if (ct.Amount > 0)//金额
                                 {
                                     cardId = parkCar.CardId;

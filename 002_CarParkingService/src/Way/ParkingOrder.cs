@@ -162,7 +162,7 @@ public class ParkingOrder
 
         arrears.OutTime = car.InTime;
         // With the check on, the first warning stored for the order supplies the exit side: its
-        // CreateDate, WayId and CarImage, OutType 自动入场 and an empty operator. If no warning
+        // CreateDate, WayId and CarImage, OutType Auto and an empty operator. If no warning
         // exists, OutTime stays at InTime and OutRemark stays unset.
         if (isCheckWarn)
         {
@@ -171,7 +171,7 @@ public class ParkingOrder
             {
                 arrears.OutTime = warns[0].CreateDate;
                 arrears.OutWayId = warns[0].WayId;
-                arrears.OutType = TranTypeEnum.自动入场;
+                arrears.OutType = TranTypeEnum.Auto;
                 arrears.OutImg = warns[0].CarImage;
                 arrears.OutRemark = LocalizationHelper.GetString("ShiBeiWeiChu-ZiDongZhuanQianFei");
                 arrears.OutOperatorId = "";
@@ -241,7 +241,7 @@ public class ParkingOrder
         fee.OrderId = orderID;
         fee.PayMoney = payMoney;
         // An override such as "POS" is trimmed and kept; otherwise the pay type maps to its stable
-        // key, for example 现金支付 to "Cash".
+        // key, for example Cash to "Cash".
         fee.PayName = string.IsNullOrWhiteSpace(payNameOverride) ? GetStablePayName(payType) : payNameOverride.Trim();
         fee.PayType = payType;
 
@@ -413,7 +413,7 @@ public class ParkingOrder
                 bestMatch = orders
                     .Where(o =>
                         string.Equals(o.Buyer, carNo, StringComparison.OrdinalIgnoreCase) &&
-                        o.PayStatus == PayStatusEnum.未支付)
+                        o.PayStatus == PayStatusEnum.WaitPay)
                     .OrderByDescending(o => o.CreateDate)
                     .FirstOrDefault();
             }
@@ -427,7 +427,7 @@ public class ParkingOrder
                     return;
                 // Paid status, pay name, type, client type, amount and paid time are overwritten;
                 // Buyer, ProductId and TransactionId are filled only when blank.
-                updated.PayStatus = PayStatusEnum.已支付;
+                updated.PayStatus = PayStatusEnum.PayFinish;
                 updated.PayName = payName;
                 updated.PayType = payType;
                 updated.ClientType = clientType;
@@ -444,7 +444,7 @@ public class ParkingOrder
                 // Cash is detected by either the pay type or the "Cash" name; the remark then
                 // names the operator when one is known.
                 if (string.Equals(payName, "Cash", StringComparison.OrdinalIgnoreCase)
-                    || payType == PayTypeEnum.现金支付)
+                    || payType == PayTypeEnum.Cash)
                 {
                     updated.Remark = string.IsNullOrWhiteSpace(userName) ? "现金支付" : $"现金支付:{userName}";
                 }
@@ -454,7 +454,7 @@ public class ParkingOrder
 
             // With no matching order, only cash payments create a new one; other payment types
             // leave orders unchanged.
-            if (payType == PayTypeEnum.现金支付 || string.Equals(payName, "Cash", StringComparison.OrdinalIgnoreCase))
+            if (payType == PayTypeEnum.Cash || string.Equals(payName, "Cash", StringComparison.OrdinalIgnoreCase))
             {
                 // TransactionId falls back to the pay order, then the parking order id; the
                 // timestamp is used only when that id is null, because ?? does not replace an
@@ -462,12 +462,12 @@ public class ParkingOrder
                 orderManager.Add(new CarParking.DAL.Entity.Order
                 {
                     Buyer = carNo ?? "",
-                    ProductType = ProductTypeEnum.停车场,
+                    ProductType = ProductTypeEnum.Temp,
                     ProductId = parkingOrderId ?? "",
                     PayMoney = payMoney,
-                    PayStatus = PayStatusEnum.已支付,
-                    PayType = PayTypeEnum.现金支付,
-                    ClientType = ClientTypeEnum.现金,
+                    PayStatus = PayStatusEnum.PayFinish,
+                    PayType = PayTypeEnum.Cash,
+                    ClientType = ClientTypeEnum.Cash,
                     PayName = "Cash",
                     TransactionId = string.IsNullOrWhiteSpace(payOrder) ? (parkingOrderId ?? DateTime.Now.ToString("yyyyMMddHHmmssfff")) : payOrder,
                     CreateDate = paidTime,
@@ -483,19 +483,19 @@ public class ParkingOrder
     }
 
     /// <summary>
-    /// Checks run in this order: cash by type or name gives 现金, a "POS" name gives POS, stored
-    /// value by type or a "Store" name gives 小程序, and anything else gives 未知. A cash pay type
-    /// therefore wins even when the name is "POS".
+    /// Checks run in this order: cash by type or name gives Cash, a "POS" name gives POS, stored
+    /// value by type or a "Store" name gives Wechat, and anything else gives Unkown. A cash pay
+    /// type therefore wins even when the name is "POS".
     /// </summary>
     private static ClientTypeEnum ResolveClientType(PayTypeEnum payType, string payName)
     {
-        if (payType == PayTypeEnum.现金支付 || string.Equals(payName, "Cash", StringComparison.OrdinalIgnoreCase))
-            return ClientTypeEnum.现金;
+        if (payType == PayTypeEnum.Cash || string.Equals(payName, "Cash", StringComparison.OrdinalIgnoreCase))
+            return ClientTypeEnum.Cash;
         if (string.Equals(payName, "POS", StringComparison.OrdinalIgnoreCase))
             return ClientTypeEnum.POS;
-        if (payType == PayTypeEnum.储值车 || string.Equals(payName, "Store", StringComparison.OrdinalIgnoreCase))
-            return ClientTypeEnum.小程序;
-        return ClientTypeEnum.未知;
+        if (payType == PayTypeEnum.Store || string.Equals(payName, "Store", StringComparison.OrdinalIgnoreCase))
+            return ClientTypeEnum.Wechat;
+        return ClientTypeEnum.Unkown;
     }
 
     /// <summary>
@@ -591,7 +591,7 @@ public class ParkingOrder
         // With a way, UpdateParkingOut fills the record from the in-record and the way; without
         // one, the plate, card, way id, exit time and charge type are set here.
         if (way != null)
-            CarArrivalHandling.UpdateParkingOut(carOut, carIn, way, CarPayEnum.收费);
+            CarArrivalHandling.UpdateParkingOut(carOut, carIn, way, CarPayEnum.Normal);
         else
         {
             CarArrivalHandling.UpdateParkingOut(carOut, carIn);
@@ -599,7 +599,7 @@ public class ParkingOrder
             carOut.CardNo = carIn.CardNo;
             carOut.OutWayId = wayId;
             carOut.OutTime = DateExtensions.NowStamp;
-            carOut.ChargeType = CarPayEnum.收费;
+            carOut.ChargeType = CarPayEnum.Normal;
         }
 
         SplitPaidAmount(currentWaitPay, arrearsMoney, paidTotal, out var currentPay, out var arrearPay);
@@ -608,7 +608,7 @@ public class ParkingOrder
         carOut.AmountMoney = carIn.AmountMoney > 0 ? carIn.AmountMoney : currentWaitPay;
         carOut.DiscountMoney = carIn.DiscountMoney;
         carOut.PaidMoney = carIn.PaidMoney + currentPay;
-        carOut.OutType = TranTypeEnum.收费处理;
+        carOut.OutType = TranTypeEnum.Manual;
         carOut.OutOperatorId = operId;
         carOut.UpdateUser = operId;
         carOut.UpdateDate = DateExtensions.NowStamp;
@@ -670,12 +670,12 @@ public class ParkingOrder
         // member name.
         return payType switch
         {
-            PayTypeEnum.现金支付 => "Cash",
-            PayTypeEnum.储值车 => "Store",
-            PayTypeEnum.自动缴费 => "Auto",
-            PayTypeEnum.扫码缴费 => "Qrcode",
-            PayTypeEnum.场内缴费 => "InPark",
-            PayTypeEnum.中途缴费 => "OnWay",
+            PayTypeEnum.Cash => "Cash",
+            PayTypeEnum.Store => "Store",
+            PayTypeEnum.Auto => "Auto",
+            PayTypeEnum.Qrcode => "Qrcode",
+            PayTypeEnum.InPark => "InPark",
+            PayTypeEnum.OnWay => "OnWay",
             _ => payType.ToString(),
         };
     }
@@ -712,7 +712,7 @@ public class ParkingOrder
                 }
                 // Each payment gets its own stored-value fee row, with the car's Id as the pay
                 // order.
-                SavePakingFees(arrearsArr[j].OrderId, paidMoney, PayTypeEnum.储值车, userName, parkCar.Id.ToString());
+                SavePakingFees(arrearsArr[j].OrderId, paidMoney, PayTypeEnum.Store, userName, parkCar.Id.ToString());
                 arrearsArr[j].PaidMoney += paidMoney;
                 arrearsArr[j].PaidTime = DateExtensions.NowStamp;
                 //如果已缴清，那就停止追缴
@@ -837,7 +837,7 @@ public class ParkingOrder
                     }
                     // One fee row is written for each car that pays, with that car's Id as the pay
                     // order.
-                    SavePakingFees(arrearsArr[j].OrderId, paidMoney, PayTypeEnum.储值车, userName, parkCar.Id.ToString());
+                    SavePakingFees(arrearsArr[j].OrderId, paidMoney, PayTypeEnum.Store, userName, parkCar.Id.ToString());
                     residueMoney = arrearsArr[j].Fee;
                     arrearsArr[j].PaidMoney += paidMoney;
                     arrearsArr[j].PaidTime = DateExtensions.NowStamp;
@@ -893,7 +893,7 @@ public class ParkingOrder
                 }
                 // These fee rows use the stored-value pay type and the card type's Id as the pay
                 // order.
-                SavePakingFees(arrearsArr[j].OrderId, paidMoney, PayTypeEnum.储值车, userName, carCard.Id.ToString());
+                SavePakingFees(arrearsArr[j].OrderId, paidMoney, PayTypeEnum.Store, userName, carCard.Id.ToString());
                 arrearsArr[j].PaidMoney += paidMoney;
                 arrearsArr[j].PaidTime = DateExtensions.NowStamp;
                 //如果已缴清，那就停止追缴
@@ -923,10 +923,10 @@ public class ParkingOrder
     public static void ProcessArrearRecord(ParkingArrears arrear,decimal amount)
     {
         ParkingOutRecord record = new ParkingOutRecord();
-        // An arrear with exit type 入场缴费 gets a new exit record. For any other arrear, amount is
+        // An arrear with exit type ArreaAdd gets a new exit record. For any other arrear, amount is
         // added to PaidMoney on the order's existing exit record; nothing changes if there is
         // none.
-        if (arrear.OutType == TranTypeEnum.入场缴费)
+        if (arrear.OutType == TranTypeEnum.ArreaAdd)
         {
             record = SaveParkingOutByArrear(arrear, amount);
         }
@@ -950,13 +950,13 @@ public class ParkingOrder
     /// </summary>
     public static ParkingOutRecord SaveParkingOutByArrear(ParkingArrears arrear,decimal money)
     {
-        // Builds an exit record from the arrear with charge type 入场缴费; the arrear's colour and
-        // type fill both the in and out sides.
+        // Builds an exit record from the arrear with charge type ArrearagePaid; the arrear's colour
+        // and type fill both the in and out sides.
         var record = new ParkingOutRecord();
 
         record.OrderId = arrear.OrderId;
         record.CarNo = arrear.CarNo;
-        record.ChargeType = CarPayEnum.入场缴费;
+        record.ChargeType = CarPayEnum.ArrearagePaid;
         record.OutCarColor = arrear.CarColor;
         record.OutCarType = arrear.CarType;
         record.OutWayId = arrear.OutWayId;
