@@ -1,7 +1,8 @@
 /*
  * Outcomes a lane reports for a passing vehicle: refusals, device and lane errors, waiting states,
- * greetings and marker values. Members run from 0 to 28 by implicit numbering, and None is fixed
- * at 99. Inserting a member anywhere above None shifts every later code by one.
+ * greetings and marker values. Members run from 0 to 28 by implicit numbering, None is fixed at 99
+ * and LicensePlateMismatch follows it as 100. Inserting a member anywhere above None shifts every
+ * later code by one.
  */
 using CarParking.Comm.Helper;
 
@@ -110,5 +111,8 @@ namespace CarParking.DAL.Enums
 
         [EnumDescription("WuCheLiangXinXi")]
         None = 99, //99：无车辆信息（仅是标识）
+
+        [EnumDescription("ChePaiBuFu")]
+        LicensePlateMismatch, //100:车牌不符
     }
 }

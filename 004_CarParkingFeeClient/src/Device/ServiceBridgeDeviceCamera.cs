@@ -735,7 +735,7 @@ public sealed class ServiceBridgeDeviceCamera : IDeviceCamera
                 new HxCamera(bind.Ip, port, user, pwd, ledType, bind.WayId, picturePath),
             CameraTypeEnum.QY =>
                 new QyCamera(bind.Ip, port > 0 ? port : 30000, user, pwd, ledType, bind.WayId, picturePath),
-            CameraTypeEnum.XINLUTONG =>
+            CameraTypeEnum.XLT =>
                 new XinLuTongCamera(bind.Ip, port, user, pwd, picturePath, ledType, bind.WayId, bind.ParkId),
             _ => new ZsCamera(bind.Ip, port, user, pwd, ledType, bind.WayId, picturePath)
         };

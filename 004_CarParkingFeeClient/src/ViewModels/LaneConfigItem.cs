@@ -9,11 +9,8 @@ using CarParking.FeeClient.Services;
 using CommunityToolkit.Mvvm.Input;
 using CarParking.DAL.Entity;
 using CarParking.DAL.Enums;
-using CarParking.Service.Comm;
 using CarParking.Service.Device.SDK;
-using CarParking.Service.Device.SDK.Interfaces;
 using CarParking.FeeClient.Camera;
-using CarParking.FeeClient.Hik;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CarParking.FeeClient.Localization;
 
@@ -84,9 +81,9 @@ public partial class LaneConfigItem : ObservableObject
         // none of the three types shows as, for example, "LED#7" for 7.
         return DeviceFactory.NormalizeLedType(ledType) switch
         {
-            LedTypeEnum.Yobo => "YB",
-            LedTypeEnum.Dt => "DT",
-            LedTypeEnum.F15_FK => "FK",
+            LedTypeEnum.YB => "YB",
+            LedTypeEnum.DT => "DT",
+            LedTypeEnum.FK => "FK",
             _ => $"LED#{ledType}"
         };
     }

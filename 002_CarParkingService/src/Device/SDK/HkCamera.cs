@@ -63,7 +63,7 @@ public class HkCamera : iCamera
 
     private HkSDK.EXCEPYIONCALLBACK m_fExceptionCallBack;
 
-    private CarParking.DAL.Enums.LedTypeEnum ledType = CarParking.DAL.Enums.LedTypeEnum.One;
+    private CarParking.DAL.Enums.LedTypeEnum ledType = CarParking.DAL.Enums.LedTypeEnum.YB;
 
     private string ledIp = "";
 
@@ -161,8 +161,8 @@ public class HkCamera : iCamera
                 binaryWriter.Close();
                 fileStream.Close();
                 array = null;
-                // In .NET 8, GB2312 needs the code-pages encoding provider to be registered;
-                // without it GetEncoding throws and the catch below only logs the error.
+                // GB2312 comes from the code-pages encoding provider, which DeviceFactory
+                // registered when the constructor asked it for the LED card.
                 string text2 = Encoding.GetEncoding("GB2312").GetString(pPlateInfo.struPlateInfo.sLicense);
                 // The fixed-size license array is padded with NUL, so everything from the first
                 // NUL on is cut off.

@@ -211,10 +211,10 @@ namespace CarParking.Service.Device.SDK
                     // colours and timing.
                     byte color = (byte)(line.Length > 5 ? 1 : 0);
                     byte delay = 60;
-                    // The per-row delay is 60, or 30 for the two NoAccount statuses; a message
+                    // The per-row delay is 60, or 30 for Welcome and GoodTrip; a message
                     // containing 收费 or 扫码 overrides either to 255.
-                    if (response.Code == CarParking.DAL.Enums.WayCarStatus.NoAccountThereAreSpaceLeft ||
-                        response.Code == CarParking.DAL.Enums.WayCarStatus.NoAccountNoSpaceLeft)
+                    if (response.Code == CarParking.DAL.Enums.WayCarStatus.Welcome ||
+                        response.Code == CarParking.DAL.Enums.WayCarStatus.GoodTrip)
                         delay = 30;
 
                     if (!string.IsNullOrEmpty(message))
@@ -233,8 +233,8 @@ namespace CarParking.Service.Device.SDK
                 string voice = BuildTtsVoice(way, response, asciiContent);
                 byte saveFlag = 0; // 0x6F 模式：区域累加缓存，超时删除，不落盘
                 byte iface = 60; // 行默认停留时间
-                if (response.Code == CarParking.DAL.Enums.WayCarStatus.NoAccountThereAreSpaceLeft ||
-                    response.Code == CarParking.DAL.Enums.WayCarStatus.NoAccountNoSpaceLeft)
+                if (response.Code == CarParking.DAL.Enums.WayCarStatus.Welcome ||
+                    response.Code == CarParking.DAL.Enums.WayCarStatus.GoodTrip)
                     iface = 30;
 
                 if (!string.IsNullOrEmpty(message))
@@ -790,7 +790,7 @@ namespace CarParking.Service.Device.SDK
                 #region 语音 - 车辆类型 / 剩余天数 / 储值余额（分段，按车牌→类型→天数→余额→交费）
                 string voiceCardType = specialWhitelist
                     ? (english ? LocalizationHelper.GetString("BaiMingDanCheLiang") : "白名单车辆")
-                    : CardTypeVoice(response?.CardType ?? CarParking.DAL.Enums.CardTypeEnum.TemporaryCar, english);
+                    : CardTypeVoice(response?.CardType ?? CarParking.DAL.Enums.CardTypeEnum.Temp, english);
                 string voiceExpireRemain = specialWhitelist ? null : ExpireRemainVoice(response, english);
                 string voiceStoredBalance = specialWhitelist ? null : StoredBalanceVoice(response, english);
                 #endregion
@@ -798,9 +798,9 @@ namespace CarParking.Service.Device.SDK
                 // please-wait phrase.
                 switch (response?.Code)
                 {
-                    case CarParking.DAL.Enums.WayCarStatus.Success:
-                    case CarParking.DAL.Enums.WayCarStatus.Abnormal:
-                    case CarParking.DAL.Enums.WayCarStatus.BeRelieased:
+                    case CarParking.DAL.Enums.WayCarStatus.NoThrough_Way:
+                    case CarParking.DAL.Enums.WayCarStatus.NoThrough_LotOver_Out:
+                    case CarParking.DAL.Enums.WayCarStatus.NoThrough_CardNo:
                         AppendIf(parts, voiceCardType);
                         // The lane-closed phrase is added only when a lane is given and
                         // IsAllowEnter is 0.
@@ -809,22 +809,22 @@ namespace CarParking.Service.Device.SDK
                         parts.Add(english ? LocalizationHelper.GetString("JingZhiTongXing") : "禁止通行");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.InBlackList:
+                    case CarParking.DAL.Enums.WayCarStatus.NoThrough_Black:
                         parts.Add(english ? LocalizationHelper.GetString("HeiMingDanCheLiang") : "此车为黑名单车辆");
                         parts.Add(english ? LocalizationHelper.GetString("JingZhiTongXing") : "禁止通行");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.SectionEntryNotAllowed:
+                    case CarParking.DAL.Enums.WayCarStatus.NoThrough_WayTime:
                         parts.Add(english ? LocalizationHelper.GetString("CiShiDuan") : "该时段不允许进入");
                         parts.Add(english ? LocalizationHelper.GetString("JingZhiTongXing") : "禁止通行");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.NoSpace:
+                    case CarParking.DAL.Enums.WayCarStatus.NoThrough_LotOver_In:
                         parts.Add(english ? LocalizationHelper.GetString("CheWeiYiMan") : "车位已满");
                         parts.Add(english ? LocalizationHelper.GetString("JingZhiTongXing") : "禁止通行");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.HadCharging:
+                    case CarParking.DAL.Enums.WayCarStatus.WaitingPay:
                         AppendIf(parts, voiceCardType);
                         // The fee is the response's NeedPayMoney when positive, otherwise the
                         // lane's WaitPay, otherwise 0.
@@ -842,7 +842,7 @@ namespace CarParking.Service.Device.SDK
                         }
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.NoAccountThereAreSpaceLeft:
+                    case CarParking.DAL.Enums.WayCarStatus.Welcome:
                         // Order is card type, welcome, remaining days, balance, then the enter
                         // prompt.
                         AppendIf(parts, voiceCardType);
@@ -852,7 +852,7 @@ namespace CarParking.Service.Device.SDK
                         parts.Add(english ? LocalizationHelper.GetString("QingRuChang") : "请入场停车");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.NoAccountNoSpaceLeft:
+                    case CarParking.DAL.Enums.WayCarStatus.GoodTrip:
                         AppendIf(parts, voiceCardType);
                         parts.Add(english ? LocalizationHelper.GetString("YiLuPingAn") : "一路顺风");
                         AppendIf(parts, voiceExpireRemain);
@@ -863,33 +863,33 @@ namespace CarParking.Service.Device.SDK
                             parts.Add(LocalizationHelper.GetString("QingTongXing"));
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.NoCard:
-                        // NoCard always announces the no-plate label, whatever plate text is
-                        // present.
+                    case CarParking.DAL.Enums.WayCarStatus.CarNo_Unlicensed:
+                        // CarNo_Unlicensed always announces the no-plate label, whatever plate
+                        // text is present.
                         parts.Add(NoPlateLabel(english));
                         parts.Add(english ? LocalizationHelper.GetString("QingSaoMaDengJi") : "请扫码");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.MultipleRecognitionUponEntry:
-                    case CarParking.DAL.Enums.WayCarStatus.MultipleRecognitionUponOut:
-                    case CarParking.DAL.Enums.WayCarStatus.DuplicateOut:
+                    case CarParking.DAL.Enums.WayCarStatus.CarPlateRepeat:
+                    case CarParking.DAL.Enums.WayCarStatus.WayLastCarSame:
+                    case CarParking.DAL.Enums.WayCarStatus.ExistsParkingIn:
                         AppendIf(parts, voiceCardType);
                         parts.Add(english ? "Duplicate recognition" : "重复识别");
                         parts.Add(english ? LocalizationHelper.GetString("QingDengDai") : "请稍等");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.EntryRecordExists:
-                    case CarParking.DAL.Enums.WayCarStatus.DuplicateEnter:
+                    case CarParking.DAL.Enums.WayCarStatus.ExistsParkingIn_No:
+                    case CarParking.DAL.Enums.WayCarStatus.NotFindParkingRecord:
                         parts.Add(english ? "No entry record" : "重复出场");
                         parts.Add(english ? LocalizationHelper.GetString("QingDengDai") : "请稍等");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.SpaceHadUsed:
+                    case CarParking.DAL.Enums.WayCarStatus.NoThrough_LotOver_ParkSpace:
                         parts.Add(english ? "Space occupied" : "车位已占用");
                         parts.Add(english ? LocalizationHelper.GetString("JingZhiTongXing") : "禁止通行");
                         break;
 
-                    case CarParking.DAL.Enums.WayCarStatus.CameraOffline:
+                    case CarParking.DAL.Enums.WayCarStatus.Error_Device:
                         AppendIf(parts, voiceCardType);
                         parts.Add(english ? "Wait for staff" : "请等待人工放行");
                         break;
@@ -946,19 +946,19 @@ namespace CarParking.Service.Device.SDK
         /// <summary>入出口播报卡类型</summary>
         private static string CardTypeVoice(CarParking.DAL.Enums.CardTypeEnum cardType, bool english)
         {
-            // MonthlyCard and HotelCoupon share the same phrase.
+            // Month and Reserve share the same phrase.
             switch (cardType)
             {
-                case CarParking.DAL.Enums.CardTypeEnum.TemporaryCar:
+                case CarParking.DAL.Enums.CardTypeEnum.Temp:
                     return english ? L("LinShiCheLiang") : "临时车";
-                case CarParking.DAL.Enums.CardTypeEnum.MonthlyCard:
-                case CarParking.DAL.Enums.CardTypeEnum.HotelCoupon:
+                case CarParking.DAL.Enums.CardTypeEnum.Month:
+                case CarParking.DAL.Enums.CardTypeEnum.Reserve:
                     return english ? L("ChangZuCheLiang") : "月租车";
-                case CarParking.DAL.Enums.CardTypeEnum.StoredValueCar:
+                case CarParking.DAL.Enums.CardTypeEnum.Stored:
                     return english ? "Stored value" : "储值车辆";
-                case CarParking.DAL.Enums.CardTypeEnum.FreeCar:
+                case CarParking.DAL.Enums.CardTypeEnum.Free:
                     return english ? L("MianFeiCheLiang") : "免费车";
-                case CarParking.DAL.Enums.CardTypeEnum.BlackList:
+                case CarParking.DAL.Enums.CardTypeEnum.Black:
                     return english ? L("HeiMingDanCheLiang") : "黑名单车辆";
                 // Unlisted card types return null, so no card type is spoken.
                 default:
@@ -972,10 +972,10 @@ namespace CarParking.Service.Device.SDK
             // Zero or negative remaining days are not spoken.
             if (response == null || response.RemainDays <= 0)
                 return null;
-            // Stored-value and blacklist cards never announce days, even with a positive
+            // Stored and Black cards never announce days, even with a positive
             // RemainDays.
-            if (response.CardType == CarParking.DAL.Enums.CardTypeEnum.StoredValueCar
-                || response.CardType == CarParking.DAL.Enums.CardTypeEnum.BlackList)
+            if (response.CardType == CarParking.DAL.Enums.CardTypeEnum.Stored
+                || response.CardType == CarParking.DAL.Enums.CardTypeEnum.Black)
                 return null;
             // Example: 30 days gives "剩余天数为,30" in Chinese or "30 {Tian text} remaining" in
             // English.
@@ -988,7 +988,7 @@ namespace CarParking.Service.Device.SDK
         private static string StoredBalanceVoice(DeviceResponse response, bool english)
         {
             // A balance is spoken only for stored-value cards with a positive RemainAmount.
-            if (response == null || response.CardType != CarParking.DAL.Enums.CardTypeEnum.StoredValueCar || response.RemainAmount <= 0)
+            if (response == null || response.CardType != CarParking.DAL.Enums.CardTypeEnum.Stored || response.RemainAmount <= 0)
                 return null;
             string amt = FormatMoney(response.RemainAmount);
             // Example: 8.5 gives "余额,8.5,元"; the commas become pauses after NormalizeTtsVoice.

@@ -16,7 +16,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using CarParking.Service.Helper;
-using CarParking.Comm.MqttDtos;
 
 namespace CarParking.Service.Device.SDK
 {
@@ -79,7 +78,7 @@ namespace CarParking.Service.Device.SDK
             PicturePath = picturePath;
             // Led is built from ledType and supplies the packets that InitLed sends through
             // SendLed.
-            Led = CarParking.DAL.Factory.DeviceFactory.GetLedCard(ledType);
+            Led = DeviceFactory.GetLedCard(ledType);
             WayId = wayId;
         }
 

@@ -12,8 +12,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using CarParking.Comm.Logs;
 using CarParking.DAL.Enums;
-using CarParking.Service.Sockets;
-using CarParking.Service.Service.ServiceInterface;
 using CarParking.Service.Helper;
 using CarParking.Comm;
 using System.IO;

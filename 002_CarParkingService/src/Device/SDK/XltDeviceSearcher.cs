@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace CarParking.Service.Device.SDK
 {
@@ -255,15 +256,15 @@ namespace CarParking.Service.Device.SDK
                 {
                     // 分配足够大的buffer来存储设备列表
                     int bufLen = len * 256; // 每个设备信息预估最大256字节
-                    // A string of bufLen NUL characters is handed to HVAPI_GetDeviceList as the
-                    // buffer. For example, a size of 3 gives 768 characters.
-                    string devListBuf = new string('\0', bufLen);
+                    // A StringBuilder of bufLen characters is the output buffer the SDK writes the
+                    // list into. For example, a size of 3 gives room for 768 characters.
+                    var devListBuf = new StringBuilder(bufLen);
                     int count = HvDeviceSDK.HVAPI_GetDeviceList(devListBuf, bufLen, "");
                     Console.WriteLine($"[XltSearcher] HVAPI_GetDeviceList count={count}");
 
                     if (count > 0)
                     {
-                        ParseDeviceListString(devListBuf, count);
+                        ParseDeviceListString(devListBuf.ToString(), count);
                     }
                 }
             }

@@ -1,11 +1,13 @@
 /*
  * Exchanges UTF-8 text with Android devices on the local network over UDP using two sockets: one
- * bound to LocalPort that only receives, and an unbound one that sends broadcasts and unicasts.
- * StartBroadcast and StartListening each start one background thread guarded by a volatile flag.
- * The matching Stop method clears that flag, and the thread clears it again when it ends. The
- * broadcast thread, SendOnce and SendUnicast all send through _txLock, which serializes them on
- * the shared send socket. Stopping reception closes the bound socket to break a blocking Receive
- * and then binds a new one on the same port; Dispose closes both sockets without rebuilding.
+ * bound to LocalPort that only receives, and an unbound one that sends broadcasts (to
+ * BroadcastAddress, by default 255.255.255.255 plus each interface's directed broadcast) and
+ * unicasts. StartBroadcast and StartListening each start one background thread guarded by a
+ * volatile flag. The matching Stop method clears that flag, and the thread clears it again when it
+ * ends. The broadcast thread, SendOnce and SendUnicast all send through _txLock, which serializes
+ * them on the shared send socket. Stopping reception closes the bound socket to break a blocking
+ * Receive and then binds a new one on the same port; Dispose closes both sockets without
+ * rebuilding.
  */
 using System;
 using System.Collections.Generic;
@@ -43,6 +45,12 @@ namespace CarParking.Service.Service.Udp
 
         public int LocalPort { get; }
         public int BroadcastPort { get; }
+
+        /// <summary>
+        /// 广播目标地址。默认 255.255.255.255，此时同时发往各网卡子网的定向广播；
+        /// 设为其它地址（如指定设备或 127.0.0.1）时只发往该地址。
+        /// </summary>
+        public IPAddress BroadcastAddress { get; set; } = IPAddress.Broadcast;
         public bool IsBroadcastActive => _isBroadcastActive;
         public bool IsReceiveActive => _isReceiveActive;
 
@@ -97,12 +105,15 @@ namespace CarParking.Service.Service.Udp
         /// </summary>
         private List<IPEndPoint> GetBroadcastEndpoints()
         {
-            // The global broadcast address is always first, so the list is never empty, even when
-            // interface enumeration fails.
+            // The configured address is always first, so the list is never empty, even when
+            // interface enumeration fails. Only the global broadcast address brings the
+            // interfaces' directed broadcasts with it.
             var list = new List<IPEndPoint>
             {
-                new IPEndPoint(IPAddress.Broadcast, BroadcastPort)
+                new IPEndPoint(BroadcastAddress ?? IPAddress.Broadcast, BroadcastPort)
             };
+            if (BroadcastAddress != null && !BroadcastAddress.Equals(IPAddress.Broadcast))
+                return list;
 
             try
             {

@@ -1,3 +1,10 @@
+/*
+ * The two handlers the fee server attaches to its in-process MQTT broker for the gate boards.
+ * Server_ValidatingConnectionAsync refuses a client whose id is shorter than five characters or
+ * whose password is empty or does not pass the password check. Server_InterceptingPublishAsync
+ * reads each published JSON message as a BaseBean and logs it by method: HEART, CARD, CALL or
+ * POSPAY. Both only log to the console and never throw back into the broker.
+ */
 using System;
 using System.Text;
 using Newtonsoft.Json;
