@@ -344,7 +344,7 @@ public partial class ParkContext : DbContext, IUnitOfWork
     }
 
     /// <summary>
-    /// 新库种子数据：管理员、停车场设置、临时车卡类型（1 汽车、2 摩托车）及其收费规则、四条默认车道。
+    /// 新库种子数据：管理员、停车场设置、临时车卡类型（1 汽车、2 摩托车）及其收费规则、四条默认车道及其放行卡类。
     /// 幂等：每类数据已存在则跳过。
     /// </summary>
     private void LoadSeedData()
@@ -381,6 +381,18 @@ public partial class ParkContext : DbContext, IUnitOfWork
         }
         Commit();
         EnsureEssentialSeedData();
+        if (!ParkWayCard.Any())
+        {
+            // 默认车道对两种临时车卡放行，无需客服确认
+            foreach (var way in ParkWay.ToList())
+            {
+                foreach (var card in CardType.ToList())
+                {
+                    ParkWayCard.Add(new ParkWayCard { WayId = way.Id, CardId = card.Id, IsConfirm = 0, UpdateUser = user });
+                }
+            }
+            Commit();
+        }
     }
 
     /// <summary>

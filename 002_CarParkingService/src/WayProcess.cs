@@ -989,7 +989,7 @@ namespace CarParking.Service
                     ParkingInRecord settlementIn;
                     // An inner-area entry with an outer record is priced against that record,
                     // covering the stay so far. Any other entry is priced against the new record,
-                    // with lane id 0.
+                    // at this entry lane.
                     if (parkIn.Id > 0 && way.AreaId > 0)
                     {
                         settlementIn = parkIn;
@@ -999,7 +999,7 @@ namespace CarParking.Service
                     {
                         settlementIn = carIn;
                     }
-                    var parkFee = new CalculateFee(settlementIn, 0);
+                    var parkFee = new CalculateFee(settlementIn, way.Id);
                     SetWayMoney(way, parkFee);
                     // Due now is the stay fee plus arrears. For example, fee 10 and arrears 5 set
                     // WaitPay to 15, and the remark shows both parts.
@@ -1684,7 +1684,7 @@ namespace CarParking.Service
                     // turns the cash and arrears cases below into no-ops.
                     if (way.IsPaid == 1 && !way.Remark.Contains(LocalizationHelper.GetString("PaySccess-Welcom")))
                     {
-                        var arrear = new CalculateFee(carIn, 0);
+                        var arrear = new CalculateFee(carIn, way.Id);
                         carIn.AmountMoney = arrear.AmountParking;
                         carIn.DiscountMoney = arrear.AmountDiscount;
                         WaitPay = arrear.AmountWaitPay;

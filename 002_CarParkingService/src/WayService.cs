@@ -1,12 +1,15 @@
 /*
  * Passes each lane device event to the right handler. Plate reads and card swipes each build their
- * own WayProcess for the lane and return its response, so the service keeps no state between
- * events. Calls and QR scans return a new empty DeviceResponse.
+ * own WayProcess for the lane and return its response, with the display and voice text that
+ * ParseService makes of its code when the lane processing left them empty, so the service keeps
+ * no state between events. Calls and QR scans return a new empty DeviceResponse.
  */
 namespace CarParking.Service
 {
     using CarParking.DAL.Enums;
+    using CarParking.DAL;
     using CarParking.DAL.Entity;
+    using CarParking.DAL.Model;
     using Microsoft.EntityFrameworkCore;
     using CarParking.Service.IService;
     /// <summary>
@@ -26,14 +29,28 @@ namespace CarParking.Service
         {
             // A new WayProcess is built for every read; the source value is not passed on.
             var hand = new WayProcess(wayId);
-            return hand.Receive(carNo, carNoColor, carNoType, image, userName, plateId, isPlateModify);
+            return WithText(hand.Receive(carNo, carNoColor, carNoType, image, userName, plateId, isPlateModify));
         }
         public DeviceResponse Receive(int wayId,string card, CardSourceEnum source, string userName)
         {
             var hand = new WayProcess(wayId);
             // The card number goes through the same plate path, with colour and type 0, an empty
             // image and plate id, and not marked as modified.
-            return hand.Receive(card, 0, 0, "", userName, "", false);
+            return WithText(hand.Receive(card, 0, 0, "", userName, "", false));
+        }
+
+        /// <summary>
+        /// 根据处理结果生成显示屏与语音文字
+        /// </summary>
+        private static DeviceResponse WithText(DeviceResponse result)
+        {
+            if (string.IsNullOrEmpty(result.Display) && result.Data is ParkWay way)
+            {
+                var parse = ParseService.Parse(result);
+                result.Display = ParseService.ParseDisplay(parse.ProcessResult, AutoMap.Mapper.Map<ParkWayModel>(way), result);
+                result.Voice = result.Display;
+            }
+            return result;
         }
 
     }

@@ -48,6 +48,7 @@ namespace CarParking.Tests
         {
             ParkContext.ifDbConfig = false;
             CallContext.SetData("context", null);
+            CarParking.Service.SumService.sumObj = new CarParking.DAL.Entity.Sum();
             AutoMap.RegisterMappings();
             ParkContext.EnsureInitialized();
         }

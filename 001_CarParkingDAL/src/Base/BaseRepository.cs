@@ -86,13 +86,22 @@ namespace CarParking.DAL.Base
         public int DeleteById(int id)
         {
             int count = 0;
-            T entity = Db.Set<T>().Find(id);
+            T entity = Db.Set<T>().Find(KeyOf(id));
             if (entity != null)
             {
                 Db.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Deleted;
                 count++;
             }
             return count;
+        }
+
+        /// <summary>
+        /// 将传入的主键值转换为实体主键的类型（int、long 或 string）
+        /// </summary>
+        private object KeyOf(object id)
+        {
+            var keyType = Db.Model.FindEntityType(typeof(T))!.FindPrimaryKey()!.Properties[0].ClrType;
+            return Convert.ChangeType(id, keyType);
         }
 
         /// <summary>
@@ -104,7 +113,7 @@ namespace CarParking.DAL.Base
             int count = 0;
             foreach (int id in ids)
             {
-                T entity = Db.Set<T>().Find(id);
+                T entity = Db.Set<T>().Find(KeyOf(id));
                 if (entity != null)
                 {
                     Db.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Deleted;
@@ -115,15 +124,15 @@ namespace CarParking.DAL.Base
         }
 
         /// <summary>
-        /// Follows the same steps as the int overload but passes long keys to Find, which needs
-        /// them to match the key type of T.
+        /// Follows the same steps as the int overload for long ids; each id is converted to the key
+        /// type of T before Find.
         /// </summary>
         public async Task<int> DeleteRangeByIds(List<long> ids)
         {
             int count = 0;
             foreach (long id in ids)
             {
-                T entity = Db.Set<T>().Find(id);
+                T entity = Db.Set<T>().Find(KeyOf(id));
                 if (entity != null)
                 {
                     Db.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Deleted;

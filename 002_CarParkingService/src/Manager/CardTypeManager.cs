@@ -618,8 +618,8 @@ namespace CarParking.Service.Manager
                             CarNo = car.CarNo!,
                             OpKind = 1,
                             OpMoney = 0 - car.Balance,
-                            ValidFrom = Formatter.ToDateTime(car.ValidFrom).ToUnixTimeStamp(),
-                            ValidEnd = Formatter.ToDateTime(car.ValidEnd).ToUnixTimeStamp(),
+                            ValidFrom = car.ValidFrom,
+                            ValidEnd = car.ValidEnd,
                             Remark = "清空余额",
                             UpdateUser = username,
                             UpdateDate = DateTime.Now.ToUnixTimeStamp()
@@ -632,6 +632,7 @@ namespace CarParking.Service.Manager
                         carManager.Update(car);
                     }
                 }
+                modelRepository.UnitOfWork.Commit();
             }
             catch (Exception e)
             {
@@ -664,8 +665,8 @@ namespace CarParking.Service.Manager
                             CarNo = car.CarNo!,
                             OpKind = 1,
                             OpMoney = rechargeAmount,
-                            ValidFrom = Formatter.ToDateTime(car.ValidFrom).ToUnixTimeStamp(),
-                            ValidEnd = Formatter.ToDateTime(car.ValidEnd).ToUnixTimeStamp(),
+                            ValidFrom = car.ValidFrom,
+                            ValidEnd = car.ValidEnd,
                             Remark = "批量充值",
                             UpdateUser = username,
                             UpdateDate = DateTime.Now.ToUnixTimeStamp()
@@ -678,6 +679,7 @@ namespace CarParking.Service.Manager
                         carManager.Update(car);
                     }
                 }
+                modelRepository.UnitOfWork.Commit();
             }
             catch (Exception e)
             {
@@ -707,7 +709,7 @@ namespace CarParking.Service.Manager
                             CarNo = car.CarNo!,
                             OpKind = 0,
                             OpMoney = 0,
-                            ValidFrom = Formatter.ToDateTime(car.ValidEnd).ToUnixTimeStamp(),
+                            ValidFrom = car.ValidEnd,
                             ValidEnd = DateTime.Now.ToUnixTimeStamp(),
                             Remark = "批量重置",
                             UpdateUser = username,
@@ -721,6 +723,7 @@ namespace CarParking.Service.Manager
                         carManager.Update(car);
                     }
                 }
+                modelRepository.UnitOfWork.Commit();
             }
             catch (Exception e)
             {
@@ -746,18 +749,18 @@ namespace CarParking.Service.Manager
                     foreach (var car in cars)
                     {
                         // A car whose ValidFrom equals the stored default date is treated as never
-                        // started and gets the current time as its start.
+                        // started and gets the chosen start.
                         if (car.ValidFrom == DateExtensions.DefaultDate.ToUnixTimeStamp())
                         {
-                            car.ValidFrom = DateTime.Now.ToUnixTimeStamp();
+                            car.ValidFrom = start.ToUnixTimeStamp();
                         }
 
-                        // The end is clamped so it is never before now: an end of yesterday
-                        // becomes now, while an end of next week stays the same.
+                        // The end only moves forward to the chosen end: an end before it becomes
+                        // the chosen end, while a later end stays the same.
                         long endTime = car.ValidEnd;
-                        if (endTime < DateTime.Now.ToUnixTimeStamp())
+                        if (endTime < end.ToUnixTimeStamp())
                         {
-                            endTime = DateTime.Now.ToUnixTimeStamp();
+                            endTime = end.ToUnixTimeStamp();
                         }
 
                         // The action is built from the car's values after the start has been
@@ -781,6 +784,7 @@ namespace CarParking.Service.Manager
                         carManager.Update(car);
                     }
                 }
+                modelRepository.UnitOfWork.Commit();
             }
             catch (Exception e)
             {

@@ -263,14 +263,13 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public ParkingInRecord Add(ParkingInRecord entity)
         {
-            // Replaced by the repository's result on success and set to null in the catch, so null
-            // signals failure.
+            // Replaced by the repository's result; a failed save leaves Id 0, which callers test.
             ParkingInRecord result = new ParkingInRecord();
             try
             {
                 result = modelRepository.Add(entity);
                 // The record is committed before the counters change, so if the counter update
-                // below throws the record stays saved while the method still returns null.
+                // below throws the record stays saved and is still returned.
                 modelRepository.UnitOfWork.Commit();
 
                 //更新车位
@@ -294,7 +293,6 @@ namespace CarParking.Service.Manager
             }
             catch (Exception ex)
             {
-                result = null;
                 _log.LogError(Functions.GetExceptionMessage(ex), _className, "Add", entity);
             }
             return result;
@@ -325,20 +323,9 @@ namespace CarParking.Service.Manager
         //通过id删除对象
         public bool Delete(int id)
         {
-            bool result = true;
-            try
-            {
-                // Removes by id only and does not touch the lot counters, unlike
-                // Delete(ParkingInRecord).
-                modelRepository.DeleteById(id);
-                modelRepository.UnitOfWork.Commit();
-            }
-            catch (Exception ex)
-            {
-                result = false;
-                _log.LogError(Functions.GetExceptionMessage(ex), _className, "Delete", id);
-            }
-            return result;
+            // Goes through Delete(ParkingInRecord), so the lot counters are freed as well; an id
+            // with no record counts as already gone.
+            return Delete(modelRepository.Load(o => o.Id == id));
         }
 
         /// <summary>

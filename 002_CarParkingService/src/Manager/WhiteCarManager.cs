@@ -115,7 +115,7 @@ namespace CarParking.Service.Manager
                 int total = 0;
                 // total is filled by the repository through out and returned alongside the page of
                 // mapped models.
-                List<WhiteCar> entities = modelRepository.LoadEntities(request.Page, request.PageSize, out total, predicate, sortFun, request.IsDesc);
+                List<WhiteCar> entities = modelRepository.LoadEntities(request.Page, request.PageSize, out total, predicate, sortFun, !request.IsDesc);
                 return new PagedResult<WhiteCarModel>(_mapper.Map<List<WhiteCarModel>>(entities), total);
             }
             catch (Exception ex)
