@@ -8,6 +8,7 @@ using CarParking.DAL.Entity;
 using CarParking.DAL.Enums;
 using CarParking.Service;
 using CarParking.Service.Manager;
+using CarParking.Service.Way;
 using Xunit;
 
 namespace CarParking.Tests
@@ -64,6 +65,100 @@ namespace CarParking.Tests
             Assert.Null(new ParkingInRecordManager().GetByCarNo("粤B12345"));
             var carOut = new ParkingOutRecordManager().GetByCarLast("粤B12345");
             Assert.Equal(9m, carOut.PaidMoney);
+
+            var sum = SumService.GetToday();
+            Assert.Equal((1, 1, 9m), (sum.CarInCount, sum.CarOutCount, sum.Paid));
+        }
+
+        [Fact]
+        public void BlackListedPlateIsRefusedAndCardSwipeEntersLikeAPlate()
+        {
+            OpenLanes();
+            new BlackCarManager().Add(new BlackCar { CarNo = "粤B66666", StartTime = DateTime.Now.AddDays(-1).ToUnixTimeStamp() });
+            var service = new WayService();
+
+            var black = service.Receive(Lane("No1"), "粤B66666", 0, 0, "", CarNoSourceEnum.Video, "admin", "b1");
+            Assert.Equal(WayCarStatus.NoThrough_Black, black.Code);
+            Assert.False(black.IsOpen);
+            Assert.Null(new ParkingInRecordManager().GetByCarNo("粤B66666"));
+
+            var card = service.Receive(Lane("No3"), "12345678", CardSourceEnum.RFID, "admin");
+            Assert.Equal(WayCarStatus.Welcome, card.Code);
+            Assert.NotNull(new ParkingInRecordManager().GetByCarNo("12345678"));
+        }
+
+        [Fact]
+        public void ReleaseOnArrearsThenThePaidArrearsOrder()
+        {
+            OpenLanes();
+            var service = new WayService();
+            service.Receive(Lane("No1"), "粤B44444", 0, 0, "", CarNoSourceEnum.Video, "admin", "a1");
+            ParkedFor("粤B44444", TimeSpan.FromHours(2));
+            service.Receive(Lane("No2"), "粤B44444", 0, 0, "", CarNoSourceEnum.Video, "admin", "a2");
+
+            var way = new ParkWayManager().GetById(Lane("No2"));
+            var released = new WayProcess(way.Id).LetGo(way, way.CarNo, TranTypeEnum.Manual, 1, 0, "");
+            Assert.Equal(WayCarStatus.GoodTrip, released.Code);
+            var arrears = new ParkingArrearsManager();
+            Assert.Equal(7m, arrears.GetMoneyByCar("粤B44444"));
+
+            var owed = arrears.GetByCarNo("粤B44444").Single();
+            Assert.True(ParkingOrder.CreateArrearsOrder(owed, PayTypeEnum.Qrcode, "", 7m).Status);
+            Assert.Equal(0m, arrears.GetMoneyByCar("粤B44444"));
+            Assert.Equal(7m, new ParkingFeesManager().GetForCarLastPay("粤B44444").PayMoney);
+        }
+
+        [Fact]
+        public void ElectronicPaymentLetsTheWaitingCarOut()
+        {
+            OpenLanes();
+            var service = new WayService();
+            service.Receive(Lane("No1"), "粤B55555", 0, 0, "", CarNoSourceEnum.Video, "admin", "e1");
+            ParkedFor("粤B55555", TimeSpan.FromHours(3));
+            var exit = service.Receive(Lane("No2"), "粤B55555", 0, 0, "", CarNoSourceEnum.Video, "admin", "e2");
+            Assert.Equal(9m, exit.NeedPayMoney);
+
+            ParkingOrder.CompleteElectronicPaidExit("粤B55555", Lane("No2"), 9m, PayTypeEnum.Qrcode, "", "PAY1");
+            Assert.Null(new ParkingInRecordManager().GetByCarNo("粤B55555"));
+            Assert.Equal(9m, new ParkingOutRecordManager().GetByCarLast("粤B55555").PaidMoney);
+            Assert.Equal(0, new ParkSettingManager().GetEntity().UsedLots);
+        }
+
+        [Fact]
+        public void ParseServiceGivesEachCodeItsText()
+        {
+            OpenLanes();
+            var way = new CarParking.DAL.Model.ParkWayModel { CarNo = "粤B77777" };
+            string Text(WayCarStatus code, decimal due = 0)
+            {
+                var response = new DeviceResponse { Code = code, NeedPayMoney = due };
+                return ParseService.ParseDisplay(ParseService.Parse(response).ProcessResult, way, response);
+            }
+
+            Assert.True(ParseService.Parse(new DeviceResponse { Code = WayCarStatus.Welcome }).IsOpen);
+            Assert.False(ParseService.Parse(new DeviceResponse { Code = WayCarStatus.NoThrough_Black }).IsOpen);
+            Assert.StartsWith("粤B77777", Text(WayCarStatus.Welcome));
+            Assert.Contains("欢迎光临", Text(WayCarStatus.Welcome));
+            Assert.Contains("一路平安", Text(WayCarStatus.GoodTrip));
+            Assert.Contains("12.5", Text(WayCarStatus.WaitingPay, 12.5m));
+            Assert.Contains("车位已满", Text(WayCarStatus.NoThrough_LotOver_In));
+            Assert.Contains("禁止通行", Text(WayCarStatus.NoThrough_Way));
+            Assert.Equal(ParseService.uncarno, Text(WayCarStatus.CarNo_Null));
+        }
+
+        [Fact]
+        public void FactoryResetClearsRunningDataAndKeepsTheAdmin()
+        {
+            OpenLanes();
+            new WayService().Receive(Lane("No1"), "粤B88888", 0, 0, "", CarNoSourceEnum.Video, "admin", "f1");
+            Assert.Equal(1, new ParkSettingManager().GetEntity().UsedLots);
+
+            Assert.True(new CarParking.Service.Member.FactoryResetService().Execute("admin").Ok);
+            using var db = new CarParking.DAL.ParkContext();
+            Assert.Empty(db.ParkingInRecord.ToList());
+            Assert.Empty(db.ParkWay.ToList());
+            Assert.Equal(0, db.ParkSetting.Single().UsedLots);
+            Assert.Equal("admin", db.Users.Single().UserName);
         }
 
         [Fact]

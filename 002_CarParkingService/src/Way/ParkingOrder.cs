@@ -37,9 +37,10 @@ public class ParkingOrder
         var br = new BaseResponse();
         try
         {           
-            // The fee row is written with an empty user name; a blank payOrder makes
-            // SavePakingFees generate a timestamp pay order.
-            SavePakingFees(arrears.OrderId, money, payType,"",payOrder);
+            // The fee row is written with an empty user name and the arrears' plate, since the
+            // stay's in-record is gone; a blank payOrder makes SavePakingFees generate a
+            // timestamp pay order.
+            SavePakingFees(arrears.OrderId, money, payType,"",payOrder, arrears.CarNo);
 
             //保存离场和欠费记录
             ProcessArrearRecord(arrears, money);
