@@ -1,15 +1,29 @@
 /*
  * The fee server: reads appsettings.json into AppSetting.Configuration, registers the AutoMapper
- * maps before the first manager is made, creates or repairs the database, then listens on the
- * configured Urls.
+ * maps before the first manager is made, creates or repairs the database, then serves the booth
+ * API, the device callback, the capture images and the /userHub live channel on the configured
+ * Urls.
  */
 using CarParking.Comm;
 using CarParking.DAL;
+using CarParking.Web.Service;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.FileProviders;
 
 var builder = WebApplication.CreateBuilder(args);
 AppSetting.Configuration = builder.Configuration;
 AutoMap.RegisterMappings();
 ParkContext.EnsureInitialized();
+builder.Services.AddSignalR();
 
 var app = builder.Build();
+UserHub.HubContext = app.Services.GetRequiredService<IHubContext<UserHub>>();
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new PhysicalFileProvider(AppSetting.PicFullPath()),
+    RequestPath = "/" + AppSetting.PicPath.Trim('/', '\\'),
+});
+app.MapPost("/api/ClientApi/{method}", ClientApi.HandleAsync);
+app.MapPost(app.Configuration["DeviceCallback:Path"] ?? "/api/Device/Callback", DeviceCallback.HandleAsync);
+app.MapHub<UserHub>("/userHub");
 app.Run();

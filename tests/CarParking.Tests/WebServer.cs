@@ -1,0 +1,74 @@
+/*
+ * Starts the fee server (CarParking.Web) in a process of its own for a test, on 127.0.0.1 with a
+ * free port and a new SQLite file, with every setting given on its command line, and stops it on
+ * Dispose. Post sends a booth API call or a device report and returns the JSON reply.
+ */
+using System.Diagnostics;
+using System.Net;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Text.Json;
+
+namespace CarParking.Tests
+{
+    public sealed class WebServer : IDisposable
+    {
+        public const string CallbackToken = "test-callback-token";
+        private readonly Process _process;
+        public readonly HttpClient Http = new();
+        public string BaseUrl { get; }
+        public string Dir { get; }
+
+        public WebServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            BaseUrl = $"http://127.0.0.1:{port}";
+            Dir = Path.Combine(Path.GetTempPath(), "carparking-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Dir);
+            var dll = Path.Combine(AppContext.BaseDirectory, "CarParking.Web.dll");
+            var start = new ProcessStartInfo("dotnet") { WorkingDirectory = Dir, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var arg in new[]
+            {
+                dll, "--contentRoot", Dir, "--urls", BaseUrl,
+                "--ConnectionStrings:Provider=Sqlite", $"--ConnectionStrings:DefaultConnection=Data Source={Path.Combine(Dir, "park.db")}",
+                $"--DeviceCallback:Token={CallbackToken}", $"--PicFullPath={Path.Combine(Dir, "car")}", "--Mqtt:Port=0",
+            })
+                start.ArgumentList.Add(arg);
+            _process = Process.Start(start)!;
+            _process.OutputDataReceived += (_, _) => { };
+            _process.ErrorDataReceived += (_, _) => { };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            for (int i = 0; i < 300; i++)
+            {
+                try
+                {
+                    using var tcp = new TcpClient();
+                    tcp.Connect(IPAddress.Loopback, port);
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            throw new TimeoutException("fee server did not start");
+        }
+
+        public JsonElement Post(string path, object body)
+        {
+            var reply = Http.PostAsJsonAsync(BaseUrl + path, body).Result;
+            return reply.Content.ReadFromJsonAsync<JsonElement>().Result;
+        }
+
+        public void Dispose()
+        {
+            try { _process.Kill(true); } catch { }
+            _process.Dispose();
+            Http.Dispose();
+        }
+    }
+}
