@@ -1,12 +1,14 @@
 /*
  * The fee server: reads appsettings.json into AppSetting.Configuration, registers the AutoMapper
- * maps before the first manager is made, creates or repairs the database, then serves the booth
- * API, the device callback, the capture images and the /userHub live channel on the configured
- * Urls.
+ * maps before the first manager is made, creates or repairs the database, starts the gate boards'
+ * MQTT broker with MqttService's handlers, then serves the booth API, the device callback, the
+ * capture images and the /userHub live channel on the configured Urls.
  */
 using CarParking.Comm;
 using CarParking.DAL;
+using CarParking.Service.Service.Mqtt;
 using CarParking.Web.Service;
+using MQTTnet.Server;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.FileProviders;
 
@@ -15,6 +17,15 @@ AppSetting.Configuration = builder.Configuration;
 AutoMap.RegisterMappings();
 ParkContext.EnsureInitialized();
 builder.Services.AddSignalR();
+
+var mqttServer = new MqttServerFactory().CreateMqttServer(new MqttServerOptionsBuilder()
+    .WithDefaultEndpoint()
+    .WithDefaultEndpointPort(builder.Configuration.GetValue("Mqtt:Port", 1883))
+    .Build());
+mqttServer.ValidatingConnectionAsync += MqttService.Server_ValidatingConnectionAsync;
+mqttServer.InterceptingPublishAsync += MqttService.Server_InterceptingPublishAsync;
+await mqttServer.StartAsync();
+builder.Services.AddSingleton(new MqttPublisher(mqttServer));
 
 var app = builder.Build();
 UserHub.HubContext = app.Services.GetRequiredService<IHubContext<UserHub>>();

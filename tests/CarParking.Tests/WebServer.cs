@@ -18,13 +18,11 @@ namespace CarParking.Tests
         public readonly HttpClient Http = new();
         public string BaseUrl { get; }
         public string Dir { get; }
+        public int MqttPort { get; private set; }
 
         public WebServer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             BaseUrl = $"http://127.0.0.1:{port}";
             Dir = Path.Combine(Path.GetTempPath(), "carparking-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
@@ -34,7 +32,7 @@ namespace CarParking.Tests
             {
                 dll, "--contentRoot", Dir, "--urls", BaseUrl,
                 "--ConnectionStrings:Provider=Sqlite", $"--ConnectionStrings:DefaultConnection=Data Source={Path.Combine(Dir, "park.db")}",
-                $"--DeviceCallback:Token={CallbackToken}", $"--PicFullPath={Path.Combine(Dir, "car")}", "--Mqtt:Port=0",
+                $"--DeviceCallback:Token={CallbackToken}", $"--PicFullPath={Path.Combine(Dir, "car")}", $"--Mqtt:Port={MqttPort = FreePort()}",
             })
                 start.ArgumentList.Add(arg);
             _process = Process.Start(start)!;
@@ -56,6 +54,15 @@ namespace CarParking.Tests
                 }
             }
             throw new TimeoutException("fee server did not start");
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public JsonElement Post(string path, object body)

@@ -69,6 +69,10 @@ namespace CarParking.Tests
             for (int i = 0; i < 50 && !ExitPushed(); i++) await Task.Delay(100);
             Assert.True(ExitPushed());
 
+            using var board = new MQTTnet.MqttClientFactory().CreateMqttClient();
+            var connect = await board.ConnectAsync(new MQTTnet.MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", server.MqttPort).WithClientId("GATE01").Build());
+            Assert.Equal(MQTTnet.MqttClientConnectResultCode.BadUserNameOrPassword, connect.ResultCode);
+
             var refused = server.Http.PostAsJsonAsync(server.BaseUrl + "/api/Device/Callback", new { token = "wrong", wayId = 1, plateNo = "粤B1" }).Result;
             Assert.Equal(401, (int)refused.StatusCode);
         }
