@@ -3,8 +3,10 @@
  * without Async and the JSON body holds the call's parameters plus the session's user and token.
  * Each method does its work through the service managers on the server's database and answers
  * the {status, message, data} envelope; Login answers flat, with the token and the handshake
- * fields. Every method but Login needs a valid session.
+ * fields. Every method but Login needs a valid session; the methods of each group of booth calls
+ * sit in their own part of this class.
  */
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -19,13 +21,6 @@ namespace CarParking.Web.Service
 {
     public static partial class ClientApi
     {
-        private static readonly Dictionary<string, Func<ApiCall, object>> Methods = new(StringComparer.OrdinalIgnoreCase)
-        {
-            ["Handshake"] = c => ApiCall.Ok(HandshakeFields()),
-            ["GetWays"] = GetWays,
-            ["GetSpace"] = GetSpace,
-        };
-
         public static async Task<IResult> HandleAsync(string method, HttpRequest request)
         {
             JsonElement body = default;
@@ -34,11 +29,13 @@ namespace CarParking.Web.Service
             var call = new ApiCall(body);
             if (string.Equals(method, "Login", StringComparison.OrdinalIgnoreCase))
                 return Results.Json(Login(call));
-            if (!Methods.TryGetValue(method, out var handler))
+            // 每个接口是本类中同名、参数为 ApiCall 的静态方法
+            var handler = typeof(ClientApi).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.IgnoreCase, [typeof(ApiCall)]);
+            if (handler == null)
                 return Results.Json(ApiCall.Fail("未知接口: " + method), statusCode: 404);
             if (!call.Authenticate())
                 return Results.Json(ApiCall.Fail("登录已失效，请重新登录"), statusCode: 401);
-            return Results.Json(handler(call));
+            return Results.Json(handler.Invoke(null, [call]));
         }
 
         /// <summary>
@@ -82,6 +79,8 @@ namespace CarParking.Web.Service
                 ["isNeedReason"] = setting.IsNeedReason,
             };
         }
+
+        private static object Handshake(ApiCall call) => ApiCall.Ok(HandshakeFields());
 
         /// <summary>令牌指纹：SHA-256 十六进制小写的前 16 位，客户端以同一规则比对</summary>
         public static string Fingerprint(string token) =>
