@@ -507,8 +507,8 @@ namespace CarParking.Service.Manager
         }
 
         /// <summary>
-        /// Adds the amount to each car's balance and writes one transaction row per car; ids with
-        /// no car are skipped.
+        /// Adds the amount to each car's balance and writes one transaction row per car, which is
+        /// also added to the day's totals; ids with no car are skipped.
         /// </summary>
         public bool Charge(List<int> ids, decimal rechargeAmount, string remark, string username)
         {
@@ -542,6 +542,7 @@ namespace CarParking.Service.Manager
                             action.PayType = "现金";
                             actionManager.Add(action);
                             actionManager.UnitOfWork.Commit();
+                            SumService.SumAction(action);
                         }
                     }
                 }

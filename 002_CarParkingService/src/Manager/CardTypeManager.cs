@@ -381,6 +381,7 @@ namespace CarParking.Service.Manager
                     };
                     wayCardManager.Add(wayCard);
                 }
+                modelRepository.UnitOfWork.Commit();
             }
             catch (Exception e)
             {
@@ -422,6 +423,7 @@ namespace CarParking.Service.Manager
                     };
                     wayCardManager.Add(wayCard);
                 }
+                modelRepository.UnitOfWork.Commit();
             }
             catch (Exception e)
             {

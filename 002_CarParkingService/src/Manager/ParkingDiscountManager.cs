@@ -106,8 +106,8 @@ namespace CarParking.Service.Manager
 
                 //排序
                 System.Linq.Expressions.Expression<Func<ParkingDiscount, object>> orderBy_predicate = null;
-                // Only CarNo and UpdateDate (also requested as UpdateDateName) select a sort key;
-                // any other SortName passes a null order expression to the repository.
+                // CarNo selects its own sort key; UpdateDate, UpdateDateName and any other
+                // SortName sort by UpdateDate.
                 switch (request.SortName)
                 {
                     case "CarNo":
@@ -118,6 +118,7 @@ namespace CarParking.Service.Manager
                         orderBy_predicate = u => u.UpdateDate;
                         break;
                     default:
+                        orderBy_predicate = u => u.UpdateDate;
                         break;
                 }
                 int totalRecords = 0;
