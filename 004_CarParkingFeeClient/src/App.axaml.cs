@@ -542,12 +542,12 @@ public class App : Application
         mainVm.WorkInfoRequested += async (_, _) =>
         {
             var loc = _services!.GetRequiredService<ILocalizationService>();
-            // Print confirmations pass submitWhenOffline as false and use the localized Ok label.
+            // Print confirmations are not styled as dangerous and use the localized Ok label.
             var dlgVm = new WorkInfoViewModel(_services!.GetRequiredService<IFeeApiClient>(), loc,
                 _services!.GetRequiredService<Configuration.ParkUiSettings>())
             {
                 ConfirmPrintAsync = (title, message) =>
-                    ConfirmWindow.ShowAsync(main, title, message, loc["Common.Ok"], submitWhenOffline: false)
+                    ConfirmWindow.ShowAsync(main, title, message, loc["Common.Ok"], danger: false)
             };
             var dlg = new WorkInfoWindow { DataContext = dlgVm };
             dlgVm.CloseRequested += (_, _) => dlg.Close();

@@ -15,25 +15,6 @@ using CarParking.FeeClient.Threading;
 
 namespace CarParking.FeeClient.Camera;
 
-public interface ILaneCameraManager : IAsyncDisposable
-{
-    event EventHandler<PlateRecognizedEventArgs>? PlateRecognized;
-
-    event EventHandler<CameraStatusEventArgs>? StatusChanged;
-
-    event EventHandler<CameraPreviewEventArgs>? PreviewFrameReady;
-
-    Task SyncWaysAsync(IEnumerable<WayInfo> ways, CancellationToken ct = default);
-
-    ILaneCameraSession? GetSession(int wayId);
-
-    Task<bool> TryLocalOpenAsync(int wayId, CancellationToken ct = default);
-
-    Task<bool> TryLocalCloseAsync(int wayId, CancellationToken ct = default);
-
-    Task<bool> TryLocalTriggerAsync(int wayId, CancellationToken ct = default);
-}
-
 public sealed class CameraStatusEventArgs : EventArgs
 {
     public required int WayId { get; init; }

@@ -111,7 +111,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// Reports the same ownership, camera-skip, callback-token and minimum-version values that
     /// LoginAsync returns, so both paths give the booth one configuration.
     /// </summary>
-    public Task<(bool Success, string Message, DeviceHandshakeDto? Data)> HandshakeAsync(
+    public Task<(bool Ok, string Message, DeviceHandshakeDto? Dto)> HandshakeAsync(
          CancellationToken ct = default)
     {
         return Task.FromResult<(bool, string, DeviceHandshakeDto?)>((true, "ok", new DeviceHandshakeDto
@@ -144,7 +144,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
         return Task.FromResult(new ApiResult { Status = true, Message = "解锁成功" });
     }
 
-    public Task<(bool Success, string Message, IReadOnlyList<WayDto>? Data)> GetWaysAsync(
+    public Task<(bool Ok, string Message, IReadOnlyList<WayDto>? Ways)> GetWaysAsync(
          CancellationToken ct = default)
     {
         // ToList gives the caller a new list, but the WayDto objects inside are the same instances
@@ -214,7 +214,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// <summary>
     /// Used 86 plus Remain 114 equals Total 200.
     /// </summary>
-    public Task<(bool Success, string Message, SpaceDto? Data)> GetSpaceAsync(
+    public Task<(bool Ok, string Message, SpaceDto? Space)> GetSpaceAsync(
          CancellationToken ct = default)
         => Task.FromResult<(bool, string, SpaceDto?)>((true, "ok", new SpaceDto
         {
@@ -226,7 +226,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
             CurrencyDisplayType = 0
         }));
 
-    public Task<(bool Success, string Message, IReadOnlyList<RemainLedDeviceDto>? Data)> GetRemainLedDevicesAsync(
+    public Task<(bool Ok, string Message, IReadOnlyList<RemainLedDeviceDto>? Items)> GetRemainLedDevicesAsync(
          CancellationToken ct = default)
         => Task.FromResult<(bool, string, IReadOnlyList<RemainLedDeviceDto>?)>((true, "ok", Array.Empty<RemainLedDeviceDto>()));
 
@@ -304,7 +304,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
         return Task.FromResult(new ApiResult { Status = true, Message = "Success" });
     }
 
-    public Task<(bool Success, string Message, ModifyContextDto? Data)> GetModifyContextAsync(int wayId,  CancellationToken ct = default)
+    public Task<(bool Ok, string Message, ModifyContextDto? Dto)> GetModifyContextAsync(int wayId,  CancellationToken ct = default)
     {
         var w = _ways.FirstOrDefault(x => x.Id == wayId);
         // Plate correction needs a vehicle on the lane, so a cleared or released lane returns
@@ -339,7 +339,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// <summary>
     /// Requires a plate on the lane, the same rule as GetModifyContextAsync.
     /// </summary>
-    public Task<(bool Success, string Message, RecalcResultDto? Data)> RecalcAsync(int wayId,  CancellationToken ct = default)
+    public Task<(bool Ok, string Message, RecalcResultDto? Dto)> RecalcAsync(int wayId,  CancellationToken ct = default)
     {
         var w = _ways.FirstOrDefault(x => x.Id == wayId);
         if (w == null || string.IsNullOrWhiteSpace(w.CarNo))
@@ -360,7 +360,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     public Task<ApiResult> AddCarAsync(string carNo, int cardNo, string inTime, int wayId,  CancellationToken ct = default)
         => Task.FromResult(new ApiResult { Status = true, Message = "[Mock] 补录 " + carNo });
 
-    public Task<(bool Success, string Message, VideoUrlDto? Data)> GetVideoUrlAsync(int wayId,  CancellationToken ct = default)
+    public Task<(bool Ok, string Message, VideoUrlDto? Dto)> GetVideoUrlAsync(int wayId,  CancellationToken ct = default)
     {
         return Task.FromResult<(bool, string, VideoUrlDto?)>((true, "ok", new VideoUrlDto
         {
@@ -370,13 +370,13 @@ public sealed class MockFeeApiClient : IFeeApiClient
         }));
     }
 
-    public Task<(bool Success, string Message, IReadOnlyList<string>? Data)> GetOpenReasonsAsync(int wayId,  CancellationToken ct = default)
+    public Task<(bool Ok, string Message, IReadOnlyList<string>? Items)> GetOpenReasonsAsync(int wayId,  CancellationToken ct = default)
         => Task.FromResult<(bool, string, IReadOnlyList<string>?)>((true, "ok", new[] { "手动放行", "设备故障", "特殊车辆" }));
 
     /// <summary>
     /// These ids are the card types the plate-change and back-fill calls take as cardNo.
     /// </summary>
-    public Task<(bool Success, string Message, IReadOnlyList<IdNameDto>? Data)> GetCardTypesAsync(
+    public Task<(bool Ok, string Message, IReadOnlyList<IdNameDto>? Items)> GetCardTypesAsync(
          CancellationToken ct = default)
     {
         return Task.FromResult<(bool, string, IReadOnlyList<IdNameDto>?)>((true, "ok", new IdNameDto[]
@@ -390,7 +390,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// <summary>
     /// The shift starts four hours before the call. TotalFee 126 is CashFee 86 plus PhoneFee 40.
     /// </summary>
-    public Task<(bool Success, string Message, WorkInfoDto? Data)> GetWorkDetailAsync(
+    public Task<(bool Ok, string Message, WorkInfoDto? Info)> GetWorkDetailAsync(
          CancellationToken ct = default)
     {
         var start = DateTime.Now.AddHours(-4);
@@ -417,7 +417,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// Returns the same two reads for any lane, tagged with the requested wayId and timed three
     /// minutes and one minute before the call.
     /// </summary>
-    public Task<(bool Success, string Message, IReadOnlyList<WayOcrRecordDto>? Data)> GetWayOcrRecordsAsync(int wayId,  CancellationToken ct = default)
+    public Task<(bool Ok, string Message, IReadOnlyList<WayOcrRecordDto>? Items)> GetWayOcrRecordsAsync(int wayId,  CancellationToken ct = default)
         => Task.FromResult<(bool, string, IReadOnlyList<WayOcrRecordDto>?)>((
             true,
             "ok",
@@ -427,7 +427,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
                 new WayOcrRecordDto { WayId = wayId, CarNo = "无牌车", Card = "临时车", Time = CultureDateTime.FormatTime(DateTime.Now.AddMinutes(-1)), Image = "", Date = DateTime.Now.AddMinutes(-1) }
             }));
 
-    public Task<(bool Success, string Message, IReadOnlyList<WayEventDto>? Data)> GetWayEventsAsync(int wayId,  CancellationToken ct = default)
+    public Task<(bool Ok, string Message, IReadOnlyList<WayEventDto>? Items)> GetWayEventsAsync(int wayId,  CancellationToken ct = default)
     {
         // Titles come from LocalizationService on each call, so they follow the current language.
         // The times use the "G" format of the current culture.
@@ -443,7 +443,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// Filters a fixed vehicle roster, then pages it. Total is the count after filtering and before
     /// paging.
     /// </summary>
-    public Task<(bool Success, string Message, IReadOnlyList<CarRowDto>? Data, int Total)> GetCarsAsync(
+    public Task<(bool Ok, string Message, IReadOnlyList<CarRowDto>? Rows, int Total)> GetCarsAsync(
         string? search,
         int start,
         int length,
@@ -524,7 +524,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// Returns two rows whatever the search, paging or time range. Only kind changes their content,
     /// and Total is always 2.
     /// </summary>
-    public Task<(bool Success, string Message, IReadOnlyList<RecordRowDto>? Data, int Total)> GetRecordsAsync(
+    public Task<(bool Ok, string Message, IReadOnlyList<RecordRowDto>? Rows, int Total)> GetRecordsAsync(
         string kind,
         string? search,
         int start,
@@ -562,7 +562,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// Returns the requested id and kind with the same vehicle every time. Exit lane and operator
     /// are filled in only for "out" and "arrear".
     /// </summary>
-    public Task<(bool Success, string Message, RecordDetailDto? Data)> GetRecordDetailAsync(string kind, int id,  CancellationToken ct = default)
+    public Task<(bool Ok, string Message, RecordDetailDto? Detail)> GetRecordDetailAsync(string kind, int id,  CancellationToken ct = default)
     {
         var d = new RecordDetailDto
         {
@@ -603,7 +603,7 @@ public sealed class MockFeeApiClient : IFeeApiClient
     /// <summary>
     /// The file is never read. The same relative image path is returned for any file path.
     /// </summary>
-    public Task<(bool Success, string Message, string FileName)> UploadPlateImageAsync(
+    public Task<(bool Ok, string Message, string RelativePath)> UploadPlateImageAsync(
         string filePath,
          CancellationToken ct = default)
         => Task.FromResult<(bool, string, string)>((true, "Mock模式跳过上传", "/car/mock.jpg"));

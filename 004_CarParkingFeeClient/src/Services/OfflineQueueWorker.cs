@@ -3,7 +3,8 @@
  * and flushes pending items through the device callback client. A payload counts as done when the
  * post succeeds, when it is reported as a duplicate, or when it fails with a message judged
  * permanent, so only transient failures stay queued. DisposeAsync cancels the token, waits for the
- * loop to end and then disposes the token source.
+ * loop to end and then disposes the token source; App and the service container both dispose the
+ * worker, so only the first call does this.
  */
 using CarParking.FeeClient.Configuration;
 
@@ -17,6 +18,7 @@ public sealed class OfflineQueueWorker : IAsyncDisposable
     private readonly FeeClientOptions _options;
     private readonly CancellationTokenSource _cts = new();
     private readonly Task _loop;
+    private int _disposed;
 
     public OfflineQueueWorker(IOfflineEventQueue queue, IDeviceCallbackClient client, FeeClientOptions options)
     {
@@ -82,6 +84,8 @@ public sealed class OfflineQueueWorker : IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        if (Interlocked.Exchange(ref _disposed, 1) != 0)
+            return;
         _cts.Cancel();
         try
         {

@@ -5,7 +5,6 @@
 using System.Collections.Concurrent;
 using System.Net.Http.Json;
 using System.Text.Json;
-using CarParking.FeeClient.Audio;
 using CarParking.FeeClient.Localization;
 using CarParking.FeeClient.Models;
 using CarParking.FeeClient.Services;

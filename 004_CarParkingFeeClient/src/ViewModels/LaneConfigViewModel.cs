@@ -14,6 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CarParking.DAL.Enums;
 using CarParking.FeeClient.Camera;
 using CarParking.FeeClient.Localization;
 using CarParking.FeeClient.Models;
@@ -331,7 +332,7 @@ public partial class LaneConfigViewModel : ViewModelBase
         EditTwoGate = TwoGateOptions.FirstOrDefault(x => x.Value == value.TwoGate) ?? TwoGateOptions.FirstOrDefault();
         // The lookup tries the normalized stored type, then DT, then the first entry.
         EditLedType = LedTypes.FirstOrDefault(x => x.Value == (int)DeviceFactory.NormalizeLedType(value.LedType))
-            ?? LedTypes.FirstOrDefault(x => x.Value == (int)LedType.DT)
+            ?? LedTypes.FirstOrDefault(x => x.Value == (int)LedTypeEnum.DT)
             ?? LedTypes[0];
         EditLedIp = value.LedIp;
         EditLedLines = value.LedLines.ToString();
@@ -406,7 +407,7 @@ public partial class LaneConfigViewModel : ViewModelBase
                 AllowCloseGate = EditAllowCloseGate ? 1 : 0,
                 HasOffline = EditHasOffline ? 1 : 0,
                 TwoGate = EditTwoGate?.Value ?? 0,
-                LedType = EditLedType?.Value ?? (int)LedType.YB,
+                LedType = EditLedType?.Value ?? (int)LedTypeEnum.YB,
                 LedIp = EditLedIp?.Trim() ?? "",
                 LedLines = ledLines,
                 LedDisplay = EditLedDisplay?.Trim() ?? "",
@@ -488,7 +489,7 @@ public partial class LaneConfigViewModel : ViewModelBase
         // values.
         if (item.IsAndroidCard)
         {
-            EditLedType = LedTypes.FirstOrDefault(x => x.Value == (int)LedType.YB)
+            EditLedType = LedTypes.FirstOrDefault(x => x.Value == (int)LedTypeEnum.YB)
                 ?? LedTypes.FirstOrDefault();
             EditLedIp = item.Ip?.Trim() ?? "";
             StatusText = _loc.Format(save ? "DeviceSearch.SavedCard" : "DeviceSearch.FilledCard", item.Ip);
@@ -535,7 +536,7 @@ public partial class LaneConfigViewModel : ViewModelBase
         // The note takes Note, then Display, then an empty string, skipping blank values.
         var note = !string.IsNullOrWhiteSpace(dto.Note) ? dto.Note : !string.IsNullOrWhiteSpace(dto.Display) ? dto.Display : "";
         var vendorName = CameraVendorHelper.DisplayName(CameraVendorHelper.FromInt(dto.CameraType));
-        var normalizedLed = (int)DeviceFactory.NormalizeLedType(dto.LedType > 0 ? dto.LedType : (int)LedType.DT);
+        var normalizedLed = (int)DeviceFactory.NormalizeLedType(dto.LedType > 0 ? dto.LedType : (int)LedTypeEnum.DT);
         var ledName = LaneConfigItem.ResolveLedTypeName(normalizedLed, _loc);
         return new LaneConfigItem
         {

@@ -12,7 +12,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CarParking.FeeClient.Localization;
 using CarParking.FeeClient.Models;
-using CarParking.FeeClient.Options;
 using CarParking.FeeClient.Services;
 using CarParking.FeeClient.Views;
 

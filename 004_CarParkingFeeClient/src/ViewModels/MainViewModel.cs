@@ -345,4 +345,58 @@ public partial class MainViewModel : ViewModelBase
     /// </summary>
     public bool CanPass => SelectedWay is not null && SelectedWay.HasCarNo;
     public bool CanRecalc => CanPass;
+
+    /// <summary>
+    /// Marks only the lane whose Id matches as selected, so a different WayInfo instance with the
+    /// same Id still highlights the right tile. The extras load is not awaited, so the setter
+    /// returns at once.
+    /// </summary>
+    partial void OnSelectedWayChanged(WayInfo? value)
+    {
+        foreach (var w in Ways)
+            w.IsSelected = value != null && w.Id == value.Id;
+        SyncCurrent(value);
+        _ = LoadDetailExtrasAsync(value);
+        NotifyPassAvailability();
+    }
+
+    /// <summary>
+    /// Only tabs 1 (OCR history, the one ShowOcrTab opens) and 2 (events) reload the extras.
+    /// Nothing loads while no lane is selected.
+    /// </summary>
+    partial void OnDetailTabIndexChanged(int value)
+    {
+        if (SelectedWay == null)
+            return;
+        if (value is 1 or 2)
+            _ = LoadDetailExtrasAsync(SelectedWay);
+    }
+
+    partial void OnUserNameChanged(string value) =>
+        OperatorText = _loc.Format("Nav.Operator", value);
+
+    partial void OnHasCaptureImageChanged(bool value) => NotifyCaptureLayoutChanged();
+
+    partial void OnOfflinePendingCountChanged(int value) => RefreshOfflineBadgeText();
+
+    /// <summary>
+    /// A null selection is ignored, so the last evidence stays on screen. Metadata joins only the
+    /// non-blank parts: card "A1" and time "10:00" give "A1 · 10:00", and a blank card gives just
+    /// "10:00".
+    /// </summary>
+    partial void OnSelectedOcrRecordChanged(WayOcrRecordItem? value)
+    {
+        if (value == null)
+            return;
+        // Uses reference equality, so only this exact record instance is highlighted, even if
+        // another record holds the same data.
+        foreach (var r in OcrRecords)
+            r.IsSelected = ReferenceEquals(r, value);
+        EvidenceBitmap = value.Image;
+        EvidencePlate = value.CarNo;
+        EvidenceMeta = string.Join(" · ", new[] { value.Card, value.Time }.Where(s => !string.IsNullOrWhiteSpace(s)));
+        HasEvidencePreview = true;
+    }
+
+    partial void OnHasLiveVideoChanged(bool value) => NotifyCaptureLayoutChanged();
 }

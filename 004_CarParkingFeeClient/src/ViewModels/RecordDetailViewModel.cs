@@ -151,16 +151,17 @@ public partial class RecordDetailViewModel : ViewModelBase
             HasOutImage = !string.IsNullOrWhiteSpace(dto.OutImg);
             if (HasInImage)
             {
-                // The returned task is discarded, so LoadAsync finishes and IsBusy clears before
-                // the photo arrives; the callback later sets InBitmap, which notifies the view.
-                _ = RemoteImageLoader.LoadInto(
+                // LoadInto starts the download and returns at once, so LoadAsync finishes and
+                // IsBusy clears before the photo arrives; the callback later sets InBitmap, which
+                // notifies the view.
+                RemoteImageLoader.LoadInto(
                     dto.InImg,
                     apiBaseUrl,
                     bmp => InBitmap = bmp);
             }
             if (HasOutImage)
             {
-                _ = RemoteImageLoader.LoadInto(
+                RemoteImageLoader.LoadInto(
                     dto.OutImg,
                     apiBaseUrl,
                     bmp => OutBitmap = bmp);

@@ -2,9 +2,9 @@
  * Builds the card that shows one car park lane. BuildWayCard returns a card whose bindings resolve
  * against the lane item set as its DataContext. RootBinding reaches past that item to the window's
  * own DataContext for shared captions, commands and device sessions. Every lane command receives
- * the lane item itself as its parameter, so one window-level command serves all cards. The static
- * helpers only assemble repeated pieces of the card, and the constructor sets the title once the
- * window has loaded.
+ * the lane item itself as its parameter, so one window-level command serves all cards. The
+ * helpers only assemble repeated pieces of the card; the constructor in MainWindow.axaml.cs makes
+ * BuildWayCard the lane grid's item template.
  */
 using Avalonia;
 using Avalonia.Controls;
@@ -19,21 +19,18 @@ namespace CarParking.FeeClient.Views;
 
 public partial class MainWindow : Window
 {
-    public MainWindow()
-    {
-        // Title is assigned on Loaded, after InitializeComponent has applied the markup, so the
-        // branding title replaces any Title set there.
-        Loaded += (_, _) => Title = FeeClientBranding.ApplicationTitle;
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Paths are prefixed with DataContext and resolved on the element named RootWindow, so a
     /// binding made inside a lane card reads that element's view model instead of the lane item;
-    /// for example RootBinding("BtnOpenGate") reads DataContext.BtnOpenGate of RootWindow.
+    /// for example RootBinding("BtnOpenGate") reads DataContext.BtnOpenGate of RootWindow. A
+    /// binding made in code looks the name up in the name scope it is given, here the window's.
     /// </summary>
-    private static Binding RootBinding(string path) =>
-        new Binding("DataContext." + path) { ElementName = "RootWindow" };
+    private Binding RootBinding(string path) =>
+        new Binding("DataContext." + path)
+        {
+            ElementName = "RootWindow",
+            NameScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this))
+        };
 
     /// <summary>
     /// The text comes from whatever binding the caller passes, so the same label shape serves both
@@ -56,7 +53,7 @@ public partial class MainWindow : Window
     /// RootBinding to the window's captions, so every card shows the same badge wording and only
     /// the visibility differs per lane.
     /// </summary>
-    private static Border StatusBadge(string badgeClass, string visiblePath, string textPath)
+    private Border StatusBadge(string badgeClass, string visiblePath, string textPath)
     {
         var badge = new Border();
         badge.Classes.Add("status-badge");

@@ -2,12 +2,15 @@
  * Code-behind that turns pointer presses in the main window into commands on the MainViewModel
  * held in DataContext, and keeps the lane grid's column count in step with that view model. When a
  * MainViewModel becomes the DataContext, the window listens for its property changes and reapplies
- * WayGridColumns whenever that property changes. Click handlers find the clicked item from the
- * sender's Tag or DataContext, run the matching command and mark the press handled.
+ * WayGridColumns whenever that property changes. The constructor also makes BuildWayCard the lane
+ * grid's item template and puts the product title on the window once it has loaded. Click
+ * handlers find the clicked item from the sender's Tag or DataContext, run the matching command
+ * and mark the press handled.
  */
 using CarParking.FeeClient.Models;
 using CarParking.FeeClient.ViewModels;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Threading;
 using System;
@@ -18,7 +21,14 @@ public partial class MainWindow : Window
 {
     public MainWindow()
     {
+        // Title is assigned on Loaded, after InitializeComponent has applied the markup, so the
+        // branding title replaces any Title set there.
+        Loaded += (_, _) => Title = FeeClientBranding.ApplicationTitle;
         InitializeComponent();
+        // Each lane in Ways is drawn by BuildWayCard (MainWindow.3.axaml.cs).
+        var waysItems = this.FindControl<ItemsControl>("WaysItems");
+        if (waysItems != null)
+            waysItems.ItemTemplate = new FuncDataTemplate<WayInfo>((_, _) => BuildWayCard(), supportsRecycling: true);
         DataContextChanged += (_, _) =>
         {
             if (DataContext is MainViewModel vm)
