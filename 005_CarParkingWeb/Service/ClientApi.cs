@@ -110,8 +110,8 @@ namespace CarParking.Web.Service
                     hasCamera = dev.HasCarmera, cameraIp = dev.CameraIp, cameraPort = dev.CameraPort,
                     cameraType = (int)dev.CameraType, cameraTypeName = dev.CameraType.ToString(),
                     cameraKey = string.IsNullOrEmpty(dev.CameraKey) ? "" : "********", cameraSn = dev.CameraSn,
-                    cameraIo = dev.CameraIo, cameraRecomeFilter = dev.CameraRecomeFilter, hasOffline = dev.HasOffline,
-                    twoGate = dev.TwoGate, ledLines = dev.LedLines, qrCode = dev.QrCode, setVoice = dev.SetVoice,
+                    camera485 = dev.Camera485, cameraIo = dev.CameraIo, cameraRecomeFilter = dev.CameraRecomeFilter,
+                    hasOffline = dev.HasOffline, twoGate = dev.TwoGate, ledLines = dev.LedLines, qrCode = dev.QrCode, setVoice = dev.SetVoice,
                 };
             }).ToList());
         }
