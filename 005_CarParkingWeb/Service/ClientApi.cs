@@ -39,7 +39,7 @@ namespace CarParking.Web.Service
         }
 
         /// <summary>
-        /// 登录：密码按 MD5 比对，成功后签发新令牌并写入 User.Token
+        /// 登录：密码按 MD5 比对，成功后签发新令牌并写入 User.Token，没有未交班的班次时开班
         /// </summary>
         private static object Login(ApiCall call)
         {
@@ -54,6 +54,7 @@ namespace CarParking.Web.Service
             user.Token = Guid.NewGuid().ToString("N");
             user.LoginDate = DateTime.Now.ToUnixTimeStamp();
             users.Update(user);
+            StartShift(user.UserName);
             var result = new Dictionary<string, object?> { ["status"] = true, ["message"] = "ok", ["token"] = user.Token };
             foreach (var kv in HandshakeFields())
                 result[kv.Key] = kv.Value;

@@ -1,7 +1,8 @@
 /*
  * Starts the fee server (CarParking.Web) in a process of its own for a test, on 127.0.0.1 with a
- * free port and a new SQLite file, with every setting given on its command line, and stops it on
- * Dispose. Post sends a booth API call or a device report and returns the JSON reply.
+ * free port and a new SQLite file, with every setting given on its command line (plus any the test
+ * adds), and stops it on Dispose. Post sends a booth API call or a device report and returns the
+ * JSON reply.
  */
 using System.Diagnostics;
 using System.Net;
@@ -20,7 +21,8 @@ namespace CarParking.Tests
         public string Dir { get; }
         public int MqttPort { get; private set; }
 
-        public WebServer()
+        /// <param name="settings">further command-line settings, e.g. "--MinClientVersion=9.0"</param>
+        public WebServer(params string[] settings)
         {
             var port = FreePort();
             BaseUrl = $"http://127.0.0.1:{port}";
@@ -33,7 +35,7 @@ namespace CarParking.Tests
                 dll, "--contentRoot", Dir, "--urls", BaseUrl,
                 "--ConnectionStrings:Provider=Sqlite", $"--ConnectionStrings:DefaultConnection=Data Source={Path.Combine(Dir, "park.db")}",
                 $"--DeviceCallback:Token={CallbackToken}", $"--PicFullPath={Path.Combine(Dir, "car")}", $"--Mqtt:Port={MqttPort = FreePort()}",
-            })
+            }.Concat(settings))
                 start.ArgumentList.Add(arg);
             _process = Process.Start(start)!;
             _process.OutputDataReceived += (_, _) => { };

@@ -19,7 +19,6 @@ namespace CarParking.FeeClient.Localization;
 /// </summary>
 public sealed class LocalizationService : ILocalizationService, INotifyPropertyChanged
 {
-    public static LocalizationService Instance { get; } = new();
     /// <summary>
     /// The order here is the order of the language picker. Normalize returns these exact spellings,
     /// so the entries serve both as canonical codes and as the culture keys TryGet looks up in
@@ -75,6 +74,8 @@ public sealed class LocalizationService : ILocalizationService, INotifyPropertyC
             ["hu"] = "Magyarország(hu)",
             ["he"] = "עִבְרִית,Ivrit(he)"
         };
+
+    public static LocalizationService Instance { get; } = new();
 
     /// <summary>
     /// Only ever holds a value returned by Normalize, or this initial zh-CN.
