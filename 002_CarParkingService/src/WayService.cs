@@ -2,7 +2,8 @@
  * Passes each lane device event to the right handler. Plate reads and card swipes each build their
  * own WayProcess for the lane and return its response, with the display and voice text that
  * ParseService makes of its code when the lane processing left them empty, so the service keeps
- * no state between events. Calls and QR scans return a new empty DeviceResponse.
+ * no state between events; each plate read also joins the lane's recent passages in
+ * WayRecordHelper. Calls and QR scans return a new empty DeviceResponse.
  */
 namespace CarParking.Service
 {
@@ -12,6 +13,8 @@ namespace CarParking.Service
     using CarParking.DAL.Model;
     using Microsoft.EntityFrameworkCore;
     using CarParking.Service.IService;
+    using CarParking.Service.Service.Device;
+    using CarParking.Service.Service.Device.Model;
     /// <summary>
     /// 道口设备业务处理
     /// </summary>
@@ -29,7 +32,11 @@ namespace CarParking.Service
         {
             // A new WayProcess is built for every read; the source value is not passed on.
             var hand = new WayProcess(wayId);
-            return WithText(hand.Receive(carNo, carNoColor, carNoType, image, userName, plateId, isPlateModify));
+            var result = WithText(hand.Receive(carNo, carNoColor, carNoType, image, userName, plateId, isPlateModify));
+            // 车道最近识别记录
+            if (hand.way != null)
+                WayRecordHelper.Add(wayId, new WayCarRecordModel { WayId = wayId, WayName = hand.way.WayName, CarNo = hand.way.CarNo, Card = AutoMap.Mapper.Map<ParkWayModel>(hand.way).CardName, Image = image });
+            return result;
         }
         public DeviceResponse Receive(int wayId,string card, CardSourceEnum source, string userName)
         {

@@ -1,7 +1,7 @@
 /*
- * One booth call: the JSON body of its parameters, read by name without regard to case, and the
- * operator the session's user name and token belong to. Replies are the {status, message, data}
- * envelope the booth client reads.
+ * One booth call: the JSON body of its parameters (or the fields of a form post, with its file),
+ * read by name without regard to case, and the operator the session's user name and token belong
+ * to. Replies are the {status, message, data} envelope the booth client reads.
  */
 using System.Text.Json;
 using CarParking.DAL.Entity;
@@ -24,6 +24,9 @@ namespace CarParking.Web.Service
         public User? Operator { get; private set; }
 
         public string OperatorName => Operator?.UserName ?? "";
+
+        /// <summary>表单提交时上传的文件</summary>
+        public IFormFile? File { get; init; }
 
         public string Str(string name) =>
             _fields.TryGetValue(name, out var v) && v.ValueKind != JsonValueKind.Null ? (v.ValueKind == JsonValueKind.String ? v.GetString()! : v.ToString()) : "";

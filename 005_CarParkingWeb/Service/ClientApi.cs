@@ -1,6 +1,7 @@
 /*
  * The booth API: POST /api/ClientApi/{Method}, where Method is the booth client's call name
- * without Async and the JSON body holds the call's parameters plus the session's user and token.
+ * without Async and the JSON body holds the call's parameters plus the session's user and token
+ * (an image upload posts them as form fields, with the file).
  * Each method does its work through the service managers on the server's database and answers
  * the {status, message, data} envelope; Login answers flat, with the token and the handshake
  * fields. Every method but Login needs a valid session; the methods of each group of booth calls
@@ -24,9 +25,17 @@ namespace CarParking.Web.Service
         public static async Task<IResult> HandleAsync(string method, HttpRequest request)
         {
             JsonElement body = default;
+            IFormFile? file = null;
             if (request.HasJsonContentType())
                 body = await request.ReadFromJsonAsync<JsonElement>();
-            var call = new ApiCall(body);
+            else if (request.HasFormContentType)
+            {
+                // 表单提交（上传图片）：字段按参数读取，文件随调用传入
+                var form = await request.ReadFormAsync();
+                body = JsonSerializer.SerializeToElement(form.ToDictionary(f => f.Key, f => f.Value.ToString()));
+                file = form.Files.FirstOrDefault();
+            }
+            var call = new ApiCall(body) { File = file };
             if (string.Equals(method, "Login", StringComparison.OrdinalIgnoreCase))
                 return Results.Json(Login(call));
             // 每个接口是本类中同名、参数为 ApiCall 的静态方法
@@ -102,7 +111,7 @@ namespace CarParking.Web.Service
                     carTypeId = way.CarTypeId, amountWaitPay = way.WaitPay, amount = way.Amount, discount = way.Discount,
                     paid = way.Paid, carStatus = (int)way.CarStatus, name = way.WayName, wayNo = way.WayNo,
                     carNo = way.CarNo, carInId = way.CarInId, carType = model.CardName, remark = way.Remark,
-                    entryTime = carIn?.InTime ?? way.InTime, inTime = way.InTime, isLock = way.IsLock,
+                    entryTime = carIn?.InTime ?? way.InTime, inTime = carIn?.InTime ?? way.InTime, isLock = way.IsLock,
                     isAllowEnter = way.IsAllowEnter, allowCloseGate = dev.AllowCloseGate, ledType = (int)dev.LedType,
                     ledTypeName = dev.LedType.ToString(), ledIp = dev.LedIp, ledDisplay = dev.LedDisplay,
                     display = way.Display, ocrTime = way.OcrTime, orderId = way.OrderId, inImage = way.InImage,

@@ -42,7 +42,8 @@ namespace CarParking.Web.Service
                 id = way.Id, wayName = way.WayName, carNo = way.CarNo, cardName = model.CardName,
                 waitPay = way.WaitPay, amount = way.Amount, discount = way.Discount, paid = way.Paid,
                 remark = way.Remark, carStatus = (int)way.CarStatus, orderId = way.OrderId, carInId = way.CarInId,
-                carTypeId = way.CarTypeId, isLock = way.IsLock, isAllowEnter = way.IsAllowEnter, inTime = way.InTime,
+                carTypeId = way.CarTypeId, isLock = way.IsLock, isAllowEnter = way.IsAllowEnter,
+                inTime = (way.CarInId > 0 ? new ParkingInRecordManager().GetById(way.CarInId)?.InTime : null) ?? way.InTime,
                 inImage = way.InImage,
             });
             await HubContext.Clients.Group("way_" + wayId).SendAsync("WayMessage", json);

@@ -289,8 +289,8 @@ public partial class MainViewModel : ViewModelBase
     {
         if (!EnsureWay(way)) return;
 
-        // The lane is captured so the lock flag is toggled on the lane the request was made for,
-        // even if the selection changes during the await.
+        // The lane is captured so the request goes to the lane it was made for, even if the
+        // selection changes during the await.
         var target = SelectedWay!;
         IsBusy = true;
         try
@@ -299,11 +299,9 @@ public partial class MainViewModel : ViewModelBase
             StatusText = result.Message!;
             if (!result.Status) return;
 
-            // The server call is treated as a toggle: IsLock is flipped locally only after the
-            // call succeeds.
-            target.IsLock = !target.IsLock;
-            if (SelectedWay?.Id == target.Id)
-                SyncCurrent(target);
+            // The server toggles IsLock; the lanes are read back rather than flipped here, because
+            // the lane's live push may already have brought the new state.
+            await SoftRefreshWaysAsync().ConfigureAwait(true);
         }
         finally
         {
