@@ -1,8 +1,8 @@
 /*
  * Starts the fee server (CarParking.Web) in a process of its own for a test, on 127.0.0.1 with a
  * free port and a new SQLite file, with every setting given on its command line (plus any the test
- * adds), and stops it on Dispose. Post sends a booth API call or a device report and returns the
- * JSON reply.
+ * adds), and stops it on Dispose; Stop and Start take it down and bring it back on the same address
+ * and database. Post sends a booth API call or a device report and returns the JSON reply.
  */
 using System.Diagnostics;
 using System.Net;
@@ -15,7 +15,9 @@ namespace CarParking.Tests
     public sealed class WebServer : IDisposable
     {
         public const string CallbackToken = "test-callback-token";
-        private readonly Process _process;
+        private readonly string[] _settings;
+        private readonly int _port;
+        private Process _process = null!;
         public readonly HttpClient Http = new();
         public string BaseUrl { get; }
         public string Dir { get; }
@@ -24,18 +26,27 @@ namespace CarParking.Tests
         /// <param name="settings">further command-line settings, e.g. "--MinClientVersion=9.0"</param>
         public WebServer(params string[] settings)
         {
-            var port = FreePort();
+            _settings = settings;
+            var port = _port = FreePort();
             BaseUrl = $"http://127.0.0.1:{port}";
             Dir = Path.Combine(Path.GetTempPath(), "carparking-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
+            MqttPort = FreePort();
+            Start();
+        }
+
+        /// <summary>Starts the server process (again) and waits until it listens.</summary>
+        public void Start()
+        {
+            var port = _port;
             var dll = Path.Combine(AppContext.BaseDirectory, "CarParking.Web.dll");
             var start = new ProcessStartInfo("dotnet") { WorkingDirectory = Dir, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var arg in new[]
             {
                 dll, "--contentRoot", Dir, "--urls", BaseUrl,
                 "--ConnectionStrings:Provider=Sqlite", $"--ConnectionStrings:DefaultConnection=Data Source={Path.Combine(Dir, "park.db")}",
-                $"--DeviceCallback:Token={CallbackToken}", $"--PicFullPath={Path.Combine(Dir, "car")}", $"--Mqtt:Port={MqttPort = FreePort()}",
-            }.Concat(settings))
+                $"--DeviceCallback:Token={CallbackToken}", $"--PicFullPath={Path.Combine(Dir, "car")}", $"--Mqtt:Port={MqttPort}",
+            }.Concat(_settings))
                 start.ArgumentList.Add(arg);
             _process = Process.Start(start)!;
             _process.OutputDataReceived += (_, _) => { };
@@ -73,10 +84,21 @@ namespace CarParking.Tests
             return reply.Content.ReadFromJsonAsync<JsonElement>().Result;
         }
 
+        /// <summary>Takes the server down, as a crash or a restart would, and waits until it has gone.</summary>
+        public void Stop()
+        {
+            try
+            {
+                _process.Kill(true);
+                _process.WaitForExit();
+            }
+            catch { }
+            _process.Dispose();
+        }
+
         public void Dispose()
         {
-            try { _process.Kill(true); } catch { }
-            _process.Dispose();
+            Stop();
             Http.Dispose();
         }
     }

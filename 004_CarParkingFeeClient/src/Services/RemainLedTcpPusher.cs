@@ -18,9 +18,10 @@ public sealed class RemainLedTcpPusher
 {
     private readonly IFeeApiClient _api;
     /// <summary>
-    /// Tick time of the last push that got past the 400 ms debounce.
+    /// Tick time and counts of the last push that got past the 400 ms debounce.
     /// </summary>
     private long _lastPushTicks;
+    private (int Total, int Used, int Remain) _lastCounts;
     private IReadOnlyList<RemainLedDeviceDto> _cache = Array.Empty<RemainLedDeviceDto>();
     private long _cacheTicks;
     private readonly object _gate = new();
@@ -52,12 +53,14 @@ public sealed class RemainLedTcpPusher
         var now = Environment.TickCount64;
         lock (_gate)
         {
-            // A call within 400 ms of the last accepted one reports success with zero channels:
-            // calls at 1000 and 1300 ms send only the first, and a call at 1450 ms is sent. The
-            // timestamp is set before sending, so a failed push still blocks others for 400 ms.
-            if (now - _lastPushTicks < 400)
+            // A call with the same counts within 400 ms of the last accepted one reports success
+            // with zero channels: calls at 1000 and 1300 ms send only the first, and a call at
+            // 1450 ms is sent. New counts are always sent, so the boards never keep an old figure.
+            // The timestamp is set before sending, so a failed push still blocks repeats for 400 ms.
+            if (now - _lastPushTicks < 400 && _lastCounts == (total, used, remain))
                 return (true, "debounced", 0);
             _lastPushTicks = now;
+            _lastCounts = (total, used, remain);
         }
 
         var list = await GetDevicesCachedAsync(ct).ConfigureAwait(false);

@@ -583,11 +583,17 @@ public partial class MainViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// An async void event handler, so every exception is caught inside; otherwise it would escape
-    /// on the UI context. Lanes are reloaded before groups are rejoined, so the join covers the
-    /// fresh list.
+    /// The hub raises Reconnected on a pool thread, so the reload is posted to the UI thread, where
+    /// Ways and the bound state live.
     /// </summary>
-    private async void OnRealtimeReconnected(object? sender, EventArgs e)
+    private void OnRealtimeReconnected(object? sender, EventArgs e) =>
+        Dispatcher.UIThread.Post(RefreshAfterReconnect);
+
+    /// <summary>
+    /// An async void method, so every exception is caught inside; otherwise it would escape on the
+    /// UI context. Lanes are reloaded before groups are rejoined, so the join covers the fresh list.
+    /// </summary>
+    private async void RefreshAfterReconnect()
     {
         try
         {
