@@ -37,29 +37,6 @@ namespace CarParking.Tests
 
         private static FeeApiClient Api(FeeClientOptions options) => new(new HttpClient(), options);
 
-        /// <summary>The main view model's services as App registers them, with the real API client.</summary>
-        private static ServiceProvider MainServices(FeeClientOptions options, IFeeApiClient api)
-        {
-            var services = new ServiceCollection();
-            services.AddSingleton(options);
-            services.AddSingleton(Loc);
-            services.AddHttpClient();
-            services.AddSingleton(api);
-            services.AddSingleton<IFeeMqttClient, FeeMqttClient>();
-            services.AddSingleton<IFeeRealtimeClient, FeeSignalRClient>();
-            services.AddSingleton<ILaneCameraFactory, LaneCameraFactory>();
-            services.AddSingleton<ILaneCameraManager, LaneCameraManager>();
-            services.AddSingleton<IDeviceCameraFactory, ServiceBridgeDeviceCameraFactory>();
-            services.AddSingleton<IOfflineEventQueue, OfflineEventQueue>();
-            services.AddSingleton<IDeviceCallbackClient, DeviceCallbackClient>();
-            services.AddSingleton<IDeviceSessionManager, DeviceSessionManager>();
-            services.AddSingleton<LocalPlatePipeline>();
-            services.AddSingleton<RemainLedTcpPusher>();
-            services.AddSingleton<ParkUiSettings>();
-            services.AddTransient<MainViewModel>();
-            return services.BuildServiceProvider();
-        }
-
         private static async Task<MainViewModel> StartMain(ServiceProvider services, WebServer server)
         {
             var token = WebTests.Login(server);
@@ -179,7 +156,7 @@ namespace CarParking.Tests
                 db.SaveChanges();
             }
             var options = Options(server);
-            await using var services = MainServices(options, Api(options));
+            await using var services = FeeClientTests.MainServices(options, Api(options));
 
             var vm = await StartMain(services, server);
 
@@ -194,7 +171,7 @@ namespace CarParking.Tests
             using (var server = new WebServer("--MinClientVersion=99.0"))
             {
                 var options = Options(server);
-                await using var services = MainServices(options, Api(options));
+                await using var services = FeeClientTests.MainServices(options, Api(options));
                 var vm = await StartMain(services, server);
                 Assert.Equal(Loc.Format("Status.VersionTooLow", ClientVersionInfo.Current, "99.0"), vm.StatusText);
                 Assert.Empty(vm.Ways);
@@ -203,7 +180,7 @@ namespace CarParking.Tests
             using (var server = new WebServer("--DeviceOwnership=Box"))
             {
                 var options = Options(server);
-                await using var services = MainServices(options, Api(options));
+                await using var services = FeeClientTests.MainServices(options, Api(options));
                 var vm = await StartMain(services, server);
                 Assert.Equal(Loc.Format("Status.OwnershipConflictLocal", "Box"), vm.StatusText);
                 Assert.Empty(vm.Ways);
@@ -303,7 +280,7 @@ namespace CarParking.Tests
             using var server = new WebServer();
             var options = Options(server);
             var api = Api(options);
-            await using var services = MainServices(options, api);
+            await using var services = FeeClientTests.MainServices(options, api);
             var main = await StartMain(services, server);
             var (_, _, before) = await api.GetWorkDetailAsync();
             var loggedOut = false;

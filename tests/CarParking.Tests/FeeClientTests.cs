@@ -33,14 +33,14 @@ namespace CarParking.Tests
     {
         private static readonly ILocalizationService Loc = LocalizationService.Instance;
 
-        /// <summary>The main view model's services, registered the way App registers them.</summary>
-        private static ServiceProvider MockServices()
+        /// <summary>The main view model's services, registered the way App registers them, with the given API client.</summary>
+        internal static ServiceProvider MainServices(FeeClientOptions options, IFeeApiClient api)
         {
             var services = new ServiceCollection();
-            services.AddSingleton(new FeeClientOptions { UseMock = true });
+            services.AddSingleton(options);
             services.AddSingleton(Loc);
             services.AddHttpClient();
-            services.AddSingleton<IFeeApiClient, MockFeeApiClient>();
+            services.AddSingleton(api);
             services.AddSingleton<IFeeMqttClient, FeeMqttClient>();
             services.AddSingleton<IFeeRealtimeClient, FeeSignalRClient>();
             services.AddSingleton<ILaneCameraFactory, LaneCameraFactory>();
@@ -78,7 +78,7 @@ namespace CarParking.Tests
         [AvaloniaFact]
         public async Task Main_view_model_start_up_fills_the_lanes()
         {
-            await using var services = MockServices();
+            await using var services = MainServices(new FeeClientOptions { UseMock = true }, new MockFeeApiClient());
             var vm = services.GetRequiredService<MainViewModel>();
             vm.UserName = "operator";
 
@@ -91,7 +91,7 @@ namespace CarParking.Tests
         [AvaloniaFact]
         public async Task Each_window_opens_with_its_view_model()
         {
-            await using var services = MockServices();
+            await using var services = MainServices(new FeeClientOptions { UseMock = true }, new MockFeeApiClient());
             var api = services.GetRequiredService<IFeeApiClient>();
             var options = services.GetRequiredService<FeeClientOptions>();
             var main = services.GetRequiredService<MainViewModel>();
