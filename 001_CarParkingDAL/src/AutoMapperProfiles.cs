@@ -1,8 +1,8 @@
 /*
  * Declares the one-way maps from each stored entity to its view model, and
- * AutoMap.RegisterMappings loads this profile into the shared mapper. Every map here works by
- * convention: AutoMapper pairs members by matching names and flattening, and a model member with
- * no matching source is left at its default.
+ * AutoMap.RegisterMappings loads this profile into the shared mapper. Every map here but SumModel's
+ * labels works by convention: AutoMapper pairs members by matching names and flattening, and a
+ * model member with no matching source is left at its default.
  */
 using AutoMapper;
 using CarParking.DAL.Entity;
@@ -47,7 +47,9 @@ namespace CarParking.DAL
             CreateMap<ParkWayGroup, ParkWayGroupModel>();
             CreateMap<ParkWayVoice, ParkWayVoiceModel>();
             CreateMap<Role, RoleModel>();
-            CreateMap<Sum, SumModel>();
+            // SumModel builds its day and month labels itself; flattening Dt.Day and Dt.Month
+            // into them would replace the labels with bare numbers.
+            CreateMap<Sum, SumModel>().ForMember(m => m.DtDay, o => o.Ignore()).ForMember(m => m.DtMonth, o => o.Ignore());
             CreateMap<User, UserModel>();
             CreateMap<UserWay, UserWayModel>();
             CreateMap<CardAction, CardActionModel>();

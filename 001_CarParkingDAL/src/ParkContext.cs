@@ -396,11 +396,20 @@ public partial class ParkContext : DbContext, IUnitOfWork
     }
 
     /// <summary>
-    /// 提交当前上下文中的全部更改
+    /// 提交当前上下文中的全部更改；保存失败时不再跟踪被拒绝的实体，以免后续保存再次失败
     /// </summary>
     public void Commit()
     {
-        SaveChanges();
+        try
+        {
+            SaveChanges();
+        }
+        catch
+        {
+            foreach (var entry in ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
+                entry.State = EntityState.Detached;
+            throw;
+        }
     }
 
     /// <summary>

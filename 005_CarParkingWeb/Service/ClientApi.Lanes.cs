@@ -69,6 +69,8 @@ namespace CarParking.Web.Service
                 return ApiCall.Fail("请填写开闸原因");
             var text = string.Join(",", new[] { reason, call.Str("remark").Trim() }.Where(s => s != ""));
             way.Watcher = call.OperatorName;
+            // 操作员存入车道：WayProcess 与计费都会重新载入车道
+            new ParkWayManager().Update(way);
             var message = "开闸成功";
             if (!string.IsNullOrWhiteSpace(way.CarNo) && way.CarStatus is not (WayCarStatus.Welcome or WayCarStatus.GoodTrip))
             {

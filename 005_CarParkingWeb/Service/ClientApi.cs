@@ -106,13 +106,15 @@ namespace CarParking.Web.Service
                 var model = ways.ToModel(way);
                 var dev = devices.GetByWayId(way.Id) ?? new ParkDevice();
                 var carIn = way.CarInId > 0 ? inManager.GetById(way.CarInId) : null;
+                // 车道上无车时没有入场时间（车道自身的时间不是入场时间）
+                var inTime = string.IsNullOrWhiteSpace(way.CarNo) ? 0 : carIn?.InTime ?? way.InTime;
                 return new
                 {
                     id = way.Id, wayId = way.Id, wayType = way.WayType, wayTypeName = model.WayTypeName,
                     carTypeId = way.CarTypeId, amountWaitPay = way.WaitPay, amount = way.Amount, discount = way.Discount,
                     paid = way.Paid, carStatus = (int)way.CarStatus, name = way.WayName, wayNo = way.WayNo,
                     carNo = way.CarNo, carInId = way.CarInId, carType = model.CardName, remark = way.Remark,
-                    entryTime = carIn?.InTime ?? way.InTime, inTime = carIn?.InTime ?? way.InTime, isLock = way.IsLock,
+                    entryTime = inTime, inTime, isLock = way.IsLock,
                     isAllowEnter = way.IsAllowEnter, allowCloseGate = dev.AllowCloseGate, ledType = (int)dev.LedType,
                     ledTypeName = dev.LedType.ToString(), ledIp = dev.LedIp, ledDisplay = dev.LedDisplay,
                     display = way.Display, ocrTime = way.OcrTime, orderId = way.OrderId, inImage = way.InImage,

@@ -5,6 +5,7 @@
  */
 using System.Text.Json;
 using CarParking.Comm.Extension;
+using CarParking.DAL;
 using CarParking.Service.Manager;
 using Microsoft.AspNetCore.SignalR;
 
@@ -37,14 +38,15 @@ namespace CarParking.Web.Service
             var way = new ParkWayManager().GetById(wayId);
             if (HubContext == null || way == null) return;
             var model = new ParkWayManager().ToModel(way);
+            var carIn = way.CarInId > 0 ? new ParkingInRecordManager().GetById(way.CarInId) : null;
             var json = JsonSerializer.Serialize(new
             {
                 id = way.Id, wayName = way.WayName, carNo = way.CarNo, cardName = model.CardName,
                 waitPay = way.WaitPay, amount = way.Amount, discount = way.Discount, paid = way.Paid,
                 remark = way.Remark, carStatus = (int)way.CarStatus, orderId = way.OrderId, carInId = way.CarInId,
                 carTypeId = way.CarTypeId, isLock = way.IsLock, isAllowEnter = way.IsAllowEnter,
-                inTime = (way.CarInId > 0 ? new ParkingInRecordManager().GetById(way.CarInId)?.InTime : null) ?? way.InTime,
-                inImage = way.InImage,
+                inTime = string.IsNullOrWhiteSpace(way.CarNo) ? 0 : carIn?.InTime ?? way.InTime,
+                inImage = way.InImage, entryWayName = carIn == null ? "" : DataService.GetWayNameById(carIn.InWayId),
             });
             await HubContext.Clients.Group("way_" + wayId).SendAsync("WayMessage", json);
         }

@@ -175,7 +175,8 @@ namespace CarParking.Tests
             {
                 Assert.Empty(db.ParkingInRecord);
                 var carOut = db.ParkingOutRecord.Single();
-                Assert.Equal(("粤B12345", 9m), (carOut.CarNo, carOut.PaidMoney));
+                Assert.Equal(("粤B12345", 9m, "admin"), (carOut.CarNo, carOut.PaidMoney, carOut.OutOperatorId));
+                Assert.Equal("admin", db.ParkingFees.Single().UpdateUser);
                 var open = db.OpenGateRecord.Single();
                 Assert.Equal((2, "admin", "现金补缴,司机现付"), (open.WayId, open.Username, open.Reason));
                 Assert.Equal("", db.ParkWay.Single(w => w.Id == 2).CarNo);
@@ -267,6 +268,19 @@ namespace CarParking.Tests
             Assert.Equal("13.00", booth.Vm.CurrentAmount);
             using var db2 = new ParkContext();
             Assert.Equal(13m, db2.ParkWay.Single(w => w.Id == 2).WaitPay);
+        }
+
+        [AvaloniaFact]
+        public async Task Lane_detail_takes_the_entry_time_and_lane_from_the_push()
+        {
+            await using var booth = await Booth.StartAsync();
+            booth.Vm.SelectWayCommand.Execute(booth.Lane(2));
+            Assert.Equal((Loc["Common.Dash"], Loc["Common.Dash"]), (booth.Vm.CurrentInTime, booth.Vm.CurrentParkingDuration));
+
+            booth.CarWaitingAtExit("粤B12345", 3);
+            await Until(() => booth.Lane(2).CarNo == "粤B12345");
+            using var db = new ParkContext();
+            Assert.Equal((CultureDateTime.FormatUnix(db.ParkingInRecord.Single().InTime), "第一车道"), (booth.Vm.CurrentInTime, booth.Vm.CurrentEntryWay));
         }
 
         [AvaloniaFact]

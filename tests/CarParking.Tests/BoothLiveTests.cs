@@ -147,6 +147,26 @@ namespace CarParking.Tests
         }
 
         [AvaloniaFact]
+        public async Task A_new_login_joins_its_lanes_without_error()
+        {
+            await using var booth = await Booth.StartAsync();
+            await Until(() => booth.Vm.IsRealtimeConnected);
+
+            // Logged out and in again: the booth starts a new console on the same services.
+            var token = WebTests.Login(booth.Server);
+            booth.Get<IFeeApiClient>().SetSession("admin", token);
+            var next = booth.Get<MainViewModel>();
+            next.UserName = "admin";
+            next.Token = token;
+            var statuses = new List<string>();
+            next.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(MainViewModel.StatusText)) statuses.Add(next.StatusText); };
+            await next.InitializeAsync();
+            booth.Plate(1, "粤B12345");
+            await Until(() => next.Ways.Single(w => w.Id == 1).CarNo == "粤B12345");
+            Assert.DoesNotContain(statuses, s => s.StartsWith(Loc.Format("Status.SignalRJoinFail", "")));
+        }
+
+        [AvaloniaFact]
         public async Task Mqtt_lane_feed_from_the_broker_updates_the_lane_and_drops_bad_payloads()
         {
             var port = WebServer.FreePort();

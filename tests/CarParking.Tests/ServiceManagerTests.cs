@@ -47,6 +47,9 @@ namespace CarParking.Tests
             Assert.True(users.Update(user));
             Assert.Equal("13900000002", users.GetByUsername("op1")!.Phone);
 
+            // A refused save leaves nothing behind for the next one.
+            Assert.Null(users.Add(new User { UserName = null! }));
+
             // A role's page set is replaced as a whole, and the permission check follows it.
             var role = new RoleManager().Add(new Role { RoleName = "收费员" });
             var pages = new PageManager();
@@ -170,10 +173,12 @@ namespace CarParking.Tests
             Assert.Equal(150m, SavedCar(car.Id).Balance);
             Assert.Equal(dayBefore + 100, new SumManager().GetByDate(DateTime.Today).Chuzhi);
 
-            // An extension of a car still valid runs on from its end.
+            // An extension of a car still valid runs on from its end, and its payment reaches the
+            // day's totals too.
             var end = SavedCar(car.Id).ValidEnd;
             Assert.True(cars.Delay(car.Id, 1, 1, 30, "", "admin"));
             Assert.Equal(end + 86400, SavedCar(car.Id).ValidEnd);
+            Assert.Equal(dayBefore + 130, new SumManager().GetByDate(DateTime.Today).Chuzhi);
 
             var actions = new CardActionManager();
             var log = actions.GetAllPaged(new CardActionRequest { CarNo = "粤B20001", OpKind = -1, Page = 1 });
@@ -272,6 +277,11 @@ namespace CarParking.Tests
             Assert.Equal(0, rules.GetById(rule.Id).Id);
             Assert.Empty(sections.GetByRuleId(rule.Id));
 
+            // A rule's cap lowers the fee only when it is above 0; a kindergarten rule caps at its
+            // dayMoney.
+            Assert.Equal(12m, rules.GetMoneyCompareDayMost(FeeRuleTypeEnum.Minute, "{\"mostMoney\":0}", 12m));
+            Assert.Equal(10m, rules.GetMoneyCompareDayMost(FeeRuleTypeEnum.FeeByTimeInKindergarten, "{\"dayMoney\":10}", 12m));
+
             // Holidays may not overlap, except a holiday with itself while it is edited.
             var calendar = new CalendarManager();
             var holiday = calendar.Add(new Calendar { CalendarName = "国庆", IsHoliday = 1, StartDate = new DateTime(2030, 10, 1).ToUnixTimeStamp(), EndDate = new DateTime(2030, 10, 7, 23, 59, 59).ToUnixTimeStamp() });
@@ -320,7 +330,7 @@ namespace CarParking.Tests
         }
 
         [Fact]
-        public void ParkingRecordsWithTheUsedLots()
+        public async Task ParkingRecordsWithTheUsedLots()
         {
             TestDb.UseFreshSqlite();
             var settings = new ParkSettingManager();
@@ -338,6 +348,10 @@ namespace CarParking.Tests
             Assert.True(ins.Delete(carIn.Id));
             Assert.Null(ins.GetById(carIn.Id));
             Assert.Equal(used, Saved(db => db.ParkSetting.AsNoTracking().Single().UsedLots));
+            // So does a forced exit.
+            var forced = ins.Add(new ParkingInRecord { CarNo = "粤B50002", CardNo = 1, InWayId = Lane("No1"), InTime = DateTime.Now.ToUnixTimeStamp() });
+            Assert.Equal(1, await ins.OutRecord(new List<int> { forced.Id }, "admin"));
+            Assert.Equal(used, Saved(db => db.ParkSetting.AsNoTracking().Single().UsedLots));
 
             // The exit record, and what the car still owes.
             var outs = new ParkingOutRecordManager();
@@ -354,8 +368,7 @@ namespace CarParking.Tests
             Assert.True(logs.Delete((int)logged.Id));
             Assert.Null(Saved(db => db.SystemLog.AsNoTracking().FirstOrDefault(l => l.Id == logged.Id)));
 
-            // A failed add comes back with Id 0, and takes no lot. Last, since the failed record
-            // stays in the flow's context.
+            // A failed add comes back with Id 0, and takes no lot.
             var failed = ins.Add(new ParkingInRecord { CarNo = null! });
             Assert.Equal(0, failed.Id);
             Assert.Equal(used, settings.GetEntity().UsedLots);
@@ -381,6 +394,7 @@ namespace CarParking.Tests
             var report = sums.GetAllPaged(new SumRequest { Page = 1, IsDesc = true }, out var days);
             Assert.Equal(2, days);
             Assert.Equal(new[] { 6m, 20m, 26m }, report.Select(r => r.Cash));
+            Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd"), sums.GetDayPaged(new SumRequest { Page = 1, IsDesc = true }, out _).First().DtDay);
 
             yesterday.Cash = 30;
             Assert.True(sums.Update(yesterday));

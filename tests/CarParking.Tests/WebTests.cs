@@ -53,6 +53,9 @@ namespace CarParking.Tests
             Assert.True(entry.GetProperty("isOpen").GetBoolean());
             Assert.Contains("粤B12345", entry.GetProperty("display").GetString());
             Assert.True(server.Post("/api/Device/Callback", new { token = WebServer.CallbackToken, wayId = 1, plateNo = "粤B12345", resultId = "r1" }).GetProperty("duplicate").GetBoolean());
+            // The lane's log lists the newest first, those of one second too.
+            var logIds = server.Post("/api/ClientApi/GetWayEvents", new { user = "admin", token, wayId = 1 }).GetProperty("data").EnumerateArray().Select(e => e.GetProperty("id").GetInt64()).ToList();
+            Assert.Equal(logIds.OrderDescending(), logIds);
 
             using (var db = new ParkContext())
             {

@@ -1,5 +1,5 @@
 /*
- * Enumerates the charging methods a fee rule can use, numbered 0 to 16 in declaration order with
+ * Enumerates the charging methods a fee rule can use, numbered 0 to 17 in declaration order with
  * no explicit values.
  */
 using CarParking.Comm.Helper;
@@ -59,8 +59,8 @@ namespace CarParking.DAL.Enums
         TimeActual, //13:按实际收费 
 
         /// <summary>
-        /// Hour24NotIncludedFree is 14; FreeAmount and Standard follow it at 15 and 16, and a
-        /// method added after them gets 17 without shifting earlier values.
+        /// Hour24NotIncludedFree is 14; FreeAmount, Standard and FeeByTimeInKindergarten follow it
+        /// at 15 to 17, and a method added after them gets 18 without shifting earlier values.
         /// </summary>
         [EnumDescription("AXSSF(MFTCBJRU24XS)")]
         Hour24NotIncludedFree, //14:按小时收费
@@ -70,5 +70,7 @@ namespace CarParking.DAL.Enums
 
         [EnumDescription("BiaoZhunShouFei")]
         Standard, //16:标准收费
+
+        FeeByTimeInKindergarten, //17
     }
 }

@@ -646,6 +646,7 @@ namespace CarParking.Service.Manager
                     action.PayType = "现金";
                     actionManager.Add(action);
                     actionManager.UnitOfWork.Commit();
+                    SumService.SumAction(action);
                 }
             }
             catch (Exception ex)
@@ -718,6 +719,7 @@ namespace CarParking.Service.Manager
                         action.PayType = "现金";
                         actionManager.Add(action);
                         actionManager.UnitOfWork.Commit();
+                        SumService.SumAction(action);
                     }
                 }
             }
@@ -790,6 +792,7 @@ namespace CarParking.Service.Manager
                     action.PayType = "现金";
                     actionManager.Add(action);
                     actionManager.UnitOfWork.Commit();
+                    SumService.SumAction(action);
                 }
             }
             catch (Exception ex)
@@ -845,6 +848,7 @@ namespace CarParking.Service.Manager
                         action.PayType = "现金";
                         actionManager.Add(action);
                         actionManager.UnitOfWork.Commit();
+                        SumService.SumAction(action);
                     }
                 }
             }

@@ -215,6 +215,7 @@ namespace CarParking.Service.Manager
             // Deserialises ruleData into the settings class that matches ruleType, then lowers
             // parkingFee to that class's cap only when the fee exceeds it. For example, an Hour
             // rule with dayMoney 30 turns a fee of 45 into 30 and leaves a fee of 20 unchanged.
+            // A cap of 0 means no cap, as in each rule's own calculation.
             // Unlisted types fall to default and return the fee as given.
             switch (ruleType)
             {
@@ -222,50 +223,56 @@ namespace CarParking.Service.Manager
                     var feeByNum = JsonSerializer.Deserialize<FeeByNum>(ruleData);
                     // Num caps at payMoney and applies no cap when the JSON deserialises to
                     // null.
-                    if (feeByNum != null && parkingFee > feeByNum.payMoney) parkingFee = feeByNum.payMoney;
+                    if (feeByNum != null && feeByNum.payMoney > 0 && parkingFee > feeByNum.payMoney) parkingFee = feeByNum.payMoney;
                     break;
                 case FeeRuleTypeEnum.Hour:
                     var feeByHour = JsonSerializer.Deserialize<FeeByHour>(ruleData);
-                    if (parkingFee > feeByHour.dayMoney) parkingFee = feeByHour.dayMoney;
+                    if (feeByHour.dayMoney > 0 && parkingFee > feeByHour.dayMoney) parkingFee = feeByHour.dayMoney;
                     break;
                 case FeeRuleTypeEnum.Minute:
                     var feeByMinute = JsonSerializer.Deserialize<FeeByMinute>(ruleData);
-                    if (parkingFee > feeByMinute.mostMoney) parkingFee = feeByMinute.mostMoney;
+                    if (feeByMinute.mostMoney > 0 && parkingFee > feeByMinute.mostMoney) parkingFee = feeByMinute.mostMoney;
                     break;
                 case FeeRuleTypeEnum.Time:
                     var feeByTime = JsonSerializer.Deserialize<FeeByTime>(ruleData);
-                    if (parkingFee > feeByTime.dayMoney) parkingFee = feeByTime.dayMoney;
+                    if (feeByTime.dayMoney > 0 && parkingFee > feeByTime.dayMoney) parkingFee = feeByTime.dayMoney;
                     break;
                 case FeeRuleTypeEnum.Defined:
                     var feeByDefined = JsonSerializer.Deserialize<FeeByDefined>(ruleData);
-                    if (parkingFee > feeByDefined.dayMoney) parkingFee = feeByDefined.dayMoney;
+                    if (feeByDefined.dayMoney > 0 && parkingFee > feeByDefined.dayMoney) parkingFee = feeByDefined.dayMoney;
                     break;
                 case FeeRuleTypeEnum.Hour24NotIncludedFree:
                     var feeByHour24NotIncludedFree = JsonSerializer.Deserialize<FeeByHour24NotIncludedFree>(ruleData);
-                    if (parkingFee > feeByHour24NotIncludedFree.dayMoney) parkingFee = feeByHour24NotIncludedFree.dayMoney;
+                    if (feeByHour24NotIncludedFree.dayMoney > 0 && parkingFee > feeByHour24NotIncludedFree.dayMoney) parkingFee = feeByHour24NotIncludedFree.dayMoney;
                     break;
                 case FeeRuleTypeEnum.NumTime:
                     var feeByNumTime = JsonSerializer.Deserialize<FeeByNumTime>(ruleData);
                     // NumTime uses FirstMoney as its cap.
-                    if (parkingFee > feeByNumTime.FirstMoney) parkingFee = feeByNumTime.FirstMoney;
+                    if (feeByNumTime.FirstMoney > 0 && parkingFee > feeByNumTime.FirstMoney) parkingFee = feeByNumTime.FirstMoney;
                     break;
                 case FeeRuleTypeEnum.TimeActual:
                     var feeByTimeActual = JsonSerializer.Deserialize<FeeByTimeActual>(ruleData);
                     // TimeActual caps at OneDayMoney.
-                    if (parkingFee > feeByTimeActual.OneDayMoney) parkingFee = feeByTimeActual.OneDayMoney;
+                    if (feeByTimeActual.OneDayMoney > 0 && parkingFee > feeByTimeActual.OneDayMoney) parkingFee = feeByTimeActual.OneDayMoney;
+                    break;
+                case FeeRuleTypeEnum.FeeByTimeInKindergarten:
+                    // This type reuses the FeeByDefined settings shape, so its cap is that class's
+                    // dayMoney.
+                    var feeByDefinedInKindergarten = JsonSerializer.Deserialize<FeeByDefined>(ruleData);
+                    if (feeByDefinedInKindergarten.dayMoney > 0 && parkingFee > feeByDefinedInKindergarten.dayMoney) parkingFee = feeByDefinedInKindergarten.dayMoney;
                     break;
                 case FeeRuleTypeEnum.TimeTrans:
                     var feeByTimeTrans = JsonSerializer.Deserialize<FeeByTimeTrans>(ruleData);
-                    if (parkingFee > feeByTimeTrans.dayMoney) parkingFee = feeByTimeTrans.dayMoney;
+                    if (feeByTimeTrans.dayMoney > 0 && parkingFee > feeByTimeTrans.dayMoney) parkingFee = feeByTimeTrans.dayMoney;
                     break;
                 case FeeRuleTypeEnum.Days:
                     var feeByDayPaid = JsonSerializer.Deserialize<FeeByDayPaid>(ruleData);
                     // Days caps at dayPaid.
-                    if (parkingFee > feeByDayPaid.dayPaid) parkingFee = feeByDayPaid.dayPaid;
+                    if (feeByDayPaid.dayPaid > 0 && parkingFee > feeByDayPaid.dayPaid) parkingFee = feeByDayPaid.dayPaid;
                     break;
                 case FeeRuleTypeEnum.DaysAddition:
                     var feeByDayAddition = JsonSerializer.Deserialize<FeeByDayAddition>(ruleData);
-                    if (parkingFee > feeByDayAddition.dayMoney) parkingFee = feeByDayAddition.dayMoney;
+                    if (feeByDayAddition.dayMoney > 0 && parkingFee > feeByDayAddition.dayMoney) parkingFee = feeByDayAddition.dayMoney;
                     break;
                 default:
                     break;

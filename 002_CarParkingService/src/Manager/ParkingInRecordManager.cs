@@ -748,11 +748,9 @@ namespace CarParking.Service.Manager
                         }
                     }
                 }
-                // The records are removed by id in bulk, so the lot counters are not changed on
-                // this path; the abnormal rows are added before this and are not removed if it
-                // fails.
-                result = await modelRepository.DeleteRangeByIds(ids);
-                modelRepository.UnitOfWork.Commit();
+                // Each record goes through Delete(ParkingInRecord), which frees its lot as well;
+                // the abnormal rows are added before this and are not removed if it fails.
+                result = ids.Select(GetById).Count(record => record != null && Delete(record));
             }
             catch (Exception e)
             {

@@ -115,11 +115,13 @@ namespace CarParking.Service.Manager
             // A non-positive gate ID or limit returns an empty list without querying.
             if (wayId <= 0 || take <= 0) return new List<SystemLogModel>();
             var source = wayId.ToString();
-            // Newest first by CreateDate, capped at take rows; with take = 100 and 250 stored rows
-            // for the gate, only the 100 latest are returned.
+            // Newest first by CreateDate, and in the same second the last written first, capped at
+            // take rows; with take = 100 and 250 stored rows for the gate, only the 100 latest are
+            // returned.
             var list = modelRepository.LoadEntities()
                 .Where(e => e.LogType == LogTypeEnum.Way && e.Source == source)
                 .OrderByDescending(e => e.CreateDate)
+                .ThenByDescending(e => e.Id)
                 .Take(take)
                 .ToList();
             return _mapper.Map<List<SystemLogModel>>(list);

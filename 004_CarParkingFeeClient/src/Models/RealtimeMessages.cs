@@ -26,6 +26,8 @@ public sealed class WayRealtimeMessage
     /// <summary>入场时间（Unix 秒）。</summary>
     public long? InTime { get; set; }
     public string? InImage { get; set; }
+    /// <summary>入口车道名称。</summary>
+    public string? EntryWayName { get; set; }
 }
 
 /// <summary>SignalR SpaceMessage：车位数。</summary>

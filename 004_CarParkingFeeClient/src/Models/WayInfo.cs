@@ -365,6 +365,8 @@ public partial class WayInfo : ObservableObject
         if (msg.IsLock.HasValue) IsLock = msg.IsLock.Value;
         if (msg.IsAllowEnter.HasValue) IsAllowEnter = msg.IsAllowEnter.Value;
         if (msg.InTime.HasValue) InTime = msg.InTime.Value;
+        if (msg.InTime.HasValue) EntryTime = msg.InTime.Value;
+        if (msg.EntryWayName != null) EntryWayName = msg.EntryWayName;
         if (msg.InImage != null) InImage = msg.InImage;
         // A whitespace-only name is ignored, so the lane keeps its existing or default name.
         if (msg.WayName != null && !string.IsNullOrWhiteSpace(msg.WayName))

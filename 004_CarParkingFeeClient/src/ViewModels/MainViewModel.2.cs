@@ -66,7 +66,9 @@ public partial class MainViewModel : ViewModelBase
         if (!handshake.RecommendedPath)
             AppendStatus(_loc.Format("Status.NotRecommendedPath", handshake.RecommendedPathDoc));
 
-        // Lanes are loaded and awaited before realtime connects.
+        // A previous session's connection is dropped first, so the lane load joins no groups on
+        // it. Lanes are loaded and awaited before realtime connects.
+        await _realtime.DisconnectAsync().ConfigureAwait(true);
         await RefreshWaysAsync().ConfigureAwait(true);
         await ConnectRealtimeAsync().ConfigureAwait(true);
     }
