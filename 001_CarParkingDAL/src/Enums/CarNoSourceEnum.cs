@@ -19,6 +19,6 @@ namespace CarParking.DAL.Enums
         Video,
 
         [EnumDescription("YaoKong")]
-        Remote = 2
+        Remote
     }
 }
