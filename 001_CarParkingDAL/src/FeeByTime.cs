@@ -467,7 +467,7 @@ namespace CarParking.DAL
                                     // With entry 07:00, band end 08:00, fristMinute 45 and
                                     // overMinute 30, the 60 minutes become 45 plus one 30-minute
                                     // block, 75, so billing runs to 08:15.
-                                    if (IsCompleteTime)//完整时间段
+                                    if (IsCompleteTime && arr[i].overMinute > 0)//完整时间段
                                     {
                                         totalMinute -= Formatter.ToDouble(arr[i].fristMinute);
                                         double chao = Math.Ceiling(totalMinute / Formatter.ToDouble(arr[i].overMinute));
@@ -594,6 +594,7 @@ namespace CarParking.DAL
                                 decMonery += Monery;
                             }
                         }
+                        break;
                     }
                 }
             }
@@ -816,10 +817,10 @@ namespace CarParking.DAL
             {
                 if (totalMinute <= freeMinute) return 0;
             }
-            // Unless overNoHaveStart is set, a stay longer than the free period is billed without
-            // its first freeMinute minutes and the entry moves forward to match; with the flag
-            // set, the whole stay is billed.
-            if (!overNoHaveStart)
+            // Unless overNoHaveStart is set or isMulNoneFree denies the free period, a stay is
+            // billed without its first freeMinute minutes and the entry moves forward to match;
+            // otherwise the whole stay is billed.
+            if (!overNoHaveStart && !(isMulNoneFree && IsTodayEnter))
             {
                 totalMinute -= freeMinute;
                 startTime = startTime.AddMinutes(Convert.ToDouble(freeMinute));
@@ -1091,7 +1092,7 @@ namespace CarParking.DAL
                                 {
                                     TimeSpan ts = end - dateInTime;
                                     totalMinute = Math.Ceiling(ts.TotalMinutes);
-                                    if (IsCompleteTime)//完整时间段
+                                    if (IsCompleteTime && arrPeriod[i].overMinute > 0)//完整时间段
                                     {
                                         totalMinute -= arrPeriod[i].fristMinute;
                                         double chao = Math.Ceiling(totalMinute / arrPeriod[i].overMinute);
