@@ -5,13 +5,14 @@
  * with zero-fee bands. It then prices the remainder through GetSectionMonery, which starts at the
  * band holding the entry time, recurses across band boundaries and prices each piece with
  * PerMonery. The bands in arrTime are shared state: getMoney appends its zero-fee bands to that
- * same list, and the whole-day charge sums timeLimit over every band in it. Caps come last: the
- * remainder is capped by moneyDay, then whole days are added, then the stay is capped by
- * moneyMost.
+ * same list while pricing and removes them afterwards, and the whole-day charge sums timeLimit
+ * over every band in it. Caps come last: the remainder is capped by moneyDay, then whole days are
+ * added, then the stay is capped by moneyMost.
  */
 using CarParking.Comm.Helper;
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace CarParking.DAL
@@ -56,6 +57,7 @@ namespace CarParking.DAL
         /// 1590 minutes. That is one whole 24-hour block plus a 150-minute remainder, priced from
         /// 08:00 on the exit day. The result is never negative and is rounded to two decimals.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public decimal getMoney(DateTime startTime, DateTime endTime, bool IsTodayEnter, double DiscountHour, double freeMinutes)
         {
             decimal resultMoney = 0;
@@ -104,6 +106,7 @@ namespace CarParking.DAL
                 DateTime Infirst = DateTime.Now;
                 DateTime Outfirst = Infirst;
                 bool blCutFirst = true;
+                int setCount = arrTime.Count;
                 // Anchors every band on the exit date and grows one covered span, Infirst to
                 // Outfirst, from band 0 by joining each band that touches either end. A band that
                 // does not touch the span causes two zero-fee bands to be appended, one for the
@@ -160,6 +163,7 @@ namespace CarParking.DAL
                 // if that prices to 0 is the placement starting the day before tried.
                 if (resultMoney == 0)
                     resultMoney = GetSectionMonery(remainDateTime, endTime, remainMinutes, false);
+                arrTime.RemoveRange(setCount, arrTime.Count - setCount);
                 #endregion
             }
             // limitSetTime sums the band caps, zero-fee bands adding 0. It becomes the charge for
@@ -338,11 +342,12 @@ namespace CarParking.DAL
                     double decMinutes = (dateEnd - dateInTime).TotalMinutes;
 
                     //按周期计费文本解释，计时收费部分需要按四舍五入文档描述无效
-                    decMinutes = Math.Ceiling(decMinutes / arrTime[i].preMinute) * arrTime[i].preMinute;
-                    // The minutes to the band end were rounded up to a whole number of preMinute
-                    // intervals, so the charged time may run past the band end. Example: entry
-                    // 10:50, band end 12:00, preMinute 30: 70 minutes become 90, and the next
-                    // piece starts at 12:20:01.
+                    if (arrTime[i].preMinute > 0)
+                        decMinutes = Math.Ceiling(decMinutes / arrTime[i].preMinute) * arrTime[i].preMinute;
+                    // When preMinute is positive, the minutes to the band end were rounded up to a
+                    // whole number of preMinute intervals, so the charged time may run past the band
+                    // end. Example: entry 10:50, band end 12:00, preMinute 30: 70 minutes become
+                    // 90, and the next piece starts at 12:20:01.
                     decMonery = PerMonery(decMinutes, arrTime[i]);
                     resultMoney += decMonery;
                     //还剩余收费时间
@@ -368,16 +373,16 @@ namespace CarParking.DAL
         {
             decimal resultMoney = 0;
             // Up to stageHour hours, each started preMinute interval costs firstPerMoney. Beyond
-            // that, the charge is a fixed stageHour*2 units of firstPerMoney plus secondPerMoney
-            // per started interval of the excess. Example: stageHour 2, firstPerMoney 5,
-            // secondPerMoney 3, preMinute 30: 90 minutes cost 3*5 = 15; 200 minutes cost 4*5 +
-            // 3*ceil(80/30) = 20 + 9 = 29.
+            // that, the first stageHour hours cost firstPerMoney per started preMinute interval,
+            // plus secondPerMoney per started interval of the excess. Example: stageHour 2,
+            // firstPerMoney 5, secondPerMoney 3, preMinute 30: 90 minutes cost 3*5 = 15; 200
+            // minutes cost 4*5 + 3*ceil(80/30) = 20 + 9 = 29.
             int decCountTime = FeeSet.stageHour * 60;
             if (RemainMinutes <= decCountTime)//设定分钟数大于参考分钟数的时候
                 resultMoney = FeeSet.firstPerMoney * Formatter.ToDecimal(Math.Ceiling(RemainMinutes / FeeSet.preMinute));
             else
             {
-                resultMoney = (FeeSet.stageHour * 2) * FeeSet.firstPerMoney;
+                resultMoney = FeeSet.firstPerMoney * Formatter.ToDecimal(Math.Ceiling(decCountTime / FeeSet.preMinute));
                 resultMoney += FeeSet.secondPerMoney * Formatter.ToDecimal(Math.Ceiling((RemainMinutes - decCountTime) / FeeSet.preMinute));
             }
             /////收费进行设定值进行比较
