@@ -47,6 +47,7 @@ namespace CarParking.DAL.Model
         {
             get
             {
+                if (PayName == null) return "";
                 // A PayName absent from the map is used itself as the resource key.
                 if (PayNameMap.TryGetValue(PayName, out string resourceKey))
                 {
