@@ -24,9 +24,10 @@ public class HKCameraHelper
     /// </summary>
     private static void stdXMLConfig(int cameraId, string url, string inputStr)
     {
+        HkSDK.NET_DVR_XML_CONFIG_INPUT input = new();
+        HkSDK.NET_DVR_XML_CONFIG_OUTPUT output = new HkSDK.NET_DVR_XML_CONFIG_OUTPUT();
         try
         {
-            HkSDK.NET_DVR_XML_CONFIG_INPUT input = new();
             IntPtr inputptr;
             int inputsize;
             uint urlsize;
@@ -48,7 +49,6 @@ public class HKCameraHelper
                 input.dwInBufferSize = (uint)inputbyte.Length;
             }
 
-            HkSDK.NET_DVR_XML_CONFIG_OUTPUT output = new HkSDK.NET_DVR_XML_CONFIG_OUTPUT();
             output.dwSize = (uint)Marshal.SizeOf(input);
             // The reply and status buffers have fixed sizes of 8192 and 1024 bytes; the reply
             // length copied below comes from dwReturnedXMLSize.
@@ -82,13 +82,17 @@ public class HKCameraHelper
             {
                 _log.LogError("下发海康的语音显示输出状态", status);
             }
-            Marshal.FreeHGlobal(input.lpRequestUrl);
-            Marshal.FreeHGlobal(output.lpOutBuffer);
-            Marshal.FreeHGlobal(output.lpStatusBuffer);
         }
         catch (Exception ex)
         {
             _log.LogError("下发海康的语音显示错误", ex);
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(input.lpRequestUrl);
+            Marshal.FreeHGlobal(input.lpInBuffer);
+            Marshal.FreeHGlobal(output.lpOutBuffer);
+            Marshal.FreeHGlobal(output.lpStatusBuffer);
         }
     }
 
