@@ -272,7 +272,7 @@ public class HkCamera : iCamera
             pLoginInfo.sDeviceAddress = new byte[129];
             pLoginInfo.sUserName = new byte[64];
             pLoginInfo.sPassword = new byte[64];
-            pLoginInfo.wPort = ushort.Parse("8000");
+            pLoginInfo.wPort = Port;
             pLoginInfo.bUseAsynLogin = false;
             Encoding.Default.GetBytes(Ip).CopyTo(pLoginInfo.sDeviceAddress, 0);
             Encoding.Default.GetBytes(User).CopyTo(pLoginInfo.sUserName, 0);
@@ -438,7 +438,7 @@ public class HkCamera : iCamera
     public string Snap()
     {
         var picfileName = Helper.RecordHelper.GetImageName(WayId, ".jpg");
-        var fileName = Comm.AppSetting.PicFullPath() + picfileName;
+        var fileName = Comm.AppSetting.PicFullPath() + PicturePath + picfileName;
         if (HkSDK.NET_DVR_CapturePicture(PlayHandle, fileName))
         {
             return PicturePath + picfileName;
@@ -451,10 +451,13 @@ public class HkCamera : iCamera
 
     /// <summary>
     /// Requests an on-demand snapshot and reports it through onPlateReceive, just as an alarm
-    /// would. Always returns 0; errors are only logged.
+    /// would. Returns 0 when the snapshot call succeeds and -1 when it fails or throws; errors are
+    /// logged.
     /// </summary>
     public int Trigger()
     {
+        IntPtr snapBuffer = IntPtr.Zero;
+        var result = -1;
         try
         {
             var picfileName = Helper.RecordHelper.GetImageName(WayId, ".jpg");
@@ -464,9 +467,10 @@ public class HkCamera : iCamera
             byte[] picData = new byte[2097152];
             // pBuffer1 gets a 2097152-byte (2 MB) unmanaged buffer for the SDK to write the
             // picture into.
-            pPlateInfo.pBuffer1 = Marshal.AllocHGlobal(2097152);
+            pPlateInfo.pBuffer1 = snapBuffer = Marshal.AllocHGlobal(2097152);
             if (HkSDK.NET_DVR_ManualSnap(m_lUserID, ref pSnapParam, ref pPlateInfo))
             {
+                result = 0;
                 uint picSize = pPlateInfo.dwPicLen;
                 // With no picture data no file is written, but the event below still fires with
                 // the generated path.
@@ -474,7 +478,7 @@ public class HkCamera : iCamera
                 {
                     byte[] array = new byte[picSize];
                     Marshal.Copy(pPlateInfo.pBuffer1, array, 0, array.Length);
-                    FileStream fileStream = new FileStream(Comm.AppSetting.PicFullPath() + picfileName, FileMode.Create, FileAccess.Write);
+                    FileStream fileStream = new FileStream(Comm.AppSetting.PicFullPath() + fileName, FileMode.Create, FileAccess.Write);
                     BinaryWriter binaryWriter = new BinaryWriter(fileStream);
                     binaryWriter.Write(array);
                     binaryWriter.Close();
@@ -483,15 +487,14 @@ public class HkCamera : iCamera
                 }
 
                 string plateNumber = Encoding.GetEncoding("GB2312").GetString(pPlateInfo.struPlateInfo.sLicense);
-                // Unlike the alarm path, every NUL is removed instead of cutting at the first one,
-                // and the first character is kept.
+                // Unlike the alarm path, every NUL is removed instead of cutting at the first one.
                 if (plateNumber.Contains("\0"))
                 {
                     plateNumber = plateNumber.Replace("\0", "");
                 }
 
                 //非官方要求这里将无车牌写成 无车牌  ，但是实测会报错，官方实际接收是“_无_”。
-                plateNumber = (plateNumber == "无车牌") ? "_无_" : plateNumber;
+                plateNumber = (plateNumber == "无车牌") ? "_无_" : plateNumber.Substring(1, plateNumber.Length - 1);
                 // Same colour mapping as MsgCallback: raw 0 to 3 give 1 to 4, and everything else
                 // ends as 0.
                 int iColor = Convert.ToInt32(pPlateInfo.struPlateInfo.byColor);
@@ -512,7 +515,8 @@ public class HkCamera : iCamera
         {
             _log.LogError("海康相机抓拍图像错误", ex);
         }
-        return 0;
+        Marshal.FreeHGlobal(snapBuffer);
+        return result;
     }
 
     /// <summary>
