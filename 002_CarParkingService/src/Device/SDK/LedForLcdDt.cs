@@ -287,9 +287,9 @@ namespace CarParking.Service.Device.SDK
             }
             // 全英文（ASCII / 英文区域）：统一用空格分隔连读，避免逗号导致按字母读
             s = s.Replace('|', ' ').Replace(';', ' ').Replace('\n', ' ').Replace('\r', ' ');
-            s = s.Replace('.', ' ').Replace(',', ' '); // 清除小数点与逗号，再压缩空白
-            // Periods are also turned into spaces, so "pay 12.5" becomes "pay 12 5" before the
-            // whitespace runs collapse to single spaces.
+            s = System.Text.RegularExpressions.Regex.Replace(s, @"(?<!\d)\.|\.(?!\d)", " ").Replace(',', ' '); // 清除句点与逗号（保留数字间小数点），再压缩空白
+            // Periods outside numbers are also turned into spaces, while "pay 12.5" keeps its
+            // decimal point, before the whitespace runs collapse to single spaces.
             s = System.Text.RegularExpressions.Regex.Replace(s, @"\s+", " ").Trim();
             return TruncateUtf8(s, 240);
         }
