@@ -115,6 +115,7 @@ namespace CarParking.Service.Device.SDK
             }
             catch (Exception)
             {
+                DeviceHandle = -1;
             }
             if (DeviceHandle == -1)
             {
