@@ -176,6 +176,7 @@ namespace CarParking.Service.Device.SDK
             try
             {
                 CloseCamera();
+                DeviceHandle = IntPtr.Zero;
 
                 _device = new HvDevice();
                 if (!_device.OpenDevice(Ip, PicturePath))
@@ -365,8 +366,8 @@ namespace CarParking.Service.Device.SDK
             try
             {
                 int status = -1;
-                HRESULT result = HvDeviceSDK.HVAPI_GetIOCurrentValue(_device._handle, 0, ref status);
-                return result == HRESULT.S_OK;
+                HRESULT result = HvDeviceSDK.HVAPI_GetIOCurrentValue(_device._handle, io, ref status);
+                return result == HRESULT.S_OK && status > 0;
             }
             catch (Exception ex)
             {
@@ -399,7 +400,8 @@ namespace CarParking.Service.Device.SDK
         }
 
         /// <summary>
-        /// Returns 0 when the soft trigger succeeds and -1 when the device reports failure.
+        /// Returns 0 when the soft trigger succeeds and -1 when the device reports failure or the
+        /// call throws.
         /// </summary>
         public int Trigger()
         {
@@ -412,7 +414,7 @@ namespace CarParking.Service.Device.SDK
             {
                 this._log.LogError("手动触发错误", ex);
             }
-            return 0;
+            return -1;
         }
 
         /// <summary>
