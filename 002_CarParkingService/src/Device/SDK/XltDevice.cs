@@ -570,7 +570,7 @@ namespace CarParking.Service.Device.SDK
         {
             // Forwards the raw status to the presence event on the SDK callback thread and always
             // answers 0.
-            _push_car_retention_status_deleagte(dwStatus);
+            _push_car_retention_status_deleagte?.Invoke(dwStatus);
             return 0;
         }
         private void doWork_PushResult(string path)
@@ -1065,7 +1065,7 @@ namespace CarParking.Service.Device.SDK
             if (plateNo.Length >= 1)
             {
                 string firstChar = plateNo.Substring(0, 1);
-                if (IsChineseColor(firstChar))
+                if (IsChineseColor(firstChar) && !(firstChar == "黑" && plateNo.Length > 1 && plateNo[1] < 128 && char.IsLetter(plateNo[1])))
                 {
                     return firstChar;
                 }
