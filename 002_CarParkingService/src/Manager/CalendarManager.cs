@@ -270,7 +270,7 @@ namespace CarParking.Service.Manager
             // on or before 3 Mar and its end is not before it.
             bool blRC = true;
 
-            var list = modelRepository.LoadEntities();
+            var list = modelRepository.LoadEntities().Where(item => id <= 0 || item.Id != id);
             // Both strings are parsed with Convert.ToDateTime, which throws on unparsable text.
             // They are then converted with ToUnixTimeStamp so they compare with the stored long
             // StartDate and EndDate.
@@ -302,8 +302,8 @@ namespace CarParking.Service.Manager
             // 編輯時驗證
             if (entity != null && id > 0 && entity.Id == id)
             {
-                // When editing, if the record found above is the one being edited, the range is
-                // reported as free. Only that single found record is compared with id.
+                // When editing, the record being edited is left out of the lookups above, so only
+                // another record can be reported as overlapping.
                 blRC = false;
             }
 
