@@ -161,8 +161,7 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public CarConvert Add(CarConvert entity)
         {
-            // If an exception is caught, this blank CarConvert is still returned, so a null check
-            // cannot detect the failure.
+            // If an exception is caught, null is returned so the caller can detect the failure.
             CarConvert result = new CarConvert();
             try
             {
@@ -171,6 +170,7 @@ namespace CarParking.Service.Manager
             }
             catch (Exception ex)
             {
+                result = null;
                 _log.LogError(ex.GetExceptionMessage(), _className, nameof(Add), entity);
             }
             return result;
