@@ -293,7 +293,11 @@ namespace CarParking.Service.Manager
                     if (ents.Count > 0 & IsRepeat)
                     {
                         // 根据该车牌批量删除
-                        await DeleteRange(ents.Select(o => o.Id).ToList());
+                        if (await DeleteRange(ents.Select(o => o.Id).ToList()) < 0)
+                        {
+                            result = false;
+                            continue;
+                        }
                     }
                     else if (ents.Count > 0 && !IsRepeat)
                     {
@@ -302,13 +306,17 @@ namespace CarParking.Service.Manager
                         continue;
                     }
                     // 再插入
-                    Add(item);
+                    if (Add(item) == null)
+                    {
+                        result = false;
+                    }
                 }
             }
             catch (Exception ex)
             {
                 // An exception stops the loop partway through, but the deletions and additions
                 // already committed for earlier entries remain.
+                result = false;
                 _log.LogError(Functions.GetExceptionMessage(ex), _className, "Import", entities);
             }
             return result;
