@@ -523,7 +523,11 @@ namespace CarParking.Service.Manager
                         // OpMoney records the amount added, not the new balance: a balance of 50
                         // charged 100 becomes 150, while the row shows 100.
                         entity.Balance += rechargeAmount;
-                        Update(entity);
+                        if (!Update(entity))
+                        {
+                            result = false;
+                            continue;
+                        }
 
                         //从第一卡类型中获取余额的单位
                         CardType cardType = cardManager.GetById(entity.CardId);
@@ -612,7 +616,11 @@ namespace CarParking.Service.Manager
                         entity.ValidEnd = endvalid.ToUnixTimeStamp();
                         entity.UpdateUser = username;
                         entity.UpdateDate = DateTime.Now.ToUnixTimeStamp();
-                        Update(entity);
+                        if (!Update(entity))
+                        {
+                            result = false;
+                            continue;
+                        }
                         if (!string.IsNullOrEmpty(entity.CarNo))
                         {
                             carNos.Add(entity.CarNo);
@@ -700,7 +708,10 @@ namespace CarParking.Service.Manager
                     entity.ValidEnd = endvalid.ToUnixTimeStamp();
                     entity.UpdateUser = username;
                     entity.UpdateDate = DateTime.Now.ToUnixTimeStamp();
-                    Update(entity);
+                    if (!Update(entity))
+                    {
+                        return false;
+                    }
 
                     //从第一卡类型中获取余额的单位
                     CardType cardType = cardManager.GetById(entity.CardId);
@@ -765,7 +776,11 @@ namespace CarParking.Service.Manager
                         }
                         entity.ValidFrom = startvalid;
                         entity.ValidEnd = endvalid.ToUnixTimeStamp();
-                        Update(entity);
+                        if (!Update(entity))
+                        {
+                            result = false;
+                            continue;
+                        }
                         if (!string.IsNullOrEmpty(entity.CarNo))
                         {
                             carNos.Add(entity.CarNo);
@@ -828,7 +843,10 @@ namespace CarParking.Service.Manager
                     }
                     entity.ValidFrom = startvalid;
                     entity.ValidEnd = endvalid.ToUnixTimeStamp();
-                    Update(entity);
+                    if (!Update(entity))
+                    {
+                        return false;
+                    }
                     //从第一卡类型中获取余额的单位
                     CardType cardType = cardManager.GetById(entity.CardId);
                     // The card type comes from the entity's CardId; without one, the car is still
