@@ -149,6 +149,8 @@ namespace CarParking.Service.Manager
             {
                 //记录日志
                 _log.LogError(Functions.GetExceptionMessage(ex), _className, "Add", entity);
+                // null means the add or its commit threw and the error was logged.
+                cur = null;
             }
             return cur;
         }
