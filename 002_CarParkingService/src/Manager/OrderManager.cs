@@ -331,8 +331,8 @@ namespace CarParking.Service.Manager
         /// <returns>添加的entity对象</returns>  
         public Order Add(Order entity)
         {
-            // Stays this blank order only if the repository's Add throws; if the commit fails
-            // later, the caller still gets Add's result, and the failure shows only in the log.
+            // Set to null when the repository's Add or the commit throws, so the caller can
+            // tell that the insert failed; the failure is also logged.
             Order persistedEntity = new Order();
 
             try
@@ -345,6 +345,7 @@ namespace CarParking.Service.Manager
             }
             catch (Exception e)
             {
+                persistedEntity = null;
                 _log.LogError(Functions.GetExceptionMessage(e), _className, nameof(Add), entity);
             }
 
