@@ -362,7 +362,8 @@ namespace CarParking.Service.Manager
                     // The old link ids are read before any new link is added, so the new rows are
                     // never among those removed.
                     var oldIds= manager.GetByCardId(park.CardNo).Select(s=>s.Id).ToList();
-                    manager.DeleteRange(oldIds);
+                    if (manager.DeleteRange(oldIds).GetAwaiter().GetResult() < 0)
+                        throw new Exception("Deleting the old way links failed.");
 
                     foreach (var item in selecteds)
                     {
