@@ -754,6 +754,7 @@ namespace CarParking.Service.Manager
             }
             catch (Exception e)
             {
+                result = -1;
                 _log.LogError(Functions.GetExceptionMessage(e), _className, "OutRecord", ids);
             }
 
