@@ -320,7 +320,7 @@ namespace CarParking.Service.Manager
                 {
                     ids.Add(entity.Id);
                 }
-                DeleteRange(ids);
+                DeleteRange(ids).GetAwaiter().GetResult();
             }
         }
 
@@ -397,14 +397,14 @@ namespace CarParking.Service.Manager
                 }
 
                 // Warnings are deleted only after every arrears record has been added; an
-                // exception anywhere skips the delete, is only logged, and result keeps its
-                // starting value of 1.
+                // exception anywhere skips the delete, is logged, and result is set to -1.
                 result = await modelRepository.DeleteRangeByIds(ids);
 
                 modelRepository.UnitOfWork.Commit();
             }
             catch (Exception ex)
             {
+                result = -1;
                 _log.LogError(ex.GetExceptionMessage(), _className, "ToArrears", ids);
             }
             return result;
