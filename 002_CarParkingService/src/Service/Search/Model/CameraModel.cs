@@ -69,11 +69,12 @@ namespace CarParking.Service.Service.Search.Model
         /// </summary>
         public CameraModel()
         {
-            // The Id comes from the time of day as HHmmssfff, so 14:30:15.123 yields the text
-            // 143015123; it repeats every day, and models built in the same millisecond get the
-            // same text.
-            Id = Comm.Helper.Formatter.ToInt64(DateTime.Now.ToString("HHmmssfff"));
+            // The Id is taken from a counter seeded with the current clock ticks and raised by one
+            // for every model, so each model built in this process gets its own Id.
+            Id = System.Threading.Interlocked.Increment(ref _lastId);
         }
+
+        private static long _lastId = DateTime.Now.Ticks;
         #endregion
 
     }
