@@ -207,7 +207,7 @@ namespace CarParking.Service.Service.Udp
                         Info($"广播线程已启动: msg={message}, interval={intervalMs}ms, port={BroadcastPort}");
 
                         var round = 0;
-                        while (_isBroadcastActive)
+                        while (_isBroadcastActive && _broadcastThread == Thread.CurrentThread)
                         {
                             round++;
                             var success = SendToAllEndpoints(data, out var fail);
@@ -241,8 +241,11 @@ namespace CarParking.Service.Service.Udp
                     finally
                     {
                         // Clearing the flag on every exit path lets StartBroadcast start a fresh
-                        // thread after an error.
-                        _isBroadcastActive = false;
+                        // thread after an error; a thread already replaced leaves it alone.
+                        lock (_lock)
+                        {
+                            if (_broadcastThread == null || _broadcastThread == Thread.CurrentThread) _isBroadcastActive = false;
+                        }
                         Info("广播线程已结束");
                     }
                 })
