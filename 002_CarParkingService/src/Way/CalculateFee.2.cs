@@ -155,7 +155,10 @@ namespace CarParking.Service.Way
                 {
                     int defaultCardId=CarArrivalHandling.GetParkDefaultCardNo(parkSetting, outway, parkIn.CarColor, parkIn.CarType);
                     var cardType = cardTypeManager.GetById(defaultCardId);
-                    feeRule = feeRuleManager.GetById(cardType.FeeRuleId);
+                    if (cardType != null)
+                    {
+                        feeRule = feeRuleManager.GetById(cardType.FeeRuleId);
+                    }
                 }
                 #endregion
 
@@ -273,7 +276,7 @@ namespace CarParking.Service.Way
                         //tingcheboshifei  免费累计
                         if (feeRule != null && feeRule.FeeRuleType == FeeRuleTypeEnum.Section && ParkingFeesMoney > 0)
                         {
-                            var ruleSections = new FeeRuleSectionManager().GetByRuleId(feeCard.FeeRuleId);
+                            var ruleSections = new FeeRuleSectionManager().GetByRuleId(feeRule.Id);
                             bool isMoreWayId = false;
                             int theFirstWay=ruleSections[0].FeeRuleFlag;
                             foreach (var section in ruleSections)
