@@ -503,7 +503,7 @@ namespace CarParking.Service.Way
                             // recent exit record. If no exit record is found, the code falls
                             // through to the plain placeholder below.
                             ParkingOutRecord carOutLast = new ParkingOutRecordManager().GetByCarLast(way.CarNo);
-                            if (carOutLast.Id > 0)
+                            if (carOutLast != null && carOutLast.Id > 0)
                             {
                                 carIn.OrderId = way.OrderId;
                                 // UpdateParkingIn is reused to copy the plate, lane, image, card
