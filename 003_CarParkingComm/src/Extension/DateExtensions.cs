@@ -87,7 +87,7 @@ namespace CarParking.Comm.Extension
             {
                 DateTime dtNow = DateTime.Now;
                 // Rebuilding from year, month and day drops the time of day from DateTime.Now.
-                DateTime dt = new(dtNow.Year, dtNow.Month, dtNow.Day);
+                DateTime dt = new(dtNow.Year, dtNow.Month, dtNow.Day, 0, 0, 0, DateTimeKind.Local);
                 return dt.ToLocalTime();
             }
         }
