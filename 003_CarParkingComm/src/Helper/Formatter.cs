@@ -641,10 +641,10 @@ namespace CarParking.Comm.Helper
 
             try
             {
-                // The argument is taken as a DateTime tick count of 100-nanosecond units. Values
-                // outside the DateTime range throw ArgumentOutOfRangeException, which is
+                // The argument is taken as Unix time in seconds and converted to local time. Values
+                // outside the supported range throw ArgumentOutOfRangeException, which is
                 // swallowed, leaving DefaultDate.
-                dateTime = new DateTime(timestamp);
+                dateTime = DateTimeOffset.FromUnixTimeSeconds(timestamp).LocalDateTime;
 
             }
             catch
