@@ -52,7 +52,7 @@ public class App : Application
             // Teardown order is pipeline, offline worker, device sessions, native SDK shutdown,
             // cameras, MQTT, realtime, then the container. Each GetService may return null when
             // that service was never registered, and the null checks skip it.
-            desktop.ShutdownRequested += async (_, _) =>
+            desktop.ShutdownRequested += (_, _) => RunWhileDispatching(async () =>
             {
                 if (_services != null)
                 {
@@ -87,13 +87,25 @@ public class App : Application
                     // created, after the explicit disposals above.
                     await _services.DisposeAsync().ConfigureAwait(false);
                 }
-            };
+            });
             // Only the classic desktop lifetime gets a login window; under any other lifetime the
             // services are built but no window is shown.
             ShowLogin(desktop);
         }
 
         base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// Runs the work off the UI thread and keeps a dispatcher frame running until it ends, so the
+    /// process cannot exit first and work that posts to the UI thread still completes.
+    /// </summary>
+    private static void RunWhileDispatching(Func<System.Threading.Tasks.Task> work)
+    {
+        var frame = new Avalonia.Threading.DispatcherFrame();
+        System.Threading.Tasks.Task.Run(work)
+            .ContinueWith(_ => Avalonia.Threading.Dispatcher.UIThread.Post(() => frame.Continue = false));
+        Avalonia.Threading.Dispatcher.UIThread.PushFrame(frame);
     }
 
     private static ServiceProvider BuildServices()
