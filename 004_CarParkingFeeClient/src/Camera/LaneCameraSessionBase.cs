@@ -194,7 +194,7 @@ public abstract class LaneCameraSessionBase : ILaneCameraSession
             /* ignore */
         }
 
-        PreviewFrame = null;
+        await Dispatcher.UIThread.InvokeAsync(() => PreviewFrame = null);
         IsConnected = false;
         GC.SuppressFinalize(this);
     }
