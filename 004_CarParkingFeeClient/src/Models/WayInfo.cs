@@ -262,6 +262,7 @@ public partial class WayInfo : ObservableObject
     partial void OnInTimeChanged(long value)
     {
         OnPropertyChanged(nameof(InTimeText));
+        OnPropertyChanged(nameof(EntryTimeText));
         OnPropertyChanged(nameof(ParkingDurationText));
     }
 
