@@ -38,8 +38,8 @@ public sealed class OfflineEventQueue : IOfflineEventQueue, IAsyncDisposable
 
         Directory.CreateDirectory(dir);
         _filePath = Path.Combine(dir, "events.jsonl");
-        // Nothing waits for this load, so items enqueued before it finishes can end up in memory
-        // ahead of the items loaded from the file.
+        // The load holds the semaphore until it finishes, so enqueues and rewrites wait for it and
+        // loaded items stay ahead of new ones.
         _ = LoadFromDiskAsync();
     }
 
@@ -124,6 +124,7 @@ public sealed class OfflineEventQueue : IOfflineEventQueue, IAsyncDisposable
 
     private async Task LoadFromDiskAsync()
     {
+        await _gate.WaitAsync().ConfigureAwait(false);
         try
         {
             if (!File.Exists(_filePath)) return;
@@ -151,6 +152,10 @@ public sealed class OfflineEventQueue : IOfflineEventQueue, IAsyncDisposable
         catch
         {
             // 忽略读取失败，保持空队列
+        }
+        finally
+        {
+            _gate.Release();
         }
     }
 
