@@ -46,6 +46,14 @@ public partial class CarsViewModel : ViewModelBase
     /// then falls back to the first CardTypes entry.
     /// </summary>
     private IdNameDto? _allCardType;
+    /// <summary>
+    /// Filters sent by the last QueryAsync; LoadMoreAsync reuses them so later pages match the
+    /// rows already loaded.
+    /// </summary>
+    private string _querySearch = "";
+    private int _queryCardTypeId = -1;
+    private string? _queryTrueName;
+    private string? _queryPhone;
 
     public ObservableCollection<CarRowDto> Rows { get; } = new();
     public ObservableCollection<IdNameDto> CardTypes { get; } = new();
@@ -290,10 +298,14 @@ public partial class CarsViewModel : ViewModelBase
         try
         {
             var cardTypeId = SelectedCardType?.Id ?? -1;
+            _querySearch = Search.Trim();
+            _queryCardTypeId = cardTypeId;
+            _queryTrueName = string.IsNullOrWhiteSpace(TrueName) ? null : TrueName.Trim();
+            _queryPhone = string.IsNullOrWhiteSpace(Phone) ? null : Phone.Trim();
             var (ok, err, data, total) = await _api
-                .GetCarsAsync(Search.Trim(), 0, PageSize, cardTypeId,
-                              string.IsNullOrWhiteSpace(TrueName) ? null : TrueName.Trim(),
-                              string.IsNullOrWhiteSpace(Phone)    ? null : Phone.Trim())
+                .GetCarsAsync(_querySearch, 0, PageSize, cardTypeId,
+                              _queryTrueName,
+                              _queryPhone)
                 .ConfigureAwait(true);
             // Rows are cleared only after the await, so old results stay visible while the request
             // is pending; they are cleared even when it fails.
@@ -333,11 +345,11 @@ public partial class CarsViewModel : ViewModelBase
         IsLoadingMore = true;
         try
         {
-            var cardTypeId = SelectedCardType?.Id ?? -1;
+            var cardTypeId = _queryCardTypeId;
             var (ok, err, data, total) = await _api
-                .GetCarsAsync(Search.Trim(), Rows.Count, PageSize, cardTypeId,
-                              string.IsNullOrWhiteSpace(TrueName) ? null : TrueName.Trim(),
-                              string.IsNullOrWhiteSpace(Phone)    ? null : Phone.Trim())
+                .GetCarsAsync(_querySearch, Rows.Count, PageSize, cardTypeId,
+                              _queryTrueName,
+                              _queryPhone)
                 .ConfigureAwait(true);
             if (!ok)
             {
