@@ -153,6 +153,7 @@ public partial class LaneConfigViewModel : ViewModelBase
     /// owner can tell that something was saved.
     /// </summary>
     public bool Saved { get; private set; }
+    private int _saveCount;
     /// <summary>
     /// Raised by the Close and SearchDevices commands; the view decides what to do with them.
     /// </summary>
@@ -421,6 +422,7 @@ public partial class LaneConfigViewModel : ViewModelBase
             if (!api.Status)
                 return;
             Saved = true;
+            _saveCount++;
             // Mirrors the request into the list item so the list shows the saved values without a
             // reload; way type 1 is shown as exit and any other value as entrance.
             SelectedLane.Name = req.WayName;
@@ -516,11 +518,12 @@ public partial class LaneConfigViewModel : ViewModelBase
         }
 
         // Without save, the device is only placed in the form. With save, SaveAsync runs its usual
-        // checks on the whole form, and the Saved flag is returned as the result.
+        // checks on the whole form, and whether this save succeeded is returned as the result.
         if (!save)
             return true;
+        var savesBefore = _saveCount;
         await SaveAsync();
-        return Saved;
+        return _saveCount != savesBefore;
     }
 
     [RelayCommand]
