@@ -30,6 +30,10 @@ public partial class RecordsViewModel : ViewModelBase
     /// to decide whether more pages exist.
     /// </summary>
     private int _totalCount;
+    private string _queryKind = "in";
+    private string _querySearch = "";
+    private DateTime? _queryStart;
+    private DateTime? _queryEnd;
 
     /// <summary>
     /// Starts on the 'in' kind over the last seven days and runs no query. Setting StartDate first
@@ -268,8 +272,8 @@ public partial class RecordsViewModel : ViewModelBase
     /// </summary>
     private void ApplyRowDefaults(RecordRowDto r)
     {
-        r.StatusKind = Kind;
-        r.StatusText = StatusLabelForKind(Kind);
+        r.StatusKind = _queryKind;
+        r.StatusText = StatusLabelForKind(_queryKind);
         if (string.IsNullOrWhiteSpace(r.OutTime))
             r.OutTime = DashText;
         if (string.IsNullOrWhiteSpace(r.InTime))
@@ -309,10 +313,14 @@ public partial class RecordsViewModel : ViewModelBase
         QueryFailed = false;
         ShowEmpty = false;
         CanLoadMore = false;
+        _queryKind = Kind;
+        _querySearch = Search.Trim();
+        _queryStart = StartDate?.Date;
+        _queryEnd = ToRangeEnd(EndDate);
         try
         {
             var (ok, msg, rows, total) = await _api
-                .GetRecordsAsync(Kind, Search.Trim(), 0, PageSize, StartDate?.Date, ToRangeEnd(EndDate))
+                .GetRecordsAsync(_queryKind, _querySearch, 0, PageSize, _queryStart, _queryEnd)
                 .ConfigureAwait(true);
             // Clearing happens after the await, so the old rows stay visible until the new
             // response arrives.
@@ -354,11 +362,10 @@ public partial class RecordsViewModel : ViewModelBase
         IsLoadingMore = true;
         try
         {
-            // The offset is the number of rows already loaded. A later page request uses the same
-            // filters as the current ones, which the kind and range commands change only together
-            // with a fresh query.
+            // The offset is the number of rows already loaded. A later page request uses the
+            // filters of the last first-page query, not any edited since.
             var (ok, msg, rows, total) = await _api
-                .GetRecordsAsync(Kind, Search.Trim(), Rows.Count, PageSize, StartDate?.Date, ToRangeEnd(EndDate))
+                .GetRecordsAsync(_queryKind, _querySearch, Rows.Count, PageSize, _queryStart, _queryEnd)
                 .ConfigureAwait(true);
             // On failure the loaded rows and the count are kept, and only the status line shows
             // the message.
