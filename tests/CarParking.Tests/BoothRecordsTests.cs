@@ -94,9 +94,12 @@ namespace CarParking.Tests
             await vm.QueryCommand.ExecuteAsync(null);
             Assert.Equal(50, vm.Rows.Count);
             Assert.True(vm.CanLoadMore, vm.StatusText);
+            // A search typed after the query does not change the next page.
+            vm.Search = "粤D";
             await vm.LoadMoreCommand.ExecuteAsync(null);
             Assert.Equal(52, vm.Rows.Count);
             Assert.False(vm.CanLoadMore);
+            vm.Search = "";
             Assert.All(vm.Rows, r => Assert.True(r.IsOnSite));
 
             vm.SetRangeTodayCommand.Execute(null);

@@ -177,6 +177,12 @@ namespace CarParking.Tests
             Assert.Equal(53, card);
             Assert.Equal(45, Fresh(15).getMoney(Day.AddDays(-2), Day.AddHours(6), out card, false, 0, 0, false));
             Assert.Equal(43, card);
+
+            // A third band leaves a gap on each side; every band is still priced once, so 09:00 to
+            // 21:00 costs 13 + 10 + 6.
+            string threeBands = TimeBands.Replace("}]", """},{"starHour":20,"starMinute":0,"endHour":22,"endMinute":0,"fristMinute":60,"fristMoney":6,"overMinute":60,"overMoney":1,"timeLimit":10,"paytype":false}]""");
+            var three = Rule<FeeByTime>($$"""{"freeMinute":0,"dayMoney":0,"mostMoney":0,"IsHaveFirstTime":true,"IsCompleteTime":false,"arr":{{threeBands}}}""");
+            Assert.Equal(29, three.getMoney(Day, Day.AddHours(12), out card, false, 0, 0, false));
         }
 
         [Fact]
@@ -219,6 +225,12 @@ namespace CarParking.Tests
 
             // One whole day at moneyDay 20 plus the 11, capped at moneyMost 25.
             Assert.Equal(25, Rule<FeeByTimeAdvance>(json).getMoney(Day.AddDays(-1), Day.AddMinutes(150), false, 0, 0));
+
+            // An entry in the unpriced gap pays for the band after it: 14:00 to 15:00 is 2.
+            Assert.Equal(2, Rule<FeeByTimeAdvance>(json).getMoney(Day.AddHours(4), Day.AddHours(6), false, 0, 0));
+            // Hourly intervals: the first 2 hours are 2 intervals at 2, the third hour 1 at 3.
+            string hourly = json.Replace("\"preMinute\":30,\"firstPerMoney\":2", "\"preMinute\":60,\"firstPerMoney\":2");
+            Assert.Equal(7, Rule<FeeByTimeAdvance>(hourly).getMoney(Day.AddHours(-1), Day.AddHours(2), false, 0, 0));
         }
 
         [Fact]
@@ -236,6 +248,11 @@ namespace CarParking.Tests
             Assert.Equal(12, rule.GetMoney(dtIn, dtOut, false, 0));
             Assert.Equal(11, rule.GetMoney(dtIn.AddHours(-1), dtOut, false, 1));
             Assert.Equal(52, rule.GetMoney(dtIn.AddDays(-1), dtOut, false, 0));
+
+            // isMulNoneFree denies the 30 free minutes to a stay flagged as entered today.
+            var noFree = Rule<FeeByTimeActual>(json.Replace("\"freeMinute\":0", "\"freeMinute\":30,\"isMulNoneFree\":true"));
+            Assert.Equal(5, noFree.GetMoney(dtIn, dtIn.AddMinutes(20), true, 0));
+            Assert.Equal(0, noFree.GetMoney(dtIn, dtIn.AddMinutes(20), false, 0));
 
             // With a gap between periods the object gains filler periods; a used one prices as a
             // fresh one.

@@ -184,5 +184,19 @@ namespace CarParking.Tests
             var again = new WayService().Receive(entryLane.Id, "粤B33333", 0, 0, "", CarNoSourceEnum.Video, "admin", "p4");
             Assert.Equal(WayCarStatus.Welcome, again.Code);
         }
+
+        [Fact]
+        public void ExitWithoutAnyEntryOrEarlierExitTakesThePlaceholderEntry()
+        {
+            OpenLanes();
+            var settings = new ParkSettingManager();
+            var set = settings.GetEntity();
+            set.AbnormalSetting = -2;
+            settings.Update(set);
+
+            var exit = new WayService().Receive(Lane("No2"), "粤B70000", 0, 0, "", CarNoSourceEnum.Video, "admin", "t1");
+            Assert.Equal(WayCarStatus.GoodTrip, exit.Code);
+            Assert.True(exit.IsOpen);
+        }
     }
 }
