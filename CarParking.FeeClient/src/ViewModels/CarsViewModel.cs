@@ -345,9 +345,8 @@ public partial class CarsViewModel : ViewModelBase
         IsLoadingMore = true;
         try
         {
-            var cardTypeId = _queryCardTypeId;
             var (ok, err, data, total) = await _api
-                .GetCarsAsync(_querySearch, Rows.Count, PageSize, cardTypeId,
+                .GetCarsAsync(_querySearch, Rows.Count, PageSize, _queryCardTypeId,
                               _queryTrueName,
                               _queryPhone)
                 .ConfigureAwait(true);

@@ -1065,7 +1065,7 @@ namespace CarParking.Service.Device.SDK
             if (plateNo.Length >= 1)
             {
                 string firstChar = plateNo.Substring(0, 1);
-                if (IsChineseColor(firstChar) && !(firstChar == "黑" && plateNo.Length > 1 && plateNo[1] < 128 && char.IsLetter(plateNo[1])))
+                if (IsChineseColor(firstChar) && !(firstChar == "黑" && plateNo.Length > 1 && char.IsAsciiLetter(plateNo[1])))
                 {
                     return firstChar;
                 }
