@@ -153,8 +153,8 @@ namespace CarParking.DAL
                     TimeSpan spantime = Outfirst - Infirst;
                     if (spantime.TotalHours < 24)
                     {
-                        TimeAdvance asde2 = getFeeTime(Outfirst.Hour, Outfirst.Minute, Infirst.Hour, Infirst.Minute);
-                        arrTime.Add(asde2);
+                        TimeAdvance closingBand = getFeeTime(Outfirst.Hour, Outfirst.Minute, Infirst.Hour, Infirst.Minute);
+                        arrTime.Add(closingBand);
                     }
                 }
                 ///////end/////////////////////

@@ -401,8 +401,8 @@ namespace CarParking.DAL
                     TimeSpan spantime = Outfirst - Infirst;
                     if (spantime.TotalHours < 24)
                     {
-                        FeeTimeTrans asde2 = getFeeTime(Outfirst.Hour, Outfirst.Minute, Infirst.Hour, Infirst.Minute);
-                        arrPeriod.Add(asde2);
+                        FeeTimeTrans closingBand = getFeeTime(Outfirst.Hour, Outfirst.Minute, Infirst.Hour, Infirst.Minute);
+                        arrPeriod.Add(closingBand);
                     }
                 }
                 ///////end/////////////////////
