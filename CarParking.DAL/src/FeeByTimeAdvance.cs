@@ -12,7 +12,6 @@
 using CarParking.Comm.Helper;
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace CarParking.DAL
@@ -57,7 +56,6 @@ namespace CarParking.DAL
         /// 1590 minutes. That is one whole 24-hour block plus a 150-minute remainder, priced from
         /// 08:00 on the exit day. The result is never negative and is rounded to two decimals.
         /// </summary>
-        [MethodImpl(MethodImplOptions.Synchronized)]
         public decimal getMoney(DateTime startTime, DateTime endTime, bool IsTodayEnter, double DiscountHour, double freeMinutes)
         {
             decimal resultMoney = 0;
