@@ -6,10 +6,9 @@
  * remainder by walking from band to band through the recursive GetSectionMonery, and add a per-day
  * charge for each whole day. FeeByTime also tracks the share that falls in bands whose paytype is
  * set, and applies day and overall caps; FeeByTimeActual adds OneDayMoney per whole day and
- * applies no caps. The gap-filling step appends to the band list held by the object; FeeByTime
- * takes those bands off again once the remainder is priced, FeeByTimeActual leaves them in the
- * list. The ToText properties, together with PeriodActualFee and TimeAdvance, build localized
- * summaries of the rules.
+ * applies no caps. The gap-filling step appends to the band list held by the object; getMoney and
+ * GetMoney take those bands off again once the remainder is priced. The ToText properties, together
+ * with PeriodActualFee and TimeAdvance, build localized summaries of the rules.
  */
 using CarParking.Comm.Helper;
 using System;
@@ -838,8 +837,9 @@ namespace CarParking.DAL
             int days = Convert.ToInt32(Math.Floor(totalMinute / 24 / 60));
             double decRemainMinutes = totalMinute % (24 * 60);//剩下停车的分钟数
             DateTime startDateTime = startTime.AddDays(Convert.ToDouble(days));
-            // The filler periods are appended before the zero-remainder check, so arrPeriod holds
-            // them once GetMoney has run, even for a stay of whole days.
+            // The filler periods are appended before the zero-remainder check and come off again
+            // after it, so the next call starts from the configured periods.
+            int periodCount = arrPeriod.Count;
             GetPeriodFeeArray(endTime);
             if (decRemainMinutes > 0)
             {
@@ -860,6 +860,7 @@ namespace CarParking.DAL
                     TotalPriceNotCard = GetSectionMonery(IsAddMinutes, startDateTime, endTime, decRemainMinutes, false);
                 }
             }
+            arrPeriod.RemoveRange(periodCount, arrPeriod.Count - periodCount);
             // Each whole day adds OneDayMoney, and nothing caps the resulting total.
             if (days > 0)
             {
@@ -968,8 +969,8 @@ namespace CarParking.DAL
 
         private PeriodActualFee getFeeTime(int startHour, int startMinute, int endHour, int endMinute)
         {
-            // Filler period with both prices at 0; GetSectionMonery skips such periods, so a
-            // filler is never matched.
+            // Filler period with both prices at 0; GetSectionMonery walks through it to the period
+            // after the gap at no charge.
             return new PeriodActualFee()
             {
                 overMinute = 1,//每超
@@ -999,9 +1000,6 @@ namespace CarParking.DAL
             decimal Monery = 0, tempFee = 0;
             for (int i = 0; i < arrPeriod.Count; i++)
             {
-                // Periods with both prices at 0, the fillers included, are skipped, so an entry
-                // that falls in a gap matches nothing and this call returns 0.
-                if (arrPeriod[i].overMoney == 0 && arrPeriod[i].fristMoney == 0) { continue; }
                 DateTime star = new DateTime(dateEndTime.Year, dateEndTime.Month, dateEndTime.Day, arrPeriod[i].starHour, arrPeriod[i].starMinute, 0),
                     end = new DateTime(dateEndTime.Year, dateEndTime.Month, dateEndTime.Day, arrPeriod[i].endHour, arrPeriod[i].endMinute, 0);
                 if (star > end)
@@ -1168,6 +1166,7 @@ namespace CarParking.DAL
                                 Monery += tempFee;
                             }
                         }
+                        break;
                     }
                 }
             }

@@ -613,6 +613,7 @@ namespace CarParking.DAL
                         resultMoney += GetLastDayMonery(remailDate, dateEndTime, decRemainMinutes - decMinutes, false, true);
                     else
                         resultMoney += decMonery;
+                    break;
                 }
             }
             return resultMoney;

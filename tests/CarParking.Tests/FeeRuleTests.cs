@@ -206,6 +206,10 @@ namespace CarParking.Tests
             string mondays = json.Replace("{\"freeMinute\"", "{\"IsMonday\":true,\"freeMinute\"");
             Assert.Equal(0, Rule<FeeByTimeTrans>(mondays).getMoney(Day, Day.AddHours(6), false, noExit, 0, 0, false));
             Assert.Equal(17, Rule<FeeByTimeTrans>(mondays).getMoney(Day.AddDays(-1), Day.AddDays(-1).AddHours(6), false, noExit, 0, 0, false));
+
+            // A third band leaves gaps whose filler bands overlap; 09:00 to 21:00 costs 13 + 10 + 6.
+            string threeBands = json.Replace("}]}", """},{"starHour":20,"starMinute":0,"endHour":22,"endMinute":0,"fristMinute":60,"fristMoney":6,"overMinute":60,"overMoney":1,"timeLimit":10,"IsMultiple":false}]}""");
+            Assert.Equal(29, Rule<FeeByTimeTrans>(threeBands).getMoney(Day, Day.AddHours(12), false, noExit, 0, 0, false));
         }
 
         [Fact]
@@ -260,6 +264,8 @@ namespace CarParking.Tests
             var used = Rule<FeeByTimeActual>(gapped);
             used.GetMoney(dtIn, dtOut, false, 0);
             Assert.Equal(Rule<FeeByTimeActual>(gapped).GetMoney(dtIn.AddMinutes(-90), dtOut, false, 0), used.GetMoney(dtIn.AddMinutes(-90), dtOut, false, 0));
+            // An entry in the gap pays for the period after it: 20:00 to 21:00 is 1.
+            Assert.Equal(1, used.GetMoney(dtIn.AddMinutes(90), dtIn.AddHours(3), false, 0));
         }
     }
 }
