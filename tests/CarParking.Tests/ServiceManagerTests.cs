@@ -49,6 +49,10 @@ namespace CarParking.Tests
 
             // A refused save leaves nothing behind for the next one.
             Assert.Null(users.Add(new User { UserName = null! }));
+            // A refused page, gate opening or refund comes back as null too.
+            Assert.Null(new PageManager().Add(new Page { PageId = "902", PageTitle = null! }));
+            Assert.Null(new OpenGateRecordManager().Add(new OpenGateRecord { Reason = null! }));
+            Assert.Null(new OrderRefundManager().Add(new OrderRefund { Reason = null! }));
 
             // A role's page set is replaced as a whole, and the permission check follows it.
             var role = new RoleManager().Add(new Role { RoleName = "收费员" });
@@ -136,6 +140,7 @@ namespace CarParking.Tests
             Assert.Equal(month.Id, types.GetAllPaged(new CardTypeRequest { CardName = "月卡", CardType = CardTypeEnum.Month, Page = 1 }).Items.Single().Id);
             var wayCards = new ParkWayCardManager();
             Assert.Equal(2, wayCards.GetByCardId(month.Id).Count);
+            Assert.Null(types.Add(new CardType { CardName = null! }, new List<int> { Lane("No1") }, "admin"));
 
             // An edit replaces the type's lane links; at a lane with no link the operator confirms.
             month.Remark = "只走三号口";
@@ -288,6 +293,8 @@ namespace CarParking.Tests
             Assert.True(calendar.CheckRepeat("2030-10-06", "2030-10-10"));
             Assert.False(calendar.CheckRepeat("2030-10-08", "2030-10-10"));
             Assert.False(calendar.CheckRepeat("2030-10-02", "2030-10-03", holiday.Id));
+            // A holiday inside a span is one of the span's holidays.
+            Assert.Contains(calendar.GetByRange(new DateTime(2030, 9, 28), new DateTime(2030, 10, 10)), h => h.StartDate == new DateTime(2030, 10, 1));
             Assert.True(calendar.Delete(holiday.Id));
         }
 

@@ -4,7 +4,7 @@
  * shared AutoMapper instance. Writes call the repository and then UnitOfWork.Commit. Errors are
  * logged and returned as null, false or -1 instead of being thrown. CheckRepeat compares unix
  * timestamps to find a stored record that overlaps a new range. GetByRange fetches the records
- * that cover a span through GetByDateRange and fills the gaps between them with Saturday–Sunday
+ * that overlap a span through GetByDateRange and fills the gaps between them with Saturday–Sunday
  * periods built by CreateHoliday.
  */
 using System;
@@ -318,10 +318,9 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public List<Calendar> GetByDateRange(DateTime dateStart, DateTime dateEnd)
         {
-            // A record is returned only if it covers the whole window: it starts on or before
-            // dateStart and ends on or after dateEnd. Records that only partly overlap the window
-            // are not included.
-            return modelRepository.LoadEntities().Where(item => item.StartDate.FromUnixTimeStamp() <= dateStart && item.EndDate.FromUnixTimeStamp() >= dateEnd).ToList();
+            // Every record that overlaps the window is returned: it starts on or before dateEnd and
+            // ends on or after dateStart.
+            return modelRepository.LoadEntities().Where(item => item.StartDate.FromUnixTimeStamp() <= dateEnd && item.EndDate.FromUnixTimeStamp() >= dateStart).ToList();
         }
 
         /// <summary>
@@ -332,7 +331,7 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public List<CalendarRunning> GetByRange(DateTime startDt, DateTime endDt)
         {
-            // Covering records are processed in the order GetByDateRange returns them; no sorting
+            // Overlapping records are processed in the order GetByDateRange returns them; no sorting
             // is applied here.
             List<Calendar> calendarList = GetByDateRange(startDt, endDt);
             List<CalendarRunning> holidayRangeList = new List<CalendarRunning>();
@@ -340,7 +339,7 @@ namespace CarParking.Service.Manager
             // 若查不到休假設定預設週六日為假日
             if (calendarList.Count == 0)
             {
-                // With no covering record, every Saturday–Sunday in the span is produced by
+                // With no overlapping record, every Saturday–Sunday in the span is produced by
                 // CreateHoliday.
                 holidayRangeList = CreateHoliday(holidayRangeList, startDt, endDt);
             }

@@ -204,8 +204,9 @@ namespace CarParking.Service.Manager
             }
             catch (Exception e)
             {
-                // Unlike the other Add overloads, model is not set to null here, so after a
-                // failure the caller gets either the fresh empty CardType or the added entity.
+                // As in the other Add overloads, a failure gives null, even when the card type
+                // itself was saved.
+                model = null!;
                 _log.LogError(Functions.GetExceptionMessage(e), _className, nameof(Add), entity);
             }
             return model;

@@ -4,7 +4,7 @@
  * Every method goes through the single repository this manager creates, and each write counts as
  * done only after a commit on that repository's unit of work. Entities become view models through
  * the shared AutoMapper instance. Failures in paging and in writes are caught and logged with the
- * method name and input, then reported as an empty page, a false flag or -1 instead of an
+ * method name and input, then reported as an empty page, null, a false flag or -1 instead of an
  * exception.
  */
 using AutoMapper;
@@ -188,8 +188,8 @@ namespace CarParking.Service.Manager
         /// <returns>添加的entity对象</returns>  
         public OpenGateRecord Add(OpenGateRecord entity)
         {
-            // Stays this blank entity only if the repository's Add throws; if the commit then
-            // fails, the caller still gets Add's result, and the failure shows only in the log.
+            // Set to null when the repository's Add or the commit throws, so the caller can tell
+            // that the record was not saved; the failure is also logged.
             OpenGateRecord persistedEntity = new OpenGateRecord();
 
             try
@@ -203,6 +203,7 @@ namespace CarParking.Service.Manager
             }
             catch (Exception e)
             {
+                persistedEntity = null;
                 _log.LogError(Functions.GetExceptionMessage(e), _className, nameof(Add), entity);
             }
 

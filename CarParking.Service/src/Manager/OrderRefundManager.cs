@@ -216,9 +216,8 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public OrderRefund Add(OrderRefund entity)
         {
-            // Preset so that a failure still returns an object. If the repository's Add succeeds
-            // but Commit throws, newObj already holds the object the repository returned, and that
-            // object is what comes back.
+            // Set to null when the repository's Add or the commit throws, so the caller can tell
+            // that the refund was not saved.
             var newObj = new OrderRefund();
 
             try
@@ -228,6 +227,7 @@ namespace CarParking.Service.Manager
             }
             catch (Exception ex)
             {
+                newObj = null;
                 _log.LogError(Functions.GetExceptionMessage(ex), _className, "Add", entity);
             }
             return newObj;

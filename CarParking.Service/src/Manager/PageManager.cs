@@ -96,9 +96,7 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public Page Add(Page entity)
         {
-            // On failure the blank Page is returned. The exception is a failure in Commit after
-            // the repository's Add succeeded, in which case the object the repository returned
-            // comes back instead.
+            // On failure, in the repository's Add or in Commit, null is returned.
             var newObj = new Page();
             try
             {
@@ -107,6 +105,7 @@ namespace CarParking.Service.Manager
             }
             catch (Exception ex)
             {
+                newObj = null;
 
                 _log.LogError(Functions.GetExceptionMessage(ex), _className, "Add", entity);
             }

@@ -872,8 +872,7 @@ namespace CarParking.Service.Way
 
         /// <summary>
         /// Builds a gate-opening record with the lane, image, user, reason and current time, and
-        /// saves it. If saving fails, the error is logged and the unsaved object is returned, so
-        /// callers can check its Id.
+        /// saves it. If saving fails, the error is logged and null is returned.
         /// </summary>
         public static OpenGateRecord CreateOpenRecord(String User, ParkWay way, String reason, String imagePath)
         {
