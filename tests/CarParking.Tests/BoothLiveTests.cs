@@ -386,6 +386,17 @@ namespace CarParking.Tests
             await Until(() => !Queued(), 20);
             using (var db = new ParkContext())
                 Assert.Equal(3, db.ParkingInRecord.Single(r => r.CarNo == "粤A88888").InWayId);
+
+            // A queue file that cannot be read at start is kept for the next start, not emptied.
+            var kept = new FeeClientOptions { Device = { OfflineQueuePath = Path.Combine(booth.Server.Dir, "kept-queue") } };
+            var keptFile = Path.Combine(Directory.CreateDirectory(kept.Device.OfflineQueuePath).FullName, "events.jsonl");
+            File.WriteAllText(keptFile, "{\"Id\":\"saved\",\"Payload\":{}}" + Environment.NewLine);
+            OfflineEventQueue unread;
+            using (File.Open(keptFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                unread = new OfflineEventQueue(kept);
+            await unread.FlushAsync((_, _) => Task.FromResult(true));
+            await unread.DisposeAsync();
+            Assert.Contains("saved", File.ReadAllText(keptFile));
         }
 
         private static bool Listens(int port)

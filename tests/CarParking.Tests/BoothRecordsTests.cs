@@ -122,6 +122,8 @@ namespace CarParking.Tests
             var arrear = Assert.Single(vm.Rows);
             Assert.Equal(("粤A00004", MoneyFormat.Format(18m)), (arrear.CarNo, arrear.Amount));
 
+            // A kind picked while a query runs is queried once that one ends.
+            vm.SetOutCommand.Execute(null);
             vm.SetAbCommand.Execute(null);
             await Until(() => !vm.IsBusy && vm.IsKindAb);
             Assert.Equal("粤A00003", Assert.Single(vm.Rows).CarNo);

@@ -1,6 +1,6 @@
 /*
  * Rules of the Comm helpers that the lane, fee and record jobs rest on: amount and currency text,
- * date and Unix-stamp conversions, plate normalising and the MD5 digest.
+ * date and Unix-stamp conversions, plate normalising, the MD5 digest and capture-image URLs.
  */
 using CarParking.Comm.Extension;
 using CarParking.Comm.Helper;
@@ -47,6 +47,14 @@ namespace CarParking.Tests
         public void Md5IsLowercaseHex()
         {
             Assert.Equal("21232f297a57a5a743894a0e4a801fc3", Md5Helper.Encrypt("admin"));
+        }
+
+        [Fact]
+        public void DriveImagePathsKeepTheirFolders()
+        {
+            string cam1 = RecordImagePath.ToPublicUrl(@"D:\pics\cam1\001.jpg"), cam2 = RecordImagePath.ToPublicUrl(@"D:\pics\cam2\001.jpg");
+            Assert.EndsWith("/pics/cam1/001.jpg", cam1);
+            Assert.NotEqual(cam1, cam2);
         }
     }
 }

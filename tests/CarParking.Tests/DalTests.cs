@@ -8,6 +8,7 @@ using CarParking.Comm.Extension;
 using CarParking.DAL;
 using CarParking.DAL.Entity;
 using CarParking.DAL.Enums;
+using CarParking.DAL.Model;
 using CarParking.DAL.Repository;
 using Microsoft.EntityFrameworkCore;
 using MySqlConnector;
@@ -107,6 +108,8 @@ namespace CarParking.Tests
             Assert.Equal("临时车", DataService.GetCardTypeById(1).CardName);
             Assert.Equal("admin", DataService.GetUserNameById(1));
             Assert.Equal("临时车收费", DataService.GetFeeRuleNameById(1));
+            var abnormal = new ParkingAbnormalModel { InWayId = exit.Id, RecStatus = (int)RecordStatusEnum.Normal };
+            Assert.Equal(("第二车道", Comm.Helper.LocalizationHelper.GetString("ShengXiaoZhong")), (abnormal.InWayIdName, abnormal.RecStatusName));
 
             var fees = new ParkingFeesRepository();
             fees.Add(new ParkingFees { OrderId = "A1", FeeTime = DateTime.Now.AddHours(-1).ToUnixTimeStamp() });

@@ -343,6 +343,7 @@ namespace CarParking.Tests
             var settings = new ParkSettingManager();
             var used = settings.GetEntity().UsedLots;
             var ins = new ParkingInRecordManager();
+            Assert.Null(ins.GetLastRecord());
             var carIn = ins.Add(new ParkingInRecord { CarNo = "粤B50001", CardNo = 1, InWayId = Lane("No1"), InTime = DateTime.Now.ToUnixTimeStamp(), OrderId = "O50001" });
             Assert.True(carIn.Id > 0);
             Assert.Equal(used + 1, settings.GetEntity().UsedLots);

@@ -102,7 +102,8 @@ namespace CarParking.Comm.Helper
             var imported = ImportToWebStore(stored!);
             // ImportToWebStore returns "" for blank input or when the target escapes PicFullPath,
             // and then the plain string mapping is used. Example: with PicPath "/car/",
-            // "D:\pics\a.jpg" is copied in as "/car/a.jpg" and shown as "/parkadmin/car/a.jpg".
+            // "D:\pics\a.jpg" is copied in as "/car/pics/a.jpg" and shown as
+            // "/parkadmin/car/pics/a.jpg".
             if (string.IsNullOrWhiteSpace(imported))
                 imported = ToPublicUrl(stored!, placeholder);
             return WithPathBase(imported);
@@ -179,12 +180,13 @@ namespace CarParking.Comm.Helper
                 return CombineCarUrl(p);
             }
 
-            // Windows 盘符路径：仅取文件名
+            // Windows 盘符路径
             if (LooksLikeWindowsDrive(p))
             {
-                // Drive paths outside any car folder lose their folders: "D:/pics/x/a.jpg" becomes
-                // just "a.jpg" under the PicPath prefix.
-                return ToPublicUrlFromFileName(Path.GetFileName(p.Replace('/', Path.DirectorySeparatorChar)));
+                // Drive paths outside any car folder keep their folders under the PicPath prefix,
+                // so two folders' "a.jpg" stay apart: "D:/pics/x/a.jpg" becomes "/car/pics/x/a.jpg"
+                // with the default prefix.
+                return CombineCarUrl(p.Substring(2).TrimStart('/'));
             }
 
             // Other relative paths, such as "img/a.jpg", only gain a leading slash.

@@ -43,7 +43,7 @@ namespace CarParking.DAL.Model
         /// <summary>
         /// 处理状态
         /// </summary>
-        public string RecStatusName { get { return EnumDescription.GetFieldText((AbnormalTypeEnum)this.RecStatus); } }
+        public string RecStatusName { get { return EnumDescription.GetFieldText((RecordStatusEnum)this.RecStatus); } }
 
         /// <summary>
         /// 更新时间

@@ -26,6 +26,11 @@ public sealed class OfflineEventQueue : IOfflineEventQueue, IAsyncDisposable
     /// check read it.
     /// </summary>
     private int _pending;
+    /// <summary>
+    /// Set when the file could not be read at start; the file then still holds events that are not
+    /// in memory, so it is only appended to, never rewritten.
+    /// </summary>
+    private bool _loadFailed;
 
     public OfflineEventQueue(FeeClientOptions options)
     {
@@ -151,7 +156,8 @@ public sealed class OfflineEventQueue : IOfflineEventQueue, IAsyncDisposable
         }
         catch
         {
-            // 忽略读取失败，保持空队列
+            // 读取失败：保持空队列，文件留待下次启动
+            _loadFailed = true;
         }
         finally
         {
@@ -164,6 +170,7 @@ public sealed class OfflineEventQueue : IOfflineEventQueue, IAsyncDisposable
         await _gate.WaitAsync(ct).ConfigureAwait(false);
         try
         {
+            if (_loadFailed) return;
             var snapshot = _memory.ToArray();
             // FileMode.Create truncates the existing file, so the snapshot replaces every earlier
             // line.

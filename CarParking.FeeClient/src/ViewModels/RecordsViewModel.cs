@@ -34,6 +34,8 @@ public partial class RecordsViewModel : ViewModelBase
     private string _querySearch = "";
     private DateTime? _queryStart;
     private DateTime? _queryEnd;
+    /// <summary>Set when a query is asked for while another request runs; it starts once that one ends.</summary>
+    private bool _queryAgain;
 
     /// <summary>
     /// Starts on the 'in' kind over the last seven days and runs no query. Setting StartDate first
@@ -306,9 +308,13 @@ public partial class RecordsViewModel : ViewModelBase
     [RelayCommand]
     private async Task QueryAsync()
     {
-        // A second request while one is still running is ignored, not queued.
+        // A request while another one is still running is queued, so a kind or range picked
+        // meanwhile is still queried.
         if (IsBusy || IsLoadingMore)
+        {
+            _queryAgain = true;
             return;
+        }
         IsBusy = true;
         QueryFailed = false;
         ShowEmpty = false;
@@ -350,6 +356,11 @@ public partial class RecordsViewModel : ViewModelBase
         finally
         {
             IsBusy = false;
+            if (_queryAgain)
+            {
+                _queryAgain = false;
+                _ = QueryAsync();
+            }
         }
     }
 
@@ -387,6 +398,11 @@ public partial class RecordsViewModel : ViewModelBase
         finally
         {
             IsLoadingMore = false;
+            if (_queryAgain)
+            {
+                _queryAgain = false;
+                _ = QueryAsync();
+            }
         }
     }
 

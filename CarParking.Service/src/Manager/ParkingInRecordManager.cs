@@ -91,9 +91,8 @@ namespace CarParking.Service.Manager
         public ParkingInRecordModel GetLastRecord()
         {
             // Takes the last element in the order the repository returns, not the latest InTime;
-            // on an empty set LINQ Last throws InvalidOperationException, which this method does
-            // not catch.
-            var item = modelRepository.LoadEntities().Last();
+            // with no record in the park the result is null.
+            var item = modelRepository.LoadEntities().LastOrDefault();
             return _mapper.Map<ParkingInRecordModel>(item);
         }
 
