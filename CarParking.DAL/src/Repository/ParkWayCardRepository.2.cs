@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace CarParking.DAL.Repository
 {
-  public class ParkWayCardRepository : BaseRepository<ParkWayCard>, IRepository<ParkWayCard>
+  public partial class ParkWayCardRepository : BaseRepository<ParkWayCard>, IRepository<ParkWayCard>
   {
     public async Task<int> DeleteRange(List<int> ids)
     {

@@ -6,7 +6,7 @@ using CarParking.DAL.Entity;
 
 namespace CarParking.DAL.Repository
 {
-    public class ParkWayCardRepository:BaseRepository<ParkWayCard>,IRepository<ParkWayCard>
+    public partial class ParkWayCardRepository:BaseRepository<ParkWayCard>,IRepository<ParkWayCard>
     {
     }
 }

@@ -6,7 +6,7 @@ using CarParking.DAL.Entity;
 
 namespace CarParking.DAL.Repository
 {
-  public class ParkWayGroupRepository : BaseRepository<ParkWayGroup>, IRepository<ParkWayGroup>
+  public partial class ParkWayGroupRepository : BaseRepository<ParkWayGroup>, IRepository<ParkWayGroup>
   {
   }
 }

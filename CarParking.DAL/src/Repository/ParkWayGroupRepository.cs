@@ -6,7 +6,7 @@ namespace CarParking.DAL.Repository
     /// <summary>
     /// 车道组与车道仓储
     /// </summary>
-    public class ParkWayGroupRepository:BaseRepository<ParkWayGroup >,IRepository<ParkWayGroup>
+    public partial class ParkWayGroupRepository:BaseRepository<ParkWayGroup >,IRepository<ParkWayGroup>
     {
     }
 }

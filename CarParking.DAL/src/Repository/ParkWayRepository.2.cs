@@ -6,7 +6,7 @@ using CarParking.DAL.Entity;
 
 namespace CarParking.DAL.Repository
 {
-  public class ParkWayRepository : BaseRepository<ParkWay>, IRepository<ParkWay>
+  public partial class ParkWayRepository : BaseRepository<ParkWay>, IRepository<ParkWay>
   {
   }
 }

@@ -6,7 +6,7 @@ namespace CarParking.DAL.Repository
     /// <summary>
     /// 车道仓储
     /// </summary>
-    public class ParkWayRepository:BaseRepository<ParkWay>,IRepository<ParkWay>
+    public partial class ParkWayRepository:BaseRepository<ParkWay>,IRepository<ParkWay>
     {
     }
 }

@@ -6,7 +6,7 @@ using CarParking.DAL.Entity;
 
 namespace CarParking.DAL.Repository
 {
-    public class ParkWayStopTimeRepository:BaseRepository<ParkWayStopTime>,IRepository<ParkWayStopTime>
+    public partial class ParkWayStopTimeRepository:BaseRepository<ParkWayStopTime>,IRepository<ParkWayStopTime>
     {
     }
 }

@@ -6,7 +6,7 @@ using CarParking.DAL.Entity;
 
 namespace CarParking.DAL.Repository
 {
-  public class ParkWayVoiceRepository : BaseRepository<ParkWayVoice>, IRepository<ParkWayVoice>
+  public partial class ParkWayVoiceRepository : BaseRepository<ParkWayVoice>, IRepository<ParkWayVoice>
   {
   }
 }

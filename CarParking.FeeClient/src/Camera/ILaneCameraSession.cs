@@ -39,6 +39,10 @@ public interface ILaneCameraSession : IAsyncDisposable
 
     Bitmap? PreviewFrame { get; }
 
+    /// <summary>
+    /// PreviewUpdated and StatusChanged carry no data. Handlers read PreviewFrame or StatusText
+    /// instead, and PreviewFrame may be null.
+    /// </summary>
     event EventHandler? PreviewUpdated;
 
     event EventHandler? StatusChanged;

@@ -361,7 +361,7 @@ public sealed class ServiceBridgeDeviceCamera : IDeviceCamera
     /// <summary>
     /// Builds LED packets according to the board's driver type, logs each one as hex, then sends
     /// them all in one SendLed call. Returns false when disconnected, when display and voice are
-    /// both blank, when nothing was packed, or on any exception.
+    /// both blank, for an Android-board (YB) driver, when nothing was packed, or on any exception.
     /// </summary>
     private bool SendDisplayVoiceCore(string display, string voice)
     {
@@ -389,7 +389,9 @@ public sealed class ServiceBridgeDeviceCamera : IDeviceCamera
                 // SendLed(YB) 只消费 TempText/TempVoice 并由 DealDisplay 到期下发，
                 // 传 ledDataList 反而会走错路径变成"文本+二进制语音帧"混发、播报失败。
                 log.LogInfo($"[Fee][{_bind.Ip}][485]", "LedType=YB(安卓主板)，跳过 RS485 组包");
-                return true;
+                // No camera here takes the text for such a board, so nothing is shown and the
+                // send is reported as skipped.
+                return false;
             }
             else if (_camera.Led is LedForLcdDt lcdDt)
             {

@@ -7,6 +7,7 @@
  * nSerialHandle are shared state where -1 means closed, so Connection must succeed before the
  * other calls, and DisConnection releases them in reverse order of creation.
  */
+using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -35,6 +36,12 @@ public class HkCamera : iCamera
     /// process, not just this one.
     /// </summary>
     private static object objlock = new object();
+
+    /// <summary>
+    /// Armed cameras by IP. The SDK keeps one message callback for the whole process, so
+    /// MsgCallback hands each alarm to the camera whose IP sent it.
+    /// </summary>
+    private static readonly ConcurrentDictionary<string, HkCamera> ArmedCameras = new();
 
     /// <summary>
     /// The callback delegates are kept in fields because native code keeps calling them after
@@ -135,13 +142,20 @@ public class HkCamera : iCamera
 
     /// <summary>
     /// AlarmHandle registers this process-wide, so it runs on an SDK thread for alarms from any
-    /// armed device. Exceptions are caught and logged, because an exception thrown back into native
-    /// code could end the process.
+    /// armed device, and passes an alarm from another armed camera on to that camera. Exceptions
+    /// are caught and logged, because an exception thrown back into native code could end the
+    /// process.
     /// </summary>
     public void MsgCallback(int lCommand, ref HkSDK.NET_DVR_ALARMER pAlarmer, IntPtr pAlarmInfo, uint dwBufLen, IntPtr pUser)
     {
         try
         {
+            string alarmIp = Encoding.Default.GetString(pAlarmer.sDeviceIP).Split('\0')[0];
+            if (alarmIp != Ip && ArmedCameras.TryGetValue(alarmIp, out var camera))
+            {
+                camera.MsgCallback(lCommand, ref pAlarmer, pAlarmInfo, dwBufLen, pUser);
+                return;
+            }
             // Command 10240 is handled as a plate result, since its payload is marshalled as
             // NET_DVR_PLATE_RESULT.
             if (lCommand == 10240)
@@ -334,6 +348,7 @@ public class HkCamera : iCamera
         }
         else
         {
+            ArmedCameras[Ip] = this;
             _log.LogInfo(Ip, "设备布防成功");
         }
         // A failed message-callback registration is only logged; the return value comes from the
@@ -641,6 +656,7 @@ public class HkCamera : iCamera
                 else
                 {
                     m_lAlarmHandle = -1;
+                    ArmedCameras.TryRemove(new KeyValuePair<string, HkCamera>(Ip, this));
                 }
             }
 
