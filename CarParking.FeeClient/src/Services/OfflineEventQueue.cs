@@ -4,7 +4,8 @@
  * and starts loading the file in the background without waiting for it. EnqueueAsync appends one
  * line per item while holding the semaphore. FlushAsync drains the memory queue through a sender
  * that the caller supplies, puts failed items back at the tail, and then rewrites the whole file
- * from what remains. _pending is updated alongside the queue, so PendingCount is cheap to read.
+ * from what remains, unless the file could not be read at start. _pending is updated alongside
+ * the queue, so PendingCount is cheap to read.
  */
 using System.Collections.Concurrent;
 using System.Text.Json;
@@ -113,7 +114,8 @@ public sealed class OfflineEventQueue : IOfflineEventQueue, IAsyncDisposable
         }
 
         // The file is rewritten even when nothing was sent, so afterwards it holds exactly the
-        // memory queue, including the effect of trims.
+        // memory queue, including the effect of trims; a file that could not be read at start is
+        // left as it is.
         await RewriteDiskAsync(ct).ConfigureAwait(false);
         return sent;
     }
