@@ -34,7 +34,9 @@ public partial class RecordsViewModel : ViewModelBase
     private string _querySearch = "";
     private DateTime? _queryStart;
     private DateTime? _queryEnd;
-    /// <summary>Set when a query is asked for while another request runs; it starts once that one ends.</summary>
+    /// <summary>
+    /// Set when a query is asked for while another request runs; it starts once that one ends.
+    /// </summary>
     private bool _queryAgain;
 
     /// <summary>

@@ -331,8 +331,8 @@ namespace CarParking.Service.Manager
         /// <returns></returns>
         public List<CalendarRunning> GetByRange(DateTime startDt, DateTime endDt)
         {
-            // Overlapping records are processed in the order GetByDateRange returns them; no sorting
-            // is applied here.
+            // Overlapping records are processed in the order GetByDateRange returns them; no
+            // sorting is applied here.
             List<Calendar> calendarList = GetByDateRange(startDt, endDt);
             List<CalendarRunning> holidayRangeList = new List<CalendarRunning>();
 
